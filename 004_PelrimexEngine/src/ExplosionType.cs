@@ -1,0 +1,9 @@
+namespace Pelrimex.Engine;
+
+public enum ExplosionType
+{
+    Hit,
+    Tiny,
+    X,
+    Plus
+}

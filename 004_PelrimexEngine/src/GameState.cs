@@ -1,0 +1,8 @@
+namespace Pelrimex.Engine;
+
+public enum GameState
+{
+    Playing,
+    Won,
+    Lost
+}
