@@ -23,7 +23,7 @@ public class BumperAnimator : MonoBehaviour {
     }
 
     public void Bumped(RuntimeData data) {
-        AudioManager.Play(SoundType.Bumper);
+        AudioManager.Play(SoundType.BumperBumped);
         _animator.Play(_bumpedHash);
         // Runs on the MEC scheduler, so it keeps running if this component is disabled.
         Timing.RunCoroutine(Pelrimex.Animations.AnimationConstants.IterateT(data, 1f, 0.8333333f, null, _animator));

@@ -143,6 +143,11 @@ namespace Pelrimex.Engine
             var mines = new HashSet<(int, int)>(Playfield.Mines);
 
             float aimY = Playfield.AimY;
+            // These locals are captured by the functions declared below.
+            var aimX = Playfield.AimX;
+            var leftWall = Playfield.LeftWall;
+            var rightWall = Playfield.RightWall;
+            var fallenGargoyles = new List<int>(Playfield.FallenGargoyles);
 
             // Marks as hit every ghost in the aim column that is not hit yet and sits at or below
             // the aim height, and returns their indices. The caller takes 2 off aimY for each
@@ -1037,12 +1042,6 @@ namespace Pelrimex.Engine
                 return explosions;
             }
             
-            // These locals are captured by functions declared earlier. They are assigned before
-            // any of those functions is called at 973.
-            var aimX = Playfield.AimX;
-            var leftWall = Playfield.LeftWall;
-            var rightWall = Playfield.RightWall;
-            var fallenGargoyles = new List<int>(Playfield.FallenGargoyles);
             List<Enemy> HitEnemiesAt(HashSet<(int x, int y)> positions, bool setWasHit)
             {
                 var hit = new List<Enemy>();

@@ -26,6 +26,16 @@ public enum TileId
     Beholder = 21,
     BeholderEye = 22,
     BeholderTear = 23,
+    Coin,
+    Heart,
+    Key,
+    Chest,
+    Sign,
+    Npc,
+    Flag,
+    BeholderFlapBall,
+    BeholderTeleD,
+    BeholderTeleU,
 
     /// <summary>
     /// Kept well above the ordinary tile ids so it cannot collide with them.

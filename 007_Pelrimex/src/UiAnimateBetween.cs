@@ -25,7 +25,7 @@ public class UiAnimateBetween : MonoBehaviour
     /// <summary>
     /// Always reactivates the target first, so a panel hidden at zero can slide back in.
     /// </summary>
-    public void SetState(bool toOne, bool instant)
+    public void SetState(bool toOne, bool instant = false)
     {
         _target.gameObject.SetActive(true);
         if (instant)

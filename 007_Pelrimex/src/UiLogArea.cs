@@ -117,7 +117,7 @@ public class UiLogArea : MonoBehaviour
     public void Anim_OnSequenceIndex(int index, int _, int __, ActionType type)
     {
         _topLeftText.text = (index + 1).ToString();
-        if ((type & ActionType.Scale) != 0)
+        if ((type & ActionType.Potion) != 0)
         {
             _logText.text = GetActionText(type);
         }

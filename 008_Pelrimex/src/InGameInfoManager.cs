@@ -169,8 +169,8 @@ public class InGameInfoManager : MonoBehaviour
         {
             var nextResult = _playfield.MoveOne(x, facingLeft);
 
-            x = nextResult.newX;
-            facingLeft = nextResult.facingLeft;
+            x = nextResult.NewX;
+            facingLeft = nextResult.NewDirection;
 
             // Vertical movement is spread evenly over the horizontal steps, e.g. vy 2 over vx 4
             // rises 0.5 per step.

@@ -14,10 +14,10 @@ public class SettingsPage : MonoBehaviour
     {
         // Setting values without notifying keeps the stored values from being written back through
         // the setters.
-        _musicSlider.SetValueWithoutNotify(GlobalManager.SettingsManager.MusicVolume);
+        _musicSlider.SetValueWithoutNotify(SettingsManager.MusicVolume);
         _seSlider.SetValueWithoutNotify(GlobalManager.SettingsManager.SoundEffectVolume);
         _stopIdlesToggle.SetIsOnWithoutNotify(GlobalManager.SettingsManager.StopIdles);
-        _bgDimSlider.SetValueWithoutNotify(GlobalManager.SettingsManager.BackgroundDim);
+        _bgDimSlider.SetValueWithoutNotify(SettingsManager.BackgroundDim);
 
         // Listeners are added once in Awake, so re-enabling the page does not duplicate them.
         _musicSlider.onValueChanged.AddListener(GlobalManager.SettingsManager.SetMusicVolume);

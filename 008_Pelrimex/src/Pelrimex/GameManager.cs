@@ -132,11 +132,11 @@ namespace Pelrimex
 			// screen is shown.
 			yield return Timing.WaitUntilDone(Timing.RunCoroutine(_uiManager.SetGameState(_runtimeData, false, _game)));
 
-			if (_game.State == GameState.CanPlay)
+			if (_game.State == GameState.Playing)
 			{
 				_uiManager.LoadGame(_game, _referenceInventory, false, false);
 				_animationSequencer.LoadGame(_game, false, _inGameInfoManager.ShowInfo);
-				GlobalManager.SettingsManager.SetShouldStopIdles(false);
+				SettingsManager.SetShouldStopIdles(false);
 			}
 			else
 			{
@@ -151,7 +151,7 @@ namespace Pelrimex
 			_uiManager.OnPlay += PlayGame;
 			_uiManager.OnTimeSliderChanged += _runtimeData.SetTimeScale;
 			_uiManager.TimeSliderSetFromScale(SettingsManager.TimeScale);
-			GlobalManager.SettingsManager.SetShouldStopIdles(false);
+			SettingsManager.SetShouldStopIdles(false);
 
 			_uiManager.OnNextLevel += () => {
 				Timing.RunCoroutine(

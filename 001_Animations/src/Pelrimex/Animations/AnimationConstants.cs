@@ -7,7 +7,7 @@ namespace Pelrimex.Animations
 {
     public static class AnimationConstants
     {
-        public delegate IEnumerator<float> MovementRoutine(RuntimeData data, Action<float> onFrame, Animator animator);
+        public delegate IEnumerator<float> MovementRoutine(RuntimeData data, Action<float> onFrame, Animator animator = null);
 
         public const float TileMovementTime = 0.25f;
         /// <summary>
@@ -66,7 +66,7 @@ namespace Pelrimex.Animations
             }
         }
 
-        public static IEnumerator<float> BombTileMovement(RuntimeData data, Action<float> onFrame, Animator animator)
+        public static IEnumerator<float> BombTileMovement(RuntimeData data, Action<float> onFrame, Animator animator = null)
         {
             var speed = data.TimeScale;
             if (animator)
@@ -101,7 +101,7 @@ namespace Pelrimex.Animations
             }
         }
 
-        public static IEnumerator<float> WaitForSeconds(RuntimeData data, float seconds, Animator animator)
+        public static IEnumerator<float> WaitForSeconds(RuntimeData data, float seconds, Animator animator = null)
         {
             var speed = data.TimeScale;
             if (animator)
@@ -135,7 +135,7 @@ namespace Pelrimex.Animations
             }
         }
 
-        public static IEnumerator<float> IterateT(RuntimeData data, float timeMultiplier, float seconds, Action<float> onFrame, Animator animator)
+        public static IEnumerator<float> IterateT(RuntimeData data, float timeMultiplier, float seconds, Action<float> onFrame, Animator animator = null)
         {
             // timeMultiplier stacks with TimeScale; for example, 0.5 with scale 2 gives real-time
             // speed.

@@ -289,7 +289,7 @@ namespace Pelrimex.Animations
 
         private void WinGame()
         {
-            ScheduleSound(SoundType.win);
+            ScheduleSound(SoundType.WinGame);
             RegisterCoroutine(() => _playerMovement.EndGame(_runtimeData, true));
         }
 
@@ -340,16 +340,16 @@ namespace Pelrimex.Animations
         /// </summary>
         private void Explode(Explosion explosion)
         {
-            ScheduleSound(SoundType.explode);
+            ScheduleSound(SoundType.Explosion);
             Vector2 pos = new (explosion.X, explosion.Y);
             var explosionAnimation = AnimateOneShotController.AnimationType.Explosion_Bomb;
             switch (explosion.ExplosionType)
             {
-                case ExplosionType.SingleTarget:
+                case ExplosionType.Tiny:
                     RegisterCoroutine(() => _oneShotController.PlayOneShot(explosionAnimation, pos));
                     RegisterCoroutine(() => _particleEmitterController.EmitParticles(ParticleEmitterController.ParticleType.Bomb, pos));
                     break;
-                case ExplosionType.Diagonal:
+                case ExplosionType.X:
                     explosionAnimation = AnimateOneShotController.AnimationType.Explosion_Direction;
                     Vector2 dir = new Vector2(1, 1);
                     for (var i = 0; i < 4; i++)
@@ -368,7 +368,7 @@ namespace Pelrimex.Animations
                     }
 
                     break;
-                case ExplosionType.FourDirections:
+                case ExplosionType.Plus:
                     explosionAnimation = AnimateOneShotController.AnimationType.Explosion_Direction;
                     Vector2 dir4 = new Vector2(0, 1);
                     for (var i = 0; i < 4; i++)

@@ -46,7 +46,7 @@ namespace Pelrimex.Animations
             _bumpers.Clear();
             _walls.Clear();
 
-            for (int index = 0; index < game.Playfield.Bumpers.Count; index++)
+            for (int index = 0; index < game.Playfield.Bumpers.Length; index++)
             {
                 var bumperData = game.Playfield.Bumpers[index];
                 BumperAnimator bumper;
@@ -83,7 +83,7 @@ namespace Pelrimex.Animations
                 // throw.
                 _walls.Add(wallIndex, wall);
                 var pos = game.Playfield.IndexToPos(wallIndex);
-                wall.transform.position = new Vector3(pos.x, pos.y - 0.5f);
+                wall.transform.position = new Vector3(pos.X, pos.Y - 0.5f);
             }
         }
 

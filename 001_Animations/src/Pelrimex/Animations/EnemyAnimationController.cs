@@ -233,16 +233,16 @@ namespace Pelrimex.Animations
 
                 // Dragon, beholder and eye links are only wired on a reset. Later updates reuse
                 // the visuals that already hold those links.
-                if (reset && enemy.Info.Id == TileId.DragonSegment)
+                if (reset && enemy.Info.Id == TileId.DragonLink)
                 {
                     draggies.Add(enemy);
                 }
-                else if (reset && enemy.Info.Id == TileId.BeholderHim)
+                else if (reset && enemy.Info.Id == TileId.Beholder)
                 {
                     beholderIndex = enemy.IndexInEnemyArray;
                 }
                 
-                else if(reset && enemy.Info.Id == TileId.BeholderEyeClosed)
+                else if(reset && enemy.Info.Id == TileId.BeholderEye)
                 {
                     eyes.Add(enemy);
                 }
@@ -332,7 +332,7 @@ namespace Pelrimex.Animations
 
             // Particles are queued before the death animation so they emit from the position where
             // the enemy was.
-            if (enemy.DeathParticles != ParticleIndex.Invalid)
+            if (enemy.DeathParticles != ParticleEmitterController.ParticleType.None)
             {
                 _sequencer.RegisterCoroutine(() => _particleEmitterController.EmitParticles(
                     enemy.DeathParticles, enemy.transform.position));
@@ -360,8 +360,8 @@ namespace Pelrimex.Animations
                 .Where(movement => _spawnedEnemies[movement.EnemyIndex].TileId 
                                    is TileId.BeholderFlapBall or TileId.BeholderTeleD 
                                    or TileId.BeholderTeleU 
-                                   or TileId.BeholderEyeClosed or TileId.BeholderHim 
-                                   or TileId.DragonSegment).ToList();
+                                   or TileId.BeholderEye or TileId.Beholder 
+                                   or TileId.DragonLink).ToList();
 
             for (int i = 0; i < puppets.Count; i++)
             {
@@ -612,7 +612,7 @@ namespace Pelrimex.Animations
             if (destroyCart)
             {
                 // An achievement is attempted when a gargoyle crushes the cart.
-                SteamManager.TryUnlockAchievement(SteamManager.Achievement.ANGRYGARGOYLE);
+                SteamManager.TryUnlockAchievement(SteamManager.Achievement.Gargoyle);
                 yield return Timing.WaitUntilDone(Timing.RunCoroutine(_playerMovement.EndGame(_runtimeData, false)));
             }
             else

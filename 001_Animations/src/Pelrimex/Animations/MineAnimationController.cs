@@ -66,7 +66,7 @@ namespace Pelrimex.Animations
 		// Private Methods
 		private void PlaceMine((int x, int y) minePos)
 		{
-			AudioManager.Play(SoundType.Mine_PlaceMine);
+			AudioManager.Play(SoundType.PlaceMineSound);
 
 			// Spawn
 			GameObject instance = Instantiate(_prefab, transform);
@@ -82,7 +82,7 @@ namespace Pelrimex.Animations
 			if (_instances.TryGetValue(pos, out GameObject instance))
 			{
 				// Remove mine
-				AudioManager.Play(SoundType.Mine_ExplodeHuge);
+				AudioManager.Play(SoundType.ExplodeMineSound);
 				Object.Destroy(instance.gameObject);
 				_instances.Remove(pos);
 			}

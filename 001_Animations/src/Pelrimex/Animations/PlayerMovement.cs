@@ -109,7 +109,7 @@ namespace Pelrimex.Animations
 
         public void DyingExplosion()
         {
-            AudioManager.Play(SoundType.PlayerDieHit);
+            AudioManager.Play(SoundType.PlayerDying);
         }
 
 
@@ -181,7 +181,7 @@ namespace Pelrimex.Animations
 
             OnAimAnimated?.Invoke(_aim.position.x, _aim.position.y);
 
-            AudioManager.Play(SoundType.WalkingStart);
+            AudioManager.Play(SoundType.Walking);
 
             // Starting from the current column means the column the walk begins on never triggers
             // its ghosts, only the ones entered during the walk.
@@ -213,7 +213,7 @@ namespace Pelrimex.Animations
                         OnAimAnimated?.Invoke(aimPos.x, aimPos.y);
                     }, _animator)));
 
-            AudioManager.Stop(SoundType.WalkingStart);
+            AudioManager.Stop(SoundType.Walking);
 
             SetIdle();
 
@@ -329,14 +329,14 @@ namespace Pelrimex.Animations
             int hash;
             if (positive)
             {
-                AudioManager.Play(SoundType.AimUp_Loop);
+                AudioManager.Play(SoundType.AimIncrease);
                 overlay = _greenOverlay;
                 delta = toY - fromPos.y;
                 hash = _potionPlusHash;
             }
             else
             {
-                AudioManager.Play(SoundType.AimDown_Loop);
+                AudioManager.Play(SoundType.AimDecrease);
                 overlay = _redOverlay;
                 hash = _potionMinusHash;
                 delta = fromPos.y - toY;

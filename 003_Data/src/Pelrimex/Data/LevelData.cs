@@ -74,7 +74,7 @@ namespace Pelrimex.Data
             // Separate loop so this runs after all enemies are added to the list
             for (int i = 0; i < Enemies.Length; i++)
             {
-                if (enemies[i].Info.Id == TileId.Ballooner)
+                if (enemies[i].Info.Id == TileId.Balloner)
                 {
                     // Appended parts take indices after every level enemy, so e.g. with 3 enemies
                     // the first balloon gets index 3.

@@ -19,7 +19,7 @@ namespace Pelrimex.Data
         /// Card property. Enemies, Actions and Items tilesets are required, while Bumpers, Walls
         /// and every layer except those three are optional.
         /// </summary>
-        public static (LevelData, string) LoadLevel(string path, int levelNumber)
+        public static (LevelData, string) LoadLevel(string path, int levelNumber = 0)
         {
             // A cell value packs the global tile id in the low 31 bits and the horizontal-flip
             // flag in the top bit.

@@ -59,7 +59,7 @@ namespace Pelrimex.Ui
       {
         speed = _speed * timescale;
       }
-      AudioManager.Play(SoundType.Fuel);
+      AudioManager.Play(SoundType.FuseBurn);
       runtimeData.TimeScaleChanged += updateSpeed;
       float i = 0;
       while (i < 1)
@@ -80,7 +80,7 @@ namespace Pelrimex.Ui
     public void SetBurning(bool burning)
     {
       _fuseHead.gameObject.SetActive(burning);
-      AudioManager.Stop(SoundType.Fuel);
+      AudioManager.Stop(SoundType.FuseBurn);
     }
 
     public void JumpToStart()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Pelrimex.Data;
 using Pelrimex.Engine;
-using GlobalManager;
 using I2.Loc;
 using MEC;
 using TMPro;
@@ -151,7 +150,7 @@ namespace Pelrimex.Ui
 
         public void ExitToLevelSelect()
         {
-            AddressableManager.LoadMainMenu();
+            GlobalManager.AddressableManager.LoadMainMenu();
         }
 
 
@@ -240,9 +239,9 @@ namespace Pelrimex.Ui
         /// </summary>
         public IEnumerator<float> SetGameState(RuntimeData runtimeData, bool playing, Game game)
         {
-            if (!runtimeData.InstantTime && game.State != GameState.IN_GAME)
+            if (!runtimeData.InstantTime && game.State != GameState.Playing)
             {
-                if (game.State == GameState.WIN)
+                if (game.State == GameState.Won)
                 {
                     _winLossScreen.gameObject.SetActive(true);
                     var stars = game.Stars;
