@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Pelrimex.Data;
+using Pelrimex.Engine;
+using UnityEngine;
+using Xunit;
+
+namespace Pelrimex.Tests
+{
+    /// <summary>
+    /// The shipped Tiled files read through LevelLoader, and rounds played through Game.RunOnce.
+    /// </summary>
+    public class RulesTests
+    {
+        static readonly string LevelsDir = FindLevelsDir();
+
+        // The repo root is the folder holding Pelrimex.csproj; Levels/ sits beside it.
+        static string FindLevelsDir()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Pelrimex.csproj")))
+            {
+                dir = dir.Parent ?? throw new DirectoryNotFoundException("No Pelrimex.csproj above " + AppContext.BaseDirectory);
+            }
+            return Path.Combine(dir.FullName, "Levels");
+        }
+
+        static StaticData Tilesets() =>
+            LevelLoader.LoadTilesets(Path.Combine(LevelsDir, "Actions.tsx"), Path.Combine(LevelsDir, "Enemies.tsx"));
+
+        static (LevelData, string) Load(string map, int levelNumber = 0) =>
+            LevelLoader.LoadLevel(Path.Combine(LevelsDir, map), levelNumber);
+
+        // Taps the drawer slots in order, as UiInventoryManager does: each piece goes to the first
+        // empty unlocked sequence slot. Then one round is played, with the reference inventory
+        // taken before the pieces were moved, as GameManager does.
+        static Game PlayRound(Game game, params int[] drawerSlots)
+        {
+            var reference = new Inventory(game.Drawer);
+            foreach (var slot in drawerSlots)
+            {
+                var to = game.Sequence.FirstEmptySlot(game.LockedSequences ?? new HashSet<int>());
+                Inventory.Swap(game.Drawer, game.Sequence, slot, to);
+            }
+            return game.RunOnce(new AnimationEvents(), reference);
+        }
+
+        [Fact]
+        public void LoadTilesets_ReadsTheActionAndEnemyProperties()
+        {
+            var data = Tilesets();
+
+            Assert.Equal(45, data.Actions.Length);
+            var expected = new (int id, ActionType type, float potion, int move)[]
+            {
+                (0, ActionType.Potion, 1f, 0),
+                (9, ActionType.Potion, -0.5f, 0),
+                (18, ActionType.Bomb_Bomb, 0f, 0),
+                (27, ActionType.Move, 0f, 1),
+                (28, ActionType.Move, 0f, -1),
+                (29, ActionType.Move, 0f, 2),
+            };
+            foreach (var (id, type, potion, move) in expected)
+            {
+                var action = data.Actions[id];
+                Assert.Equal((id, type, potion, move), (action.Id, action.ActionType, action.Potion, action.Move));
+            }
+            Assert.Null(data.Actions[1]);
+
+            Assert.Equal(23, data.Tiles.Length);
+            Assert.All(Enumerable.Range(0, data.Tiles.Length), i => Assert.Equal((TileId)(i + 1), data.Tiles[i].Id));
+            Assert.Equal(TileId.Roc, data.Tiles[6].Id);
+            Assert.Equal(new[] { 1 }, data.Tiles[6].MoveVx);
+            Assert.Equal(TileId.DeepOne, data.Tiles[5].Id);
+            Assert.Equal(new[] { 0 }, data.Tiles[5].MoveVx);
+            Assert.Equal(1, data.Tiles[5].DeathVy);
+        }
+
+        [Fact]
+        public void LoadLevel_ReadsTheTestMap()
+        {
+            var (level, card) = Load("Testing/TestMap.tmx");
+
+            Assert.Null(card);
+            Assert.Equal((5, 5, "TestMap", 1, 0), (level.Width, level.Height, level.LevelName, level.Par, level.LevelNumber));
+            Assert.Equal((3, 1), (level.AimStartPosition.x, level.AimStartPosition.y));
+            Assert.Equal(3, level.SequenceSlots);
+            Assert.Equal(new[] { 3 }, level.DrawerWidths);
+            // Enemies are 1-based from the bottom row; drawer actions are 0-based from the bottom row.
+            Assert.Equal(new[] { new LevelData.Data { X = 2, Y = 2, Index = 6 } }, level.Enemies);
+            Assert.Equal(new[]
+            {
+                new LevelData.Data { X = 0, Y = 0, Index = 28 },
+                new LevelData.Data { X = 1, Y = 0, Index = 0 },
+                new LevelData.Data { X = 2, Y = 0, Index = 18 },
+            }, level.Actions);
+            Assert.Empty(level.Sequence);
+            Assert.Empty(level.LockedActions);
+        }
+
+        [Fact]
+        public void LoadLevel_ReadsFlippedEnemiesPresetSequenceLockedSlotsAndCard()
+        {
+            var data = Tilesets();
+            var (level, card) = Load("World1/Level1.tmx", 2);
+
+            Assert.Null(card);
+            Assert.Equal("0", Load("World0/Level3.tmx").Item2);
+            Assert.Contains(new LevelData.Data { X = 3, Y = 3, Index = 6, Alt = true }, level.Enemies);
+            Assert.Contains(new LevelData.Data { X = 3, Y = 1, Index = 5, Alt = false }, level.Enemies);
+            Assert.Equal(new[] { 29 }, level.Sequence.Select(s => s.Index));
+            Assert.Equal(new[] { new Vector2Int(0, 0) }, level.LockedActions);
+
+            var game = level.CreateGame(data, 1);
+            Assert.Equal((1, 1), (game.World, game.Level));
+            Assert.Same(data.Actions[29], game.Sequence.Actions[0].Action);
+            Assert.Equal(new[] { 0 }, game.LockedSequences);
+            Assert.Equal(new[] { 0 }, game.LockedActions);
+            Assert.Same(data.Actions[18], game.Drawer.Actions[1].Action);
+            Assert.True(game.Playfield.Enemies.Single(e => e.Info.Id == TileId.Roc).FacingLeft);
+        }
+
+        [Theory]
+        [InlineData(1, 3)]
+        [InlineData(0, 2)]
+        [InlineData(-1, 1)]
+        public void TestMap_IsWonInOneRound_WhenItsDrawerActionsArePlaced(int par, int stars)
+        {
+            var (level, _) = Load("Testing/TestMap.tmx");
+            level.Par = par;
+            var game = level.CreateGame(Tilesets(), -1);
+
+            var next = PlayRound(game, 0, 1, 2);
+
+            Assert.Equal(GameState.Won, next.State);
+            Assert.Equal(1, next.RoundCounter);
+            Assert.Equal(stars, next.Stars);
+            Assert.Empty(next.Playfield.Enemies);
+            Assert.Equal(GameState.Playing, game.State);
+        }
+
+        [Theory]
+        [InlineData(new int[0])]
+        [InlineData(new[] { 2 })]
+        [InlineData(new[] { 1, 2 })]
+        public void TestMap_IsLost_WhenItsDrawerActionsAreNotAllPlaced(int[] drawerSlots)
+        {
+            var (level, _) = Load("Testing/TestMap.tmx");
+            var game = level.CreateGame(Tilesets(), -1);
+
+            var next = PlayRound(game, drawerSlots);
+
+            // The roc moves into the aim column at the end of the round and lands there.
+            Assert.Equal(GameState.Lost, next.State);
+            Assert.Same(next, next.RunOnce(new AnimationEvents(), new Inventory(next.Drawer)));
+        }
+
+        public static IEnumerable<object[]> ShippedLevels() => new[]
+        {
+            new object[] { "World0/Level0.tmx", new[] { 0 } },
+            new object[] { "World0/Level1.tmx", new[] { 0, 1 } },
+            new object[] { "World0/Level2.tmx", new[] { 0, 1 } },
+            new object[] { "World0/Level3.tmx", new[] { 0, 1, 2 } },
+            new object[] { "World1/Level0.tmx", new[] { 1, 2 } },
+            new object[] { "World1/Level1.tmx", new[] { 1 } },
+        };
+
+        [Theory]
+        [MemberData(nameof(ShippedLevels))]
+        public void ShippedLevels_AreWonInOneRoundAtPar_AndNotWithoutTheirActions(string map, int[] solution)
+        {
+            var data = Tilesets();
+            var (level, _) = Load(map, 1);
+
+            var won = PlayRound(level.CreateGame(data, 0), solution);
+            var idle = PlayRound(level.CreateGame(data, 0));
+
+            Assert.Equal((GameState.Won, 1, 3), (won.State, won.RoundCounter, won.Stars));
+            Assert.NotEqual(GameState.Won, idle.State);
+        }
+
+        [Theory]
+        [InlineData("World0/Level0.tmx")]
+        [InlineData("World0/Level1.tmx")]
+        public void TutorialLevels_AreWonByMovingEachDrawerSlotToTheSameSequenceSlot(string map)
+        {
+            // On world 0's first two levels the UI only allows drawer slot i to sequence slot i,
+            // and play only once the drawer is empty.
+            var (level, _) = Load(map, 1);
+            var game = level.CreateGame(Tilesets(), 0);
+            var reference = new Inventory(game.Drawer);
+
+            Assert.Equal(game.Sequence.Size, game.Drawer.Size);
+            for (int i = 0; i < game.Drawer.Size; i++)
+            {
+                Inventory.Swap(game.Drawer, game.Sequence, i, i);
+            }
+
+            Assert.All(game.Drawer.Actions, slot => Assert.Null(slot.Action));
+            Assert.Equal(GameState.Won, game.RunOnce(new AnimationEvents(), reference).State);
+        }
+    }
+}

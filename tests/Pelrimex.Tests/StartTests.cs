@@ -1,0 +1,59 @@
+using System.IO;
+using Xunit;
+
+namespace Pelrimex.Tests
+{
+    /// <summary>The start: the Player boots to the main menu, answers the commands, and quits.</summary>
+    public class StartTests
+    {
+        [Fact]
+        public void BootsToTheMainMenu_OpensAndClosesSettings_AndQuits()
+        {
+            var run = PlayerRun.Run(
+                "show\n" +
+                "click SettingsButton\nwait 1\nshow Settings\n" +
+                "click SettingsBackButton\nwait 1\nshow Settings\n" +
+                "click QuitButton\nshow\n");
+
+            Assert.Equal(0, run.ExitCode);
+            PlayerRun.AssertLinesInOrder(run,
+                "Game started regularly",
+                "Finished loading main menu scene",
+                // The main menu, before any star: play goes straight into the first level.
+                "MainMenuCanvas",
+                "  MainMenu",
+                "    PlayFirstButton [button]",
+                "      Label \"Play\"",
+                "    SettingsButton [button]",
+                "      Label \"Settings\"",
+                "    QuitButton [button]",
+                "      Label \"Quit\"",
+                "  Settings [off screen]",
+                // Settings slid in.
+                "Settings",
+                "  SettingsTitle \"Settings\"",
+                "  SettingsBackButton [button]",
+                "    Label \"Back\"",
+                // And out again.
+                "Settings [off screen]");
+            // Quit ended the Player: the last `show` never ran.
+            Assert.Single(run.Lines, "MainMenuCanvas");
+            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            Assert.True(File.Exists(Path.Combine(run.SaveFolder, "save.json")), "the save is written at quit");
+            Directory.Delete(run.Home, true);
+        }
+
+        [Fact]
+        public void QuitsAtTheEndOfInput_AndAnswersBadCommands()
+        {
+            var run = PlayerRun.Run("click NoSuchButton\njump\nshow\n");
+
+            Assert.Equal(0, run.ExitCode);
+            PlayerRun.AssertLinesInOrder(run,
+                "No active object: NoSuchButton",
+                "Unknown command: jump (commands: click NAME, drag FROM TO, set NAME VALUE, wait SECONDS, show [NAME])",
+                "MainMenuCanvas");
+            Directory.Delete(run.Home, true);
+        }
+    }
+}
