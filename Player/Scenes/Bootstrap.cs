@@ -75,6 +75,7 @@ namespace Player
             Set(global, "_purchaseManager", purchaseManager);
             Set(global, "_unityGameServicesInitializer", services);
             Set(global, "_worldList", Content.WorldList);
+            Cards.Build();
             Set(global, "_cardData", Content.CardData);
             Set(global, "_loadingCanvas", loadingCanvas);
             Set(global, "_camera", camera);

@@ -1,0 +1,164 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Pelrimex.Tests
+{
+    /// <summary>
+    /// The card codex and the enemy codex in the main menu, and paging through a card. The codex
+    /// order is Target, Starfish, Roc (card 0, shown by World0's RocWatch), Deep One.
+    /// </summary>
+    public class CodexTests
+    {
+        [Fact]
+        public void CardCodex_ShowsSeenCards_AndOpensAndClosesThem()
+        {
+            // The save marks the Roc's card (0) seen; the first two cards are unlocked from the start.
+            var run = PlayerRun.Run(
+                "click OpenCardCodexButton\nshow CardCodex\n" +
+                "click CardEntry4\nclick CardEntry3\nshow CardCodex\n" +
+                "click ButtonExit\nshow CardCodex\n",
+                SavedHome(cardsSeen: "0"));
+
+            var pages = Blocks(run, "CardCodex");
+            Assert.Equal(3, pages.Count);
+            var closed = new[]
+            {
+                "CardCodex",
+                "  CardCodexTitle \"Cards\"",
+                "  CardCodexBackButton [button]",
+                "    Label \"Back\"",
+                "  CardEntry1 [button]",
+                "    Art",
+                "    Label \"Target\"",
+                "  CardEntry2 [button]",
+                "    Art",
+                "    Label \"Starfish\"",
+                "  CardEntry3 [button]",
+                "    Art",
+                "    Label \"Roc\"",
+                "  CardEntry4 [button, not interactable]",
+                "    Art",
+                "    Label \"???\"",
+                "  CardHolder",
+            };
+            Assert.Equal(closed, pages[0]);
+            Assert.Contains("Not interactable: CardEntry4", run.Lines);
+            // The Roc's card is open over the page, and the back button is gone while it is.
+            Assert.Equal(closed.Where(l => !l.Contains("Back")).Concat(new[] { "    RocCard(Clone)", "      Title \"Roc\"" }), pages[1].Take(17));
+            Assert.Equal(closed, pages[2]);
+            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            Directory.Delete(run.Home, true);
+        }
+
+        [Fact]
+        public void EnemyCodex_ShowsSeenEnemies_HidesSpareButtons_AndOpensTheirCards()
+        {
+            // The save marks the Deep One's card (3) seen; the first enemy is always shown.
+            var run = PlayerRun.Run(
+                "click OpenEnemyCodexButton\nshow EnemyCodex\n" +
+                "click EnemyEntry2\nclick EnemyEntry4\nshow EnemyCodex/CardHolder\nshow EnemyCodexBackButton\n" +
+                "click ButtonExit\nshow EnemyCodexBackButton\n",
+                SavedHome(cardsSeen: "3"));
+
+            PlayerRun.AssertLinesInOrder(run,
+                "EnemyCodex",
+                "  EnemyCodexTitle \"Enemies\"",
+                "  EnemyCodexBackButton [button]",
+                "    Label \"Back\"",
+                "  EnemyEntry1 [button]",
+                "    Label \"Target\"",
+                "  EnemyEntry2 [button, not interactable]",
+                "    Label \"???\"",
+                "  EnemyEntry3 [button, not interactable]",
+                "    Label \"???\"",
+                "  EnemyEntry4 [button]",
+                "    Label \"Deep One\"",
+                "  CardHolder",
+                "Not interactable: EnemyEntry2",
+                "CardHolder",
+                "  DeepOneCard(Clone)",
+                "    Title \"Deep One\"",
+                "      Page1 \"A deep one flies up when a bomb hits it.\"",
+                // Hidden while the card is open, back once it is closed.
+                "No active object: EnemyCodexBackButton",
+                "EnemyCodexBackButton [button]");
+            // Eight places for four enemies: the last four are hidden.
+            Assert.DoesNotContain(run.Lines, l => l.Contains("EnemyEntry5") || l.Contains("EnemyEntry8"));
+            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            Directory.Delete(run.Home, true);
+        }
+
+        [Fact]
+        public void Card_OpensOnItsFirstPage_PagesForwardAndBack_AndExitsFromTheLast()
+        {
+            var run = PlayerRun.Run(
+                "click OpenCardCodexButton\nclick CardEntry3\nshow CardHolder\n" +
+                "click ButtonForward\nshow CardHolder\nclick ButtonForward\nshow CardHolder\n" +
+                "click ButtonBack\nshow CardHolder\nclick ButtonForward\nclick ButtonExitLast\nshow CardCodexBackButton\nshow CardHolder\n",
+                SavedHome(cardsSeen: "0"));
+
+            var shown = Blocks(run, "CardHolder");
+            Assert.Equal(5, shown.Count);
+            // Page, dots (the filled one at the page's place) and the buttons each page shows.
+            string[] Card(int page, string dots, params string[] buttons) => new[]
+                {
+                    "CardHolder",
+                    "  RocCard(Clone)",
+                    "    Title \"Roc\"",
+                    "    Pages",
+                    $"      Page{page} \"{RocPages[page - 1]}\"",
+                    "    Dots",
+                }.Concat(dots.Select(d => d == 'o' ? "      FilledDot" : "      Dot"))
+                .Concat(buttons.SelectMany(b => new[] { $"    {b} [button]", $"      Label \"{Labels[b]}\"" })).ToArray();
+            Assert.Equal(Card(1, "o..", "ButtonForward", "ButtonExit"), Merged(shown[0]));
+            Assert.Equal(Card(2, ".o.", "ButtonBack", "ButtonForward", "ButtonExit"), Merged(shown[1]));
+            Assert.Equal(Card(3, "..o", "ButtonBack", "ButtonExitLast", "ButtonExit"), Merged(shown[2]));
+            Assert.Equal(Card(2, ".o.", "ButtonBack", "ButtonForward", "ButtonExit"), Merged(shown[3]));
+            // The last page's exit closed the card and brought the codex's back button back.
+            Assert.Equal(new[] { "CardHolder" }, shown[4]);
+            Assert.Contains("CardCodexBackButton [button]", run.Lines);
+            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            Directory.Delete(run.Home, true);
+        }
+
+        static readonly string[] RocPages =
+        {
+            "A roc moves one square along every round.",
+            "Aim where it will be when the bomb arrives, not where it is now.",
+            "If a roc lands in your aim column, the level is lost.",
+        };
+
+        static readonly Dictionary<string, string> Labels = new()
+        {
+            ["ButtonBack"] = "Back", ["ButtonForward"] = "Next", ["ButtonExitLast"] = "Got it", ["ButtonExit"] = "Close",
+        };
+
+        /// <summary>A new HOME whose save (world 0 open to level 3) marks these cards seen.</summary>
+        static string SavedHome(string cardsSeen)
+        {
+            var home = Directory.CreateTempSubdirectory("pelrimex-player-").FullName;
+            var folder = Path.Combine(home, ".config", "unity3d", "Pelrimex");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "save.json"),
+                "{\"Worlds\":[{\"LevelsUnlocked\":4},{\"LevelsUnlocked\":0}],\"CardsSeen\":[" + cardsSeen + "]}");
+            return home;
+        }
+
+        /// <summary>Each `show NAME` listing of that object: its line and the indented lines after it.</summary>
+        static List<string[]> Blocks(PlayerRun.Result run, string name)
+        {
+            var blocks = new List<string[]>();
+            var lines = run.Lines;
+            for (int i = 0; i < lines.Length; i++)
+                if (lines[i] == name)
+                    blocks.Add(lines.Skip(i).Take(1).Concat(lines.Skip(i + 1).TakeWhile(l => l.StartsWith("  "))).ToArray());
+            return blocks;
+        }
+
+        /// <summary>Undoes `show`'s merging of identical sibling leaves ("Dot (x2)").</summary>
+        static string[] Merged(string[] block) => block.SelectMany(l =>
+            l.EndsWith(" (x2)") ? Enumerable.Repeat(l[..^5], 2) : new[] { l }).ToArray();
+    }
+}
