@@ -47,7 +47,7 @@ namespace Player
             var toggle = go.GetComponent<Toggle>();
             if (button)
             {
-                if (button.interactable) button.onClick.Invoke();
+                if (button.interactable && button.enabled) button.onClick.Invoke();   // a disabled Button gets no pointer events
                 else Console.WriteLine($"Not interactable: {name}");
             }
             else if (toggle)
@@ -116,11 +116,16 @@ namespace Player
             var text = t.GetComponent<TMP_Text>();
             if (text && text.enabled) line += $" \"{text.text.Replace("\n", "\\n")}\"";
             var button = t.GetComponent<Button>();
-            if (button) line += button.interactable ? " [button]" : " [button, not interactable]";
+            if (button) line += button.interactable && button.enabled ? " [button]" : " [button, not interactable]";
             var toggle = t.GetComponent<Toggle>();
             if (toggle) line += toggle.isOn ? " [toggle on]" : " [toggle off]";
             var slider = t.GetComponent<Slider>();
             if (slider) line += FormattableString.Invariant($" [slider {slider.value:0.##}]");
+            // A part-transparent group (e.g. a dim), and what is heard: a playing AudioSource's clip and volume.
+            var group = t.GetComponent<CanvasGroup>();
+            if (group && group.alpha > 0 && group.alpha < 1) line += FormattableString.Invariant($" [alpha {group.alpha:0.##}]");
+            var source = t.GetComponent<AudioSource>();
+            if (source && source.isPlaying) line += FormattableString.Invariant($" [playing {source.clip.name}, volume {source.volume:0.##}]");
             // What lies outside the screen is not seen: it is named, its contents are not.
             if (OffScreen(t)) return new List<string> { line + " [off screen]" };
             var children = ActiveChildren(t).ToList();
