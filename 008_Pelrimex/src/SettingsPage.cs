@@ -25,11 +25,11 @@ public class SettingsPage : MonoBehaviour
         _stopIdlesToggle.onValueChanged.AddListener(GlobalManager.SettingsManager.SetStopIdles);
         _bgDimSlider.onValueChanged.AddListener(GlobalManager.SettingsManager.SetBackgroundDim);
 
-        // The restore button is hidden on load. Later code only changes whether it is
+        // The restore button is shown on load. Later code only changes whether it is
         // interactable.
         if (_restorePurchase)
         {
-            _restorePurchase.gameObject.SetActive(false);
+            _restorePurchase.gameObject.SetActive(true);
         }
     }
 

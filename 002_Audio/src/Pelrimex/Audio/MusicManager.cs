@@ -207,8 +207,8 @@ namespace Pelrimex.Audio
         /// </summary>
         public void Back()
         {
-            Pause(false);
             float playedTime = _musicMap[_currentTrack].time;
+            Pause(false);
             _musicMap[_currentTrack].Stop();
             if (playedTime < TimeForPreviousSong)
 			{
