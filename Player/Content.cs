@@ -73,12 +73,7 @@ namespace Player
             return prefab;
         }
 
-        /// <summary>A map's Card property is the index of the card in CardData.CardPrefabs.</summary>
-        static CardReference Card(string card)
-        {
-            var reference = ScriptableObject.CreateInstance<CardReference>();
-            reference.CardIndex = int.Parse(card);
-            return reference;
-        }
+        /// <summary>A map's Card property is the index of the card in CardData.CardPrefabs: that card's reference asset.</summary>
+        static CardReference Card(string card) => Cards.References.First(reference => reference.CardIndex == int.Parse(card));
     }
 }

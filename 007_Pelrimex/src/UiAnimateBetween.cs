@@ -57,8 +57,8 @@ public class UiAnimateBetween : MonoBehaviour
 
     private void UpdatePos()
     {
-        // Move _t towards target
-        _t = Mathf.MoveTowards(_t, _targetT, Time.deltaTime * _speed * _runtimeData.TimeScale);
+        // Move _t towards target (at normal speed until Initialize, as on a level's first load)
+        _t = Mathf.MoveTowards(_t, _targetT, Time.deltaTime * _speed * (_runtimeData?.TimeScale ?? 1));
 
         // Animate!
         _target.anchoredPosition = Vector2.Lerp(_zeroPos.anchoredPosition, _onePos.anchoredPosition, _t);

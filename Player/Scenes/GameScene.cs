@@ -1,10 +1,69 @@
+using System.IO;
+using Pelrimex;
+using Pelrimex.Data;
+using Pelrimex.Ui;
+using UnityEngine;
+using static Player.SceneKit;
+
 namespace Player
 {
-    /// <summary>The Game scene (build index 2): GameManager and the level's UI. Built by the Play issue's helper.</summary>
+    /// <summary>
+    /// The Game scene (build index 2): GameManager and StepGameManager, the level's UI under
+    /// UiManager (GameSceneUi.cs), the AnimationSequencer with its controllers, the player's cart and
+    /// the effect prefabs (GameSceneAnimation.cs), InGameInfoManager, and the world background.
+    /// </summary>
     public static partial class GameScene
     {
         public static void Build()
         {
+            var gameObject = new GameObject("GameManager");
+            var game = gameObject.AddComponent<GameManager>();
+            var step = gameObject.AddComponent<StepGameManager>();
+            var background = new GameObject("WorldBackground").transform;
+            var ui = BuildUi(background, step);
+            var animation = BuildAnimation(ui);
+
+            var info = new GameObject("InGameInfo").AddComponent<InGameInfoManager>();
+            var darken = Child("Darken", info.transform);
+            darken.AddComponent<SpriteRenderer>().sprite = Sprite("Darken");
+            darken.SetActive(false);
+            Set(info, "_uiManager", ui.Manager);
+            Set(info, "_ghostMaterial", Material("Ghost"));
+            Set(info, "_darken", darken);
+
+            Set(step, "_uiManager", ui.Manager);
+            Set(step, "_gameManager", game);
+            Set(game, "_uiManager", ui.Manager);
+            Set(game, "_animationSequencer", animation);
+            // The tilesets the editor's import reads into the StaticData asset, from the working
+            // directory (the game's Levels/).
+            var folder = Directory.GetCurrentDirectory();
+            Set(game, "_staticData", LevelLoader.LoadTilesets(Path.Combine(folder, "Actions.tsx"), Path.Combine(folder, "Enemies.tsx")));
+            Set(game, "_inGameInfoManager", info);
+            Set(game, "_stepGameManager", step);
+            Set(game, "_levelSelect", ui.TestLevelSelect);
+            Set(game, "_infoBar", ui.EnemyInfoBar);
+            Set(game, "_bgParent", background);
+        }
+
+        /// <summary>A world-space child object at a local position.</summary>
+        static GameObject Child(string name, Transform parent, float x = 0, float y = 0)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = new Vector3(x, y, 0);
+            return go;
+        }
+
+        /// <summary>Sets a [field: SerializeField] auto-property, which the scene file stores under its backing field.</summary>
+        static void SetProperty(object component, string property, object value) => Set(component, $"<{property}>k__BackingField", value);
+
+        /// <summary>Blank frames of an animation.</summary>
+        static Sprite[] Frames(string name, int count)
+        {
+            var frames = new Sprite[count];
+            for (int i = 0; i < count; i++) frames[i] = Sprite($"{name}{i}");
+            return frames;
         }
     }
 }

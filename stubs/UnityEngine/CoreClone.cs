@@ -90,6 +90,14 @@ namespace UnityEngine
             catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(type); }
         }
 
+        public static T WithEmptyCollections<T>(T obj)
+        {
+            foreach (var f in SerializedFields(obj.GetType()))
+                if (f.GetValue(obj) == null && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                    f.SetValue(obj, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+            return obj;
+        }
+
         static FieldInfo[] SerializedFields(Type type)
         {
             if (fieldCache.TryGetValue(type, out var fields)) return fields;

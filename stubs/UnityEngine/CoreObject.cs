@@ -84,6 +84,7 @@ namespace UnityEngine
 
     public partial class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
+        // As Unity's serializer does, a new instance's serialized lists and arrays are empty, not null.
+        public static T CreateInstance<T>() where T : ScriptableObject => Cloner.WithEmptyCollections((T)Activator.CreateInstance(typeof(T), true));
     }
 }
