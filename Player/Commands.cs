@@ -28,6 +28,8 @@ namespace Player
                 case "set" when words.Length == 3: Set(words[1], words[2]); break;
                 case "wait" when words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
                     Engine.Wait(seconds); break;
+                case "key" when words.Length == 3 && Enum.TryParse<KeyCode>(words[1], out var key) && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var held):
+                    Key(key, held); break;
                 case "show" when words.Length <= 2: Show(words.Length == 2 ? words[1] : null); break;
                 default:
                     Console.WriteLine($"Unknown command: {line} (commands: click NAME, drag FROM TO, set NAME VALUE, wait SECONDS, show [NAME])");
@@ -55,15 +57,15 @@ namespace Player
                 if (toggle.interactable) toggle.isOn = !toggle.isOn;
                 else Console.WriteLine($"Not interactable: {name}");
             }
-            else if (go.GetComponent<UiActionSlot>() || go.GetComponent<UiDragHandler>())
+            else
             {
-                // A slot or a drawer's cell: a tap where the named object is on screen.
+                // Anything else (a slot, a drawer's cell, the play area, an enemy in the world): a
+                // tap where the named object is on screen.
                 var at = ScreenPosition(target);
                 EventSystem.current.PointerDown(at);
                 Engine.Frame();
                 EventSystem.current.PointerUp(at);
             }
-            else Console.WriteLine($"Nothing to click on: {name}");
         }
 
         static void Drag(string fromName, string toName)
@@ -80,6 +82,14 @@ namespace Player
                 EventSystem.current.PointerMove(Vector2.Lerp(a, b, (float)i / steps));
             }
             EventSystem.current.PointerUp(b);
+        }
+
+        /// <summary>A key held down for that long (0: pressed and let go before the next frame).</summary>
+        static void Key(KeyCode key, float seconds)
+        {
+            Input.SetKey(key, true);
+            Engine.Wait(seconds);
+            Input.SetKey(key, false);
         }
 
         static void Set(string name, string value)
@@ -119,6 +129,9 @@ namespace Player
             if (button) line += button.interactable && button.enabled ? " [button]" : " [button, not interactable]";
             var toggle = t.GetComponent<Toggle>();
             if (toggle) line += toggle.isOn ? " [toggle on]" : " [toggle off]";
+            // A piece is an image: the sprite a slot shows names it (e.g. Bomb0).
+            var image = t.GetComponent<Image>();
+            if (image && image.enabled && image.sprite && InSlot(t)) line += $" [{image.sprite.name}]";
             var slider = t.GetComponent<Slider>();
             if (slider) line += FormattableString.Invariant($" [slider {slider.value:0.##}]");
             // A part-transparent group (e.g. a dim), and what is heard: a playing AudioSource's clip and volume.
@@ -137,6 +150,13 @@ namespace Player
             var lines = new List<string> { line };
             lines.AddRange(Merge(children.Select(c => Lines(c, depth + 1, all))));
             return lines;
+        }
+
+        static bool InSlot(Transform t)
+        {
+            for (; t; t = t.parent)
+                if (t.GetComponent<UiActionSlot>()) return true;
+            return false;
         }
 
         static IEnumerable<string> Merge(IEnumerable<List<string>> siblings)

@@ -20,9 +20,11 @@ namespace Player
     /// win/loss screen, the start popup, the options menu, the tutorial dim and popups, the enemy
     /// info bar, the cards, and the (hidden) test level select.
     /// Clickable names: PlayButton, StepBackButton, StepForwardButton, RestartButton, ExitButton,
-    /// OptionsButton, ResumeButton, NextLevelButton, TutorialOkButton, EnemyInfoButton, the slots
-    /// Sequence/Slot0.. and Drawer1/Slot0.. (rows Drawer1..Drawer3 as the map's Drawer1..3
-    /// properties), and the TimeSlider (set TimeSlider 0|1|2 for 1x, 2x, 4x).
+    /// OptionsButton, ResumeButton, TestLevelSelectButton (in the options; then Content/#N),
+    /// NextLevelButton, TutorialOkButton, EnemyInfoButton, the slots Sequence/Slot0.. and
+    /// Drawer1/Slot0.. (rows Drawer1..Drawer3 as the map's Drawer1..3 properties), the play grid's
+    /// cells PlayGrid/RowY/CellX (a tap there also hits the enemy at (X, Y), as does a click on
+    /// Enemies/#N), and the TimeSlider (set TimeSlider 0|1|2 for 1x, 2x, 4x).
     /// </summary>
     public static partial class GameScene
     {
@@ -40,23 +42,30 @@ namespace Player
             var backgroundDim = Ui<CanvasGroup>("BackgroundDim", canvas, 0, 0, 1920, 1080);
             backgroundDim.gameObject.AddComponent<Image>();
 
-            // The play grid: one row per y (row 0 is the cart's), one cell per x from 1.
-            var playArea = Ui("PlayArea", canvas, 0, 0, 1920, 1080).transform;
-            var zoom = Ui<UiPlayAreaZoom>("PlayAreaZoom", playArea, -480, 0, 960, 920);
+            // The play grid: one row per y (row 0 is the cart's), one cell per x from 1, laid out
+            // by PlayGridLayout; its pivot is its bottom edge's centre. The play area's pivot is the
+            // point UiPlayAreaZoom anchors the zoomed area to (the left half's centre), which its
+            // panning takes as the origin.
+            var playArea = Ui("PlayArea", canvas, 0, 0, 1920, 1080);
+            playArea.pivot = new Vector2(0.25f, 0.5f);
+            playArea.localPosition = new Vector3(-480, 0, 0);
+            var zoom = Ui<UiPlayAreaZoom>("PlayAreaZoom", playArea, 0, 0, 960, 920);
             var grid = Ui<UiPlayGridController>("PlayGrid", zoom.transform, 0, 0, 960, 920);
+            ((RectTransform)grid.transform).pivot = new Vector2(0.5f, 0);
             var rows = new UiPlayRowController[PlayRows];
             for (int y = 0; y < PlayRows; y++)
             {
-                rows[y] = Ui<UiPlayRowController>($"Row{y}", grid.transform, 0, -400 + y * 100, 960, 100);
+                rows[y] = Ui<UiPlayRowController>($"Row{y}", grid.transform);
                 var cells = new UiPlayCell[PlayColumns];
                 for (int x = 0; x < PlayColumns; x++)
                 {
-                    cells[x] = Ui<UiPlayCell>($"Cell{x + 1}", rows[y].transform, -400 + x * 100, 0, 100, 100);
+                    cells[x] = Ui<UiPlayCell>($"Cell{x + 1}", rows[y].transform);
                     cells[x]._highlightImage = cells[x].gameObject.AddComponent<Image>();
                 }
                 Set(rows[y], "_items", cells.Select(c => c.gameObject).ToArray());
                 Set(rows[y], "_cells", cells);
             }
+            grid.gameObject.AddComponent<PlayGridLayout>().Rows = rows.Select(r => (RectTransform)r.transform).ToArray();
             Set(grid, "_aspectRatioFitter", grid.gameObject.AddComponent<AspectRatioFitter>());
             Set(grid, "_rows", rows);
             Set(grid, "_worldBackground", background);
@@ -126,7 +135,10 @@ namespace Player
             options.gameObject.SetActive(false);
 
             // The tutorial: the dim spotlights the marks that the tutorial triggers sit on; the
-            // popups of world 0's levels 0-3 share one parent.
+            // popups of world 0's levels 0-3 share one parent. While a popup shows, its override
+            // trigger spotlights it; its OK button hands the dim back to the triggers (levels 0 and
+            // 1 mark the pieces and the play button), or, in levels 2 and 3, which mark nothing,
+            // lets it fade out and turn off.
             var dim = Ui<Image>("TutorialDim", canvas, 0, 0, 1920, 1080);
             dim.material = Material("TutorialDim");
             var tutorialDim = dim.gameObject.AddComponent<UITutorialDim>();
@@ -138,18 +150,23 @@ namespace Player
             var popups = new GameObject[4];
             for (int i = 0; i < popups.Length; i++)
             {
-                popups[i] = Ui($"TutorialPopup{i + 1}", tutorialPopups, 0, 50, 1200, 500).gameObject;
-                Text($"Tutorial{i + 1}Text", popups[i].transform, $"InGame/Tutorial{i + 1}", 0, 0, 1100, 400);
-                popups[i].SetActive(false);
+                var popup = popups[i] = Ui($"TutorialPopup{i + 1}", tutorialPopups, 0, 50, 1200, 500).gameObject;
+                Text($"Tutorial{i + 1}Text", popup.transform, $"InGame/Tutorial{i + 1}", 0, 0, 1100, 400);
+                var spotlight = popup.AddComponent<UITutorialOverrideTrigger>();
+                Set(spotlight, "_position", new Vector2(0.5f, (540 + 50) / 1080f));
+                Set(spotlight, "_value", 1f);
+                var ok = Button("TutorialOkButton", popup.transform, () =>
+                {
+                    popup.SetActive(false);
+                    tutorialPopups.gameObject.SetActive(false);
+                }, "InGame/Ok", 0, -200);
+                ok.onClick.AddPersistentListener(tutorialDim, nameof(UITutorialDim.ResetOverride));
+                if (i >= 2) ok.onClick.AddPersistentListener(tutorialDim, nameof(UITutorialDim.DeactivateAfterFadeOut));
+                popup.SetActive(false);
             }
-            Button("TutorialOkButton", tutorialPopups.transform, () =>
-            {
-                foreach (var popup in popups) popup.SetActive(false);
-                tutorialPopups.gameObject.SetActive(false);
-            }, "InGame/Ok", 0, -250);
             tutorialPopups.gameObject.SetActive(false);
 
-            var testLevelSelect = BuildTestLevelSelect(canvas);
+            var testLevelSelect = BuildTestLevelSelect(canvas, options.gameObject);
 
             var spriteData = ScriptableObject.CreateInstance<SpriteData>();
             spriteData.name = "SpriteData";
@@ -376,13 +393,21 @@ namespace Player
         }
 
         /// <summary>
-        /// The developers' level list: its buttons hide the panel four parents up. It starts hidden
-        /// (OnEnable reads the current world, which is -1 for a map from a file).
+        /// The developers' level list (TestLevelSelect/Panel/Scroll/Viewport/Content): its buttons
+        /// hide the object four parents up, TestLevelSelect, which the options menu's
+        /// TestLevelSelectButton shows. It starts hidden (OnEnable reads the current world, which is
+        /// -1 for a map from a file).
         /// </summary>
-        static UiTestLevelSelect BuildTestLevelSelect(RectTransform canvas)
+        static UiTestLevelSelect BuildTestLevelSelect(RectTransform canvas, GameObject options)
         {
-            var panel = Ui("TestLevelSelect", canvas, 0, 0, 800, 900).gameObject;
-            var viewport = Ui("Viewport", Ui("Scroll", panel.transform, 0, 0, 800, 900).transform, 0, 0, 800, 900);
+            var panel = Ui("TestLevelSelect", canvas, 0, 0, 1920, 1080).gameObject;
+            Button("TestLevelSelectButton", options.transform, () =>
+            {
+                options.SetActive(false);
+                panel.SetActive(true);
+            }, "InGame/TestLevelSelect", 0, -300);
+            var window = Ui<Image>("Panel", panel.transform, 0, 0, 800, 900).transform;
+            var viewport = Ui("Viewport", Ui("Scroll", window, 0, 0, 800, 900).transform, 0, 0, 800, 900);
             var list = Ui<UiTestLevelSelect>("Content", viewport.transform, 0, 0, 800, 900);
             var prefab = Engine.CreatePrefab("TestLevelButton");
             prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(700, 80);
@@ -412,6 +437,47 @@ namespace Player
             var marker = Ui(name, parent, x, y);
             marker.gameObject.SetActive(false);
             return marker;
+        }
+    }
+
+    /// <summary>
+    /// Unity's layout of the play grid, which the UI stand-in does not do (it has no layout pass):
+    /// the AspectRatioFitter (Fit In Parent) sizes the grid inside the play area, and the rows and
+    /// cells take the places that UiPlayGridController's camera fit reads back: a row is one unit
+    /// high (row 1's height is the unit), row y's centre is y + 1.25 units above the grid's bottom
+    /// edge (0.75 below row 0, 0.5 above the top row), and a row's active cells, one unit wide,
+    /// stand centred with half a unit to spare at each end. It runs at the end of each frame, as
+    /// Unity rebuilds a canvas's layout before drawing it.
+    /// </summary>
+    public class PlayGridLayout : MonoBehaviour
+    {
+        public RectTransform[] Rows;
+
+        void LateUpdate()
+        {
+            var grid = (RectTransform)transform;
+            var area = ((RectTransform)grid.parent).rect.size;
+            float aspect = GetComponent<AspectRatioFitter>().aspectRatio;
+            var size = area.x / area.y > aspect ? new Vector2(area.y * aspect, area.y) : new Vector2(area.x, area.x / aspect);
+            grid.anchorMin = Vector2.zero;
+            grid.anchorMax = new Vector2(1, 1);
+            grid.anchoredPosition = Vector2.zero;
+            grid.sizeDelta = size - area;
+
+            int rows = Rows.Count(r => r.gameObject.activeSelf);
+            float unit = size.y / (rows + 1.25f);
+            for (int y = 0; y < Rows.Length; y++)
+            {
+                Rows[y].sizeDelta = new Vector2(size.x, unit);
+                Rows[y].anchoredPosition = new Vector2(0, (y + 1.25f) * unit - size.y / 2);
+                var cells = Enumerable.Range(0, Rows[y].childCount).Select(i => (RectTransform)Rows[y].GetChild(i)).ToArray();
+                int columns = cells.Count(c => c.gameObject.activeSelf);
+                for (int x = 0; x < cells.Length; x++)
+                {
+                    cells[x].sizeDelta = new Vector2(unit, unit);
+                    cells[x].anchoredPosition = new Vector2((x + 1 - (columns + 1) / 2f) * unit, 0);
+                }
+            }
         }
     }
 }

@@ -3,10 +3,13 @@
 // RectTransform under the point (later siblings and deeper children are on top) that has an enabled handler in its
 // parent chain, and the events go to the nearest enabled handler of each kind up that chain, as Unity's
 // ExecuteEvents does: pointer down, then begin drag on the first move, drag on each move, pointer up and end drag
-// on release.
+// on release. The same pointer is what Input reports (a finger on a touch screen: touch 0, and mouse button 0 at
+// its position, as Unity simulates the mouse from a touch), and a press on a world object sends OnMouseDown to its
+// scripts, as Unity's mouse messages do.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.EventSystems
 {
@@ -56,11 +59,15 @@ namespace UnityEngine.EventSystems
         public void PointerDown(Vector2 screen)
         {
             Camera cam = Camera.main;
+            Input.mousePosition = screen;
+            Input.SetTouches(screen);
+            Input.SetMouseButton(0, true);
             _data = new PointerEventData { position = screen, pointerId = 0, pressEventCamera = cam };
             GameObject hit = Raycast(screen, cam);
             _dragging = false;
             _press = Execute<IPointerDownHandler>(Handler<IPointerDownHandler>(hit), h => h.OnPointerDown(_data));
             _drag = Handler<IDragHandler>(hit);
+            SendMouseDown(screen, cam);
         }
 
         // Driver: the pointer moves while down; the first move begins the drag.
@@ -68,6 +75,8 @@ namespace UnityEngine.EventSystems
         {
             if (_data == null) return;
             _data.position = screen;
+            Input.mousePosition = screen;
+            Input.SetTouches(screen);
             if (_drag == null) return;
             if (!_dragging)
             {
@@ -82,6 +91,9 @@ namespace UnityEngine.EventSystems
         {
             if (_data == null) return;
             _data.position = screen;
+            Input.mousePosition = screen;
+            Input.SetTouches();
+            Input.SetMouseButton(0, false);
             Execute<IPointerUpHandler>(_press, h => h.OnPointerUp(_data));
             if (_dragging) Execute<IEndDragHandler>(_drag, h => h.OnEndDrag(_data));
             _press = _drag = null;
@@ -134,6 +146,39 @@ namespace UnityEngine.EventSystems
             for (; t != null; t = t.parent)
                 if (t.gameObject.components.Any(c => type.IsInstanceOfType(c) && Live(c))) return true;
             return false;
+        }
+
+        // Unity's mouse messages, which the UI does not block: the topmost world object under the point (later in
+        // hierarchy order is on top) whose scripts have OnMouseDown gets it. With no colliders here, an object is hit
+        // where one of its sprites lies, as a collider fitted to them would be.
+        static void SendMouseDown(Vector2 screen, Camera cam)
+        {
+            Vector3 world = cam.ScreenToWorldPoint(screen);
+            MonoBehaviour top = null;
+            foreach (GameObject root in Engine.RootObjects().Where(r => r.activeSelf))
+                foreach (MonoBehaviour b in root.GetComponentsInChildren<MonoBehaviour>())
+                    if (!(b.transform is RectTransform) && OnMouseDown(b.GetType()) != null && b.GetComponentsInChildren<SpriteRenderer>().Any(r => OnSprite(r, world)))
+                        top = b;
+            if (top == null) return;
+            foreach (MonoBehaviour b in top.gameObject.components.OfType<MonoBehaviour>().ToArray())
+                OnMouseDown(b.GetType())?.Invoke(b, null);
+        }
+
+        static MethodInfo OnMouseDown(Type type)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                MethodInfo m = type.GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, Type.EmptyTypes);
+                if (m != null) return m;
+            }
+            return null;
+        }
+
+        static bool OnSprite(SpriteRenderer r, Vector3 world)
+        {
+            if (r.sprite == null) return false;
+            Vector2 p = (Vector2)r.transform.InverseTransformPoint(world) * r.sprite.pixelsPerUnit + r.sprite.pivot;
+            return p.x >= 0 && p.x <= r.sprite.rect.width && p.y >= 0 && p.y <= r.sprite.rect.height;
         }
 
         static bool Contains(RectTransform rt, Vector2 screen, Camera cam)

@@ -168,9 +168,8 @@ namespace Pelrimex
 
 			_levelSelect.LoadLevel += (world, level) =>
 			{
-				// The world and level passed in by the event are ignored; loading goes by the
-				// current save position.
-				GlobalManager.AddressableManager.LoadLevel(SaveManager.Current.CurrentWorld, SaveManager.Current.CurrentLevel);
+				// Loads the world and level passed in by the event.
+				GlobalManager.AddressableManager.LoadLevel(world, level);
 				Timing.RunCoroutine(
 					RestartCurrentLevel(false).CancelWith(gameObject)
 				);
