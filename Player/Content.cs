@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Pelrimex.Audio;
 using Pelrimex.Data;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -65,11 +66,18 @@ namespace Player
                 Debug.LogWarning($"No World0 folder in {Directory.GetCurrentDirectory()}: run the game from its Levels/ folder");
         }
 
-        /// <summary>A world's background: art, so a blank sprite (a prefab that the Game scene instantiates).</summary>
+        /// <summary>
+        /// A world's background (a prefab that the Game scene instantiates): a blank sprite, and the
+        /// world's track, unmuffled, played when the level's background comes in (PlayMusic).
+        /// </summary>
         static GameObject Background(int world)
         {
             var prefab = Engine.CreatePrefab($"World{world} Background");
             prefab.AddComponent<SpriteRenderer>().sprite = SceneKit.Sprite();
+            var music = prefab.AddComponent<PlayMusic>();
+            SceneKit.Set(music, "Track", world == 0 ? MusicManager.MusicType.Prologue : (MusicManager.MusicType)Math.Min((int)MusicManager.MusicType.WickedWoods1 + 3 * (world - 1), (int)MusicManager.MusicType.NecroRealm3));
+            SceneKit.Set(music, "_playOnAwake", true);
+            SceneKit.Set(music, "_lowpassOnAwake", true);
             return prefab;
         }
 
