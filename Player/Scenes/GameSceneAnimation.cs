@@ -143,7 +143,13 @@ namespace Player
             Set(movement, "_wagon", new PlayerMovement.Hashes("Wagon"));
             Set(movement, "_potionPlusHash", Animator.StringToHash("Cal_PotionPlus"));
             Set(movement, "_potionMinusHash", Animator.StringToHash("Cal_PotionMinus"));
-            Set(movement, "_animator", player.AddComponent<Animator>());
+            var animator = player.AddComponent<Animator>();
+            Set(movement, "_animator", animator);
+            // The cart in the kept skin: PlayerEasterEgg gives its Animator the skin's controller.
+            var skin = player.AddComponent<PlayerEasterEgg>();
+            Set(skin, "_animator", animator);
+            Set(skin, "_baseController", new RuntimeAnimatorController());
+            Set(skin, "_animatorOverrideControllers", new[] { new AnimatorOverrideController(), new AnimatorOverrideController() });
             Set(movement, "_calSprite", cal);
             Set(movement, "_aimParent", aimParent);
             Set(movement, "_aim", aim.transform);
