@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Pelrimex.Tests.PlayerRun;
 
 namespace Pelrimex.Tests
 {
@@ -15,24 +16,6 @@ namespace Pelrimex.Tests
     /// </summary>
     public class MenuTests
     {
-        /// <summary>A new HOME holding this save (SaveManager.SaveData as JSON).</summary>
-        static string HomeWithSave(string json)
-        {
-            var home = Directory.CreateTempSubdirectory("pelrimex-player-").FullName;
-            var folder = Path.Combine(home, ".config", "unity3d", "Pelrimex");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "save.json"), json);
-            return home;
-        }
-
-        static JObject Save(PlayerRun.Result run) => JObject.Parse(File.ReadAllText(Path.Combine(run.SaveFolder, "save.json")));
-
-        static void AssertNoErrors(PlayerRun.Result run)
-        {
-            Assert.Equal(0, run.ExitCode);
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
-        }
-
         // World 0: the first two levels cleared (3 and 1 stars), the third open, the story before
         // the second level seen.
         const string Progress = "{\"Worlds\":[{\"Stars\":{\"FirstThrow\":3,\"HigherAim\":1},\"LevelsUnlocked\":3,\"StoryLevelsSeen\":[2]},{}]}";

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Pelrimex.Tests.PlayerRun;
 
 namespace Pelrimex.Tests
 {
@@ -192,42 +193,6 @@ namespace Pelrimex.Tests
             PlayerRun.AssertLinesInOrder(again, "MainMenu", "  PlayButton [button]");
             Assert.DoesNotContain("  PlayFirstButton [button]", again.Lines);
             Directory.Delete(won.Home, true);
-        }
-
-        static void AssertNoErrors(PlayerRun.Result run)
-        {
-            Assert.Equal(0, run.ExitCode);
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error") || l.StartsWith("Warning"));
-        }
-
-        static JObject Save(PlayerRun.Result run) => JObject.Parse(File.ReadAllText(Path.Combine(run.SaveFolder, "save.json")));
-
-        /// <summary>Each `show NAME` listing: its first line and the indented lines after it.</summary>
-        static List<string[]> Blocks(PlayerRun.Result run, string name)
-        {
-            var blocks = new List<string[]>();
-            var lines = run.Lines;
-            for (int i = 0; i < lines.Length; i++)
-            {
-                if (lines[i] != name && !lines[i].StartsWith(name + " ")) continue;
-                int end = i + 1;
-                while (end < lines.Length && lines[end].StartsWith("  ")) end++;
-                blocks.Add(lines[i..end]);
-            }
-            return blocks;
-        }
-
-        /// <summary>The slots of a `show Drawer1` listing that show the tutorial's mark.</summary>
-        static string[] MarkedSlots(string[] block)
-        {
-            var marked = new List<string>();
-            string slot = null;
-            foreach (var line in block)
-            {
-                if (line.StartsWith("  Slot")) slot = line.Trim();
-                else if (line == "      Tutorial") marked.Add(slot);
-            }
-            return marked.ToArray();
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Pelrimex.Tests
@@ -62,6 +64,53 @@ namespace Pelrimex.Tests
             }
             process.WaitForExit();
             return new Result(output.Result + errors.Result, process.ExitCode, home);
+        }
+
+        /// <summary>The run ended with exit code 0 and logged no exception, error or warning.</summary>
+        public static void AssertNoErrors(Result run)
+        {
+            Assert.Equal(0, run.ExitCode);
+            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error") || l.StartsWith("Warning"));
+        }
+
+        /// <summary>A new HOME holding this save (SaveManager.SaveData as JSON).</summary>
+        public static string HomeWithSave(string json)
+        {
+            var home = Directory.CreateTempSubdirectory("pelrimex-player-").FullName;
+            var folder = Path.Combine(home, ".config", "unity3d", "Pelrimex");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "save.json"), json);
+            return home;
+        }
+
+        public static JObject Save(Result run) => JObject.Parse(File.ReadAllText(Path.Combine(run.SaveFolder, "save.json")));
+
+        /// <summary>Each `show NAME` listing: its first line and the indented lines after it.</summary>
+        public static List<string[]> Blocks(Result run, string name)
+        {
+            var blocks = new List<string[]>();
+            var lines = run.Lines;
+            for (int i = 0; i < lines.Length; i++)
+            {
+                if (lines[i] != name && !lines[i].StartsWith(name + " ")) continue;
+                int end = i + 1;
+                while (end < lines.Length && lines[end].StartsWith("  ")) end++;
+                blocks.Add(lines[i..end]);
+            }
+            return blocks;
+        }
+
+        /// <summary>The slots of a `show Drawer1` listing that show the tutorial's mark.</summary>
+        public static string[] MarkedSlots(string[] block)
+        {
+            var marked = new List<string>();
+            string slot = null;
+            foreach (var line in block)
+            {
+                if (line.StartsWith("  Slot")) slot = line.Trim().Split(' ')[0];
+                else if (line == "      Tutorial") marked.Add(slot);
+            }
+            return marked.ToArray();
         }
 
         /// <summary>Asserts that these exact lines appear in the output in this order (other lines may come between).</summary>
