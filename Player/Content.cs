@@ -15,14 +15,14 @@ namespace Player
     /// one WorldDataA per `World{n}` folder of the working directory (the game's Levels/), plus
     /// the WorldList that GlobalManager holds.
     /// </summary>
-    public static partial class Content
+    public static class Content
     {
         public static readonly AssetReference MainMenuScene = new AssetReference("Scenes/MainMenu");
         public static readonly AssetReference GameScene = new AssetReference("Scenes/Game");
 
         public static WorldList WorldList { get; private set; }
 
-        /// <summary>The card prefabs (CardReference.CardIndex indexes them): the codex's helper adds them.</summary>
+        /// <summary>The card prefabs (CardReference.CardIndex indexes them): Cards.Build adds them.</summary>
         public static CardData CardData { get; private set; }
 
         public static void Register()
@@ -32,7 +32,6 @@ namespace Player
 
             CardData = ScriptableObject.CreateInstance<CardData>();
             CardData.name = "CardData";
-            CardData.CardPrefabs = new GameObject[0];
 
             WorldList = ScriptableObject.CreateInstance<WorldList>();
             WorldList.name = "WorldList";
@@ -74,10 +73,7 @@ namespace Player
         {
             var prefab = Engine.CreatePrefab($"World{world} Background");
             prefab.AddComponent<SpriteRenderer>().sprite = SceneKit.Sprite();
-            var music = prefab.AddComponent<PlayMusic>();
-            SceneKit.Set(music, "Track", world == 0 ? MusicManager.MusicType.Prologue : (MusicManager.MusicType)Math.Min((int)MusicManager.MusicType.WickedWoods1 + 3 * (world - 1), (int)MusicManager.MusicType.NecroRealm3));
-            SceneKit.Set(music, "_playOnAwake", true);
-            SceneKit.Set(music, "_lowpassOnAwake", true);
+            SceneKit.Music(prefab, world == 0 ? MusicManager.MusicType.Prologue : (MusicManager.MusicType)Math.Min((int)MusicManager.MusicType.WickedWoods1 + 3 * (world - 1), (int)MusicManager.MusicType.NecroRealm3));
             return prefab;
         }
 

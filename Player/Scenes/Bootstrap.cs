@@ -16,7 +16,7 @@ namespace Player
     /// The Bootstrap scene (build index 0, stays loaded): GlobalManager and the managers it hands out,
     /// the camera, the loading overlay, the services, music and sound, and the EventSystem.
     /// </summary>
-    public static partial class BootstrapScene
+    public static class BootstrapScene
     {
         public static void Build()
         {
@@ -59,11 +59,10 @@ namespace Player
                 .Select(t => new MusicManager.MusicData { Type = t, Clip = Clip(t.ToString(), 150) }).ToArray());
 
             // Blank sounds, one per SoundType; the sounds that run while something lasts loop.
-            var effects = new AudioMixerGroup("SoundEffects");
             var loops = new[] { SoundType.FuseBurn, SoundType.Walking, SoundType.AimIncrease, SoundType.AimDecrease };
             var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
             Set(audio, "_sounds", Enum.GetValues<SoundType>().Where(t => t != SoundType.None)
-                .Select(t => new Sound { name = t, clip = Clip(t.ToString(), 1), mixer = effects, loop = loops.Contains(t) }).ToArray());
+                .Select(t => new Sound { name = t, clip = Clip(t.ToString(), 1), loop = loops.Contains(t) }).ToArray());
 
             var timing = globalObject.AddComponent<Timing>();
             var addressables = globalObject.AddComponent<AddressableManager>();

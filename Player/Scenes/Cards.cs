@@ -31,9 +31,6 @@ namespace Player
         /// <summary>The enemies' info, in codex order; each holds its card's reference.</summary>
         public static readonly EnemyInfoData[] Enemies = Table.Select((c, i) => Info(c.enemy, References[i])).ToArray();
 
-        /// <summary>The name term of a card (its enemy's name).</summary>
-        public static string NameTerm(CardReference card) => $"Enemies/{Table.First(c => c.index == card.CardIndex).enemy}";
-
         /// <summary>Makes the card prefabs into CardData.CardPrefabs (by card index); called by the Bootstrap scene's build.</summary>
         public static void Build()
         {
@@ -54,7 +51,7 @@ namespace Player
         {
             var info = ScriptableObject.CreateInstance<EnemyInfoData>();
             info.name = $"{enemy}Info";
-            info.AnimatedSprite = Enumerable.Range(0, 4).Select(f => Sprite($"{enemy}{f}", 32, 32)).ToArray();
+            info.AnimatedSprite = Frames(enemy.ToString(), 4, 32);
             info.NameLoc = $"Enemies/{enemy}";
             info.CardReference = card;
             return info;
@@ -66,10 +63,8 @@ namespace Player
         /// </summary>
         static GameObject Prefab(TileId enemy, int pageCount)
         {
-            var root = Engine.CreatePrefab($"{enemy}Card");
-            var rect = root.AddComponent<RectTransform>();
-            rect.sizeDelta = new Vector2(400, 280);
-            root.AddComponent<Image>();
+            var root = UiPrefab($"{enemy}Card", 400, 280);
+            var rect = root.transform;
             var controller = root.AddComponent<EnemyCardsController>();
             Text("Title", rect, $"Enemies/{enemy}", 0, 110, 300, 40);
 

@@ -1,7 +1,6 @@
 using System.IO;
 using Pelrimex;
 using Pelrimex.Data;
-using Pelrimex.Ui;
 using UnityEngine;
 using static Player.SceneKit;
 
@@ -46,24 +45,7 @@ namespace Player
             Set(game, "_bgParent", background);
         }
 
-        /// <summary>A world-space child object at a local position.</summary>
-        static GameObject Child(string name, Transform parent, float x = 0, float y = 0)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            go.transform.localPosition = new Vector3(x, y, 0);
-            return go;
-        }
-
         /// <summary>Sets a [field: SerializeField] auto-property, which the scene file stores under its backing field.</summary>
         static void SetProperty(object component, string property, object value) => Set(component, $"<{property}>k__BackingField", value);
-
-        /// <summary>Blank frames of an animation.</summary>
-        static Sprite[] Frames(string name, int count)
-        {
-            var frames = new Sprite[count];
-            for (int i = 0; i < count; i++) frames[i] = Sprite($"{name}{i}");
-            return frames;
-        }
     }
 }

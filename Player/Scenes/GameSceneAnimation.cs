@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Pelrimex.Animations;
-using Pelrimex.Data;
 using Pelrimex.Engine;
 using UnityEngine;
 using static Player.SceneKit;
@@ -145,11 +144,7 @@ namespace Player
             Set(movement, "_potionMinusHash", Animator.StringToHash("Cal_PotionMinus"));
             var animator = player.AddComponent<Animator>();
             Set(movement, "_animator", animator);
-            // The cart in the kept skin: PlayerEasterEgg gives its Animator the skin's controller.
-            var skin = player.AddComponent<PlayerEasterEgg>();
-            Set(skin, "_animator", animator);
-            Set(skin, "_baseController", new RuntimeAnimatorController());
-            Set(skin, "_animatorOverrideControllers", new[] { new AnimatorOverrideController(), new AnimatorOverrideController() });
+            Skin(animator);   // the cart in the kept skin
             Set(movement, "_calSprite", cal);
             Set(movement, "_aimParent", aimParent);
             Set(movement, "_aim", aim.transform);

@@ -87,21 +87,21 @@ namespace Player
             Set(timeSliderPopup, "_popup", speedPopup);
 
             // The inventory: fuse, sequence, buttons and the drawer, on the right half.
-            var inventory = Ui("Inventory", canvas, 480, 0, 960, 1080).transform;
+            var inventory = Ui("Inventory", canvas, 480, 0, 960, 1080);
             var fuse = BuildFuse(inventory);
-            var sequence = ActionGrid("SequenceGrid", inventory, 0, 220, new[] { "Sequence" }, out var sequenceDrag);
+            var sequence = ActionGrid("SequenceGrid", inventory, 220, new[] { "Sequence" }, out var sequenceDrag);
             var play = Button("PlayButton", inventory, manager, nameof(UiManager.Play), "InGame/Play", 0, 100, 200, 90);
             var playTutorial = Ui<UITutorialTrigger>("PlayTutorialMark", play.transform, 0, 0, 200, 90).gameObject;
             playTutorial.AddComponent<Image>();
             playTutorial.SetActive(false);
             Button("StepBackButton", inventory, step, nameof(StepGameManager.PauseBeforeCurrent), "InGame/StepBack", -200, 100, 150, 90);
             Button("StepForwardButton", inventory, step, nameof(StepGameManager.PauseAfterNext), "InGame/StepForward", 200, 100, 150, 90);
-            var drawerPanel = Ui("DrawerPanel", inventory, 0, -250, 960, 340).transform;
+            var drawerPanel = Ui("DrawerPanel", inventory, 0, -250, 960, 340);
             var drawer = Slide(drawerPanel, Marker("DrawerClosed", inventory, 0, -900), Marker("DrawerOpen", inventory, 0, -250));
-            var drawerGrid = ActionGrid("DrawerGrid", drawerPanel, 0, 0, new[] { "Drawer1", "Drawer2", "Drawer3" }, out var drawerDrag);
+            var drawerGrid = ActionGrid("DrawerGrid", drawerPanel, 0, new[] { "Drawer1", "Drawer2", "Drawer3" }, out var drawerDrag);
             // The piece under the finger while dragged: over everything in the inventory.
-            var heldParent = (RectTransform)Ui("HeldParent", inventory, 0, 0, 960, 1080).transform;
-            var heldSlot = Slot("HeldSlot", heldParent, 0, 0);
+            var heldParent = Ui("HeldParent", inventory, 0, 0, 960, 1080);
+            var heldSlot = Slot("HeldSlot", heldParent, 0);
             heldSlot.gameObject.SetActive(false);
 
             var log = Ui<UiLogArea>("LogArea", canvas, 480, -480, 960, 120);
@@ -120,7 +120,7 @@ namespace Player
             Set(topBar, "_roundCounter", roundCounter);
             Set(topBar, "_parText", parText);
 
-            var enemyInfo = BuildEnemyInfo(canvas, inventoryManager, out var cards);
+            var enemyInfo = BuildEnemyInfo(canvas, inventoryManager);
             var winLoss = BuildWinLoss(canvas, manager, out var nextLevel);
             var banner = BuildStartPopup(canvas, realm, levelTitle);
 
@@ -225,9 +225,9 @@ namespace Player
         /// layout group) of RowSlots slots, rows counting up from the first, slot size and spacing
         /// taken from the layout; and the drag handler that takes the grid's presses.
         /// </summary>
-        static UiActionGrid ActionGrid(string name, Transform parent, float x, float y, string[] rowNames, out UiDragHandler drag)
+        static UiActionGrid ActionGrid(string name, Transform parent, float y, string[] rowNames, out UiDragHandler drag)
         {
-            var grid = Ui<UiActionGrid>(name, parent, x, y, RowSlots * SlotPitch, rowNames.Length * SlotPitch);
+            var grid = Ui<UiActionGrid>(name, parent, 0, y, RowSlots * SlotPitch, rowNames.Length * SlotPitch);
             drag = grid.gameObject.AddComponent<UiDragHandler>();
             var rowType = typeof(UiActionGrid).GetNestedType("Row", BindingFlags.NonPublic);
             var rows = Array.CreateInstance(rowType, rowNames.Length);
@@ -237,7 +237,7 @@ namespace Player
                 row.gameObject.AddComponent<HorizontalLayoutGroup>().spacing = SlotSpacing;
                 var slots = new UiActionSlot[RowSlots];
                 for (int j = 0; j < RowSlots; j++)
-                    slots[j] = Slot($"Slot{j}", row.transform, (j - (RowSlots - 1) / 2f) * SlotPitch, 0);
+                    slots[j] = Slot($"Slot{j}", row, (j - (RowSlots - 1) / 2f) * SlotPitch);
                 rows.SetValue(Activator.CreateInstance(rowType, new object[] { slots }), r);
             }
             Set(grid, "_slots", rows);
@@ -248,10 +248,10 @@ namespace Player
         }
 
         /// <summary>A slot with the children UiActionSlot's editor Reset looks for under Holder/.</summary>
-        static UiActionSlot Slot(string name, Transform parent, float x, float y)
+        static UiActionSlot Slot(string name, Transform parent, float x)
         {
-            var slot = Ui<UiActionSlot>(name, parent, x, y, SlotSize, SlotSize);
-            var holder = Ui("Holder", slot.transform, 0, 0, SlotSize, SlotSize).transform;
+            var slot = Ui<UiActionSlot>(name, parent, x, 0, SlotSize, SlotSize);
+            var holder = Ui("Holder", slot.transform, 0, 0, SlotSize, SlotSize);
             var background = Ui<Image>("ActionBackground", holder, 0, 0, SlotSize, SlotSize);
             var action = Ui<Image>("Action", holder, 0, 0, SlotSize * 0.8f, SlotSize * 0.8f);
             var actionsActivated = Ui<Image>("ActionsActivated", holder, 0, 0, SlotSize, SlotSize).gameObject;
@@ -307,21 +307,16 @@ namespace Player
         }
 
         /// <summary>The enemy info bar that takes the inventory's place, and the cards' parent and blocker.</summary>
-        static UiEnemyInfoBar BuildEnemyInfo(RectTransform canvas, UiInventoryManager inventoryManager, out Transform cards)
+        static UiEnemyInfoBar BuildEnemyInfo(RectTransform canvas, UiInventoryManager inventoryManager)
         {
             var bar = Ui<UiEnemyInfoBar>("EnemyInfo", canvas, 480, -100, 960, 700);
-            var image = Ui<Image>("EnemyAnimation", bar.transform, 0, 100, 300, 300);
-            var animation = image.gameObject.AddComponent<UiAnimateImage>();
-            Set(animation, "_sprites", new Sprite[0]);
-            Set(animation, "_framerate", 12f);
-            Set(animation, "_image", image);
-            Set(bar, "_animation", animation);
+            Set(bar, "_animation", Animate(Ui<Image>("EnemyAnimation", bar.transform, 0, 100, 300, 300), new Sprite[0]));
             Set(bar, "_enemyName", Text("EnemyName", bar.transform, null, 0, -100, 600, 80).GetComponent<Localize>());
             Set(bar, "_enemyInfoButton", Button("EnemyInfoButton", bar.transform, term: "InGame/EnemyInfo", y: -220));
             Set(bar, "_inventoryManager", inventoryManager);
             bar.gameObject.SetActive(false);
 
-            cards = Ui("Cards", canvas, 0, 0, 1920, 1080).transform;
+            var cards = Ui("Cards", canvas, 0, 0, 1920, 1080);
             var blocker = Ui<Image>("CardBlocker", cards, 0, 0, 1920, 1080).gameObject;
             blocker.SetActive(false);
             Set(bar, "_enemyInfoParent", cards);
@@ -339,7 +334,7 @@ namespace Player
             var stars = new Transform[3];
             for (int i = 0; i < stars.Length; i++)
             {
-                stars[i] = Ui($"Star{i}", win.transform, (i - 1) * 250, 0, 200, 200).transform;
+                stars[i] = Ui($"Star{i}", win.transform, (i - 1) * 250, 0, 200, 200);
                 Ui<Image>("Empty", stars[i], 0, 0, 200, 200).sprite = Sprite("StarEmpty");
                 Ui<Image>("Full", stars[i], 0, 0, 200, 200).sprite = Sprite("StarFull");
             }
@@ -407,11 +402,9 @@ namespace Player
                 panel.SetActive(true);
             }, "InGame/TestLevelSelect", 0, -300);
             var window = Ui<Image>("Panel", panel.transform, 0, 0, 800, 900).transform;
-            var viewport = Ui("Viewport", Ui("Scroll", window, 0, 0, 800, 900).transform, 0, 0, 800, 900);
-            var list = Ui<UiTestLevelSelect>("Content", viewport.transform, 0, 0, 800, 900);
-            var prefab = Engine.CreatePrefab("TestLevelButton");
-            prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(700, 80);
-            prefab.AddComponent<Image>();
+            var viewport = Ui("Viewport", Ui("Scroll", window, 0, 0, 800, 900), 0, 0, 800, 900);
+            var list = Ui<UiTestLevelSelect>("Content", viewport, 0, 0, 800, 900);
+            var prefab = UiPrefab("TestLevelButton", 700, 80);
             prefab.AddComponent<Button>();
             Ui<TextMeshProUGUI>("Label", prefab.transform, 0, 0, 700, 80).fontSize = 40;
             Set(list, "_buttonPrefab", prefab);

@@ -23,7 +23,7 @@ namespace Player
                 int index = i;
                 var button = Button($"CardEntry{i + 1}", cards, () => cardCodex.PressButton(index), x: -540 + 360 * i, y: 0, width: 300, height: 360);
                 var art = Ui<Image>("Art", button.transform, 0, 40, 200, 200);
-                var label = Text("Label", button.transform, Cards.NameTerm(Cards.References[i]), 0, -140, 300, 60);
+                var label = Text("Label", button.transform, Cards.Enemies[i].NameLoc, 0, -140, 300, 60);
                 cardButtons[i] = button.gameObject.AddComponent<CardCodexButton>();
                 Set(cardButtons[i], "_text", label.GetComponent<Localize>());
                 Set(cardButtons[i], "_images", new[] { button.GetComponent<Image>(), art });
@@ -45,10 +45,7 @@ namespace Player
             {
                 int index = i;
                 var button = Button($"EnemyEntry{i + 1}", enemies, () => enemyCodex.PressButton(index), x: -540 + 360 * (i % 4), y: i < 4 ? 200 : -200, width: 300, height: 300);
-                var image = button.gameObject.AddComponent<UiAnimateImage>();
-                Set(image, "_sprites", new Sprite[0]);
-                Set(image, "_framerate", 12f);
-                Set(image, "_image", button.GetComponent<Image>());
+                var image = Animate(button.GetComponent<Image>(), new Sprite[0]);
                 var label = Text("Label", button.transform, null, 0, -130, 300, 40);
                 enemyButtons[i] = button.gameObject.AddComponent<EnemyCodexButton>();
                 Set(enemyButtons[i], "_text", label.GetComponent<Localize>());

@@ -1,4 +1,3 @@
-using Pelrimex;
 using Pelrimex.Animations;
 using Pelrimex.Audio;
 using Pelrimex.Ui;
@@ -39,8 +38,7 @@ namespace Player
 
             // Reset game also wakes EasterEggReset (a second persistent call: SetActive(true)), so
             // the skin goes back to the default with the save.
-            var eggReset = new GameObject("EasterEggReset");
-            eggReset.transform.SetParent(Settings, false);
+            var eggReset = Child("EasterEggReset", Settings);
             eggReset.AddComponent<EasterEggReset>();
             eggReset.SetActive(false);
             Button("UnlockAllLevelsButton", Settings, page, nameof(SettingsPage.UnlockAllLevels), "Settings/UnlockAllLevels", -540, -270, 340);
@@ -78,35 +76,25 @@ namespace Player
             // The menu's track, unmuffled; level select muffles it (PlayMusic.SetLowpass as further
             // persistent calls of the buttons that open and close it, as MaybeOpenLevelSelect does
             // when it opens level select itself).
-            var music = new GameObject("MainMenuMusic").AddComponent<PlayMusic>();
-            Set(music, "Track", MusicManager.MusicType.MainMenu);
-            Set(music, "_playOnAwake", true);
-            Set(music, "_lowpassOnAwake", true);
-            Set(music, "_lowpassEnabled", false);
-            Canvas.Find("MainMenu/PlayButton")?.GetComponent<Button>()?.onClick.AddListener(() => music.SetLowpass(true));
-            Canvas.Find("LevelSelect/LevelSelectBackButton")?.GetComponent<Button>()?.onClick.AddListener(() => music.SetLowpass(false));
+            var music = Music(new GameObject("MainMenuMusic"), MusicManager.MusicType.MainMenu);
+            Canvas.Find("MainMenu/PlayButton").GetComponent<Button>().onClick.AddListener(() => music.SetLowpass(true));
+            Canvas.Find("LevelSelect/LevelSelectBackButton").GetComponent<Button>().onClick.AddListener(() => music.SetLowpass(false));
 
             // The menu's player: an animated image whose frames UIAnimateImageSkin swaps for the
             // kept skin's, and an Animator whose controller PlayerEasterEgg picks for it.
-            var player = Ui<Image>("MenuPlayer", MainMenu, -600, -250, 200, 200).gameObject;
-            var animate = player.AddComponent<UiAnimateImage>();
-            Set(animate, "_image", player.GetComponent<Image>());
-            Set(animate, "_framerate", 12f);
-            Set(animate, "_sprites", SkinFrames("Player", 4));
-            var scaler = Canvas.GetComponent<CanvasScaler>();
-            if (!scaler) scaler = Canvas.gameObject.AddComponent<CanvasScaler>();
+            var image = Ui<Image>("MenuPlayer", MainMenu, -600, -250, 200, 200);
+            var player = image.gameObject;
+            var animate = Animate(image, Frames("Player", 4));
+            var scaler = Canvas.gameObject.AddComponent<CanvasScaler>();
             for (int skin = 1; skin <= 2; skin++)
             {
                 var skinned = player.AddComponent<UIAnimateImageSkin>();
                 Set(skinned, "_animateImage", animate);
-                Set(skinned, "_sprites", SkinFrames($"PlayerSkin{skin}_", 4));
+                Set(skinned, "_sprites", Frames($"PlayerSkin{skin}_", 4));
                 Set(skinned, "_playerSkin", skin);
                 Set(skinned, "_canvasScaler", scaler);
             }
-            var easterEgg = player.AddComponent<PlayerEasterEgg>();
-            Set(easterEgg, "_animator", player.AddComponent<Animator>());
-            Set(easterEgg, "_baseController", new RuntimeAnimatorController());
-            Set(easterEgg, "_animatorOverrideControllers", new[] { new AnimatorOverrideController(), new AnimatorOverrideController() });
+            Skin(player.AddComponent<Animator>());
 
             // The easter egg: a press on the logo turns skin 1 on and redraws the badge that shows it.
             var badge = Ui<Image>("EasterEggBadge", MainMenu, 600, -250, 150, 150).gameObject.AddComponent<UIEasterEggMenu>();
@@ -125,13 +113,6 @@ namespace Player
             var cursor = Ui<CursorManager>("Cursor", Canvas, 0, 0, 64, 64);
             Set(cursor, "_camera", Camera.main);
             Set(cursor, "_cursor", cursor.gameObject.AddComponent<Image>());
-        }
-
-        static Sprite[] SkinFrames(string name, int count)
-        {
-            var frames = new Sprite[count];
-            for (int i = 0; i < count; i++) frames[i] = Sprite($"{name}{i}");
-            return frames;
         }
     }
 }

@@ -45,8 +45,8 @@ namespace Player
             // Before world 0's second level, two segments; before its fourth, one.
             Set(_worldLevels, "_storyLevels", new[]
             {
-                Story(0, 2, "Departure", ("Captain", "Departure1"), ("Pelrimex", "Departure2")),
-                Story(0, 4, "RocNest", ("Captain", "RocNest1")),
+                Story(2, "Departure", ("Captain", "Departure1"), ("Pelrimex", "Departure2")),
+                Story(4, "RocNest", ("Captain", "RocNest1")),
             });
             Set(_worldLevels, "_storyLevel", story);
         }
@@ -58,13 +58,12 @@ namespace Player
             return fade;
         }
 
-        /// <summary>A story entry before level `level` (1-based) of a world: (name term, text term) per segment, with the speaker's portrait.</summary>
-        static StoryLevelData Story(int world, int level, string title, params (string name, string text)[] segments)
+        /// <summary>A story entry before level `level` (1-based) of world 0: (name term, text term) per segment, with the speaker's portrait.</summary>
+        static StoryLevelData Story(int level, string title, params (string name, string text)[] segments)
         {
             var data = ScriptableObject.CreateInstance<StoryLevelData>();
             data.name = title;
             data.Clip = Video(title);
-            data.World = world;
             data.Level = level;
             data.TitleTerm = title;
             data.Segments = new StoryLevelSegmentData[segments.Length];

@@ -53,7 +53,6 @@ namespace Player
             Set(carousel, "_smallScale", 0.6f);
             Set(carousel, "_speed", 2f);
             Set(_normalWorlds, "_carouselVisual", carousel);
-            Set(_normalWorlds, "_offset", 0);
 
             // The hard worlds (world 4 on): the content has none, so their carousel holds no card.
             var hardWorldsPanel = Ui("HardWorlds", LevelSelect, 0, 0, 1920, 1080);
@@ -71,7 +70,6 @@ namespace Player
 
             // Back from a level: opens the grid on the current world, or nudges a world newly unlocked.
             var maybeOpen = Canvas.gameObject.AddComponent<MaybeOpenLevelSelect>();
-            Set(maybeOpen, "_mainMenu", MainMenu.gameObject);
             Set(maybeOpen, "_nudger", Canvas.gameObject.AddComponent<WorldNudger>());
             Set(maybeOpen, "_mainMenuAnimations", Animations);
             Set(maybeOpen, "_worldObjects", new[]
@@ -113,15 +111,14 @@ namespace Player
             var left = Button($"World{n}LeftButton", rect, term: "Carousel/Previous", x: -390, y: 0, width: 80, height: 120);
             var right = Button($"World{n}RightButton", rect, term: "Carousel/Next", x: 390, y: 0, width: 80, height: 120);
 
-            Set(card, "_isQuest", false);
-            Set(card, "_worldsInQuest", new int[0]);
             Set(card, "_leftButton", left);
             Set(card, "_rightButton", right);
             Set(card, "_bgButton", open);
             Set(card, "buyButton", buyButton);
             Set(card, "_dotsParent", dots);
-            Set(card, "_emptyDotPrefab", Dot("DotEmpty"));
-            Set(card, "_filledDotPrefab", Dot("DotFilled"));
+            // The dots: prefabs that each card instantiates, one per card.
+            Set(card, "_emptyDotPrefab", UiPrefab("DotEmpty", 30, 30));
+            Set(card, "_filledDotPrefab", UiPrefab("DotFilled", 30, 30));
             Set(card, "_chains", chains.gameObject);
             Set(card, "_chainsAnimator", chainsAnimator);
             Set(card, "_chainsUnlockHash", Animator.StringToHash("Unlock"));
@@ -135,15 +132,6 @@ namespace Player
             Set(card, "_mainImage", picture);
             Set(card, "_imagesToGrey", new[] { picture, image });
             return card;
-        }
-
-        /// <summary>A carousel dot (a prefab that each card instantiates, one per card).</summary>
-        static GameObject Dot(string name)
-        {
-            var prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(30, 30);
-            prefab.AddComponent<Image>();
-            return prefab;
         }
 
         /// <summary>
@@ -179,7 +167,6 @@ namespace Player
             Set(_worldLevels, "_worldTitle", title.gameObject.AddComponent<I2.Loc.Localize>());
             Set(_worldLevels, "_mainImage", picture);
             Set(_worldLevels, "_scrollRectEnsureVisible", ensureVisible);
-            Set(_worldLevels, "_storyLevels", new StoryLevelData[0]);
             Set(_worldLevels, "_hardText", hardText.gameObject);
             Set(_normalWorlds, "_levelSelect", _worldLevels);
             page.gameObject.SetActive(false);
@@ -192,9 +179,7 @@ namespace Player
         /// </summary>
         static LevelSelectButton LevelButton(string name, bool interactable, bool stars = true, string term = null)
         {
-            var prefab = Engine.CreatePrefab(name);
-            prefab.AddComponent<RectTransform>().sizeDelta = new Vector2(200, 200);
-            prefab.AddComponent<Image>();
+            var prefab = UiPrefab(name, 200, 200);
             var button = prefab.AddComponent<Button>();
             button.interactable = interactable;
             var levelButton = prefab.AddComponent<LevelSelectButton>();
