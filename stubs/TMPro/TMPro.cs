@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TMP_VertexDataUpdateFlags { None = 0, Colors32 = 16 }
+    public enum TMP_VertexDataUpdateFlags { Colors32 = 16 }
 
     public partial struct TMP_CharacterInfo
     {

@@ -17,8 +17,7 @@ namespace UnityEngine.EventSystems
 
     public partial class BaseEventData
     {
-        internal bool used;
-        public void Use() => used = true;
+        public void Use() { }
     }
 
     public partial class PointerEventData : BaseEventData

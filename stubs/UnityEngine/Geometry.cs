@@ -82,8 +82,8 @@ namespace UnityEngine
 
         public Vector2 anchoredPosition { get => RootCanvas ? Vector2.zero : _anchoredPosition; set => _anchoredPosition = value; }
         public Vector2 sizeDelta { get => RootCanvas ? new Vector2(Screen.width, Screen.height) : _sizeDelta; set => _sizeDelta = value; }
-        public Vector2 anchorMin { get => _anchorMin; set => _anchorMin = value; }
-        public Vector2 anchorMax { get => _anchorMax; set => _anchorMax = value; }
+        public Vector2 anchorMin { set => _anchorMin = value; }
+        public Vector2 anchorMax { set => _anchorMax = value; }
         public Vector2 pivot { get => RootCanvas ? new Vector2(0.5f, 0.5f) : _pivot; set => _pivot = value; }
 
         // Lower-left and upper-right corners relative to their anchors; setting one keeps the other corner in place.

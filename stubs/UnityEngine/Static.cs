@@ -13,7 +13,7 @@ namespace UnityEngine
     {
         internal const float FrameSeconds = 1f / 60;
 
-        public static float timeScale { get; set; } = 1;
+        public static float timeScale { get; } = 1;
         public static float deltaTime { get; private set; } = FrameSeconds;
         public static float unscaledDeltaTime { get; private set; } = FrameSeconds;
         static double scaledTotal, unscaledTotal;   // summed in double so long runs do not drift

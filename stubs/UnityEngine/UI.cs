@@ -54,8 +54,7 @@ namespace UnityEngine.UI
 
         float _minValue, _maxValue = 1f, _value;
 
-        public float minValue { get => _minValue; set { _minValue = value; Set(_value, true); } }
-        public float maxValue { get => _maxValue; set { _maxValue = value; Set(_value, true); } }
+        public float maxValue { set { _maxValue = value; Set(_value, true); } }
         public float value { get => _value; set => Set(value, true); }
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
@@ -96,7 +95,6 @@ namespace UnityEngine.UI
         // 0 shows the content's lower/left end in this rect, 1 its upper/right end.
         public Vector2 normalizedPosition
         {
-            get => new Vector2(GetNormalized(0), GetNormalized(1));
             set { SetNormalized(0, value.x); SetNormalized(1, value.y); }
         }
 
@@ -110,14 +108,6 @@ namespace UnityEngine.UI
             float a = axis == 0 ? Math.Min(min.x, max.x) : Math.Min(min.y, max.y);
             float size = axis == 0 ? Math.Abs(max.x - min.x) : Math.Abs(max.y - min.y);
             return (a, size - (axis == 0 ? vr.width : vr.height), axis == 0 ? vr.xMin : vr.yMin);
-        }
-
-        float GetNormalized(int axis)
-        {
-            if (content == null) return 0;
-            var (min, hidden, viewMin) = Bounds(axis);
-            if (hidden <= 0) return viewMin > min ? 1 : 0;
-            return (viewMin - min) / hidden;
         }
 
         void SetNormalized(int axis, float value)
