@@ -32,7 +32,7 @@ namespace Player
                     Key(key, held); break;
                 case "show" when words.Length <= 2: Show(words.Length == 2 ? words[1] : null); break;
                 default:
-                    Console.WriteLine($"Unknown command: {line} (commands: click NAME, drag FROM TO, set NAME VALUE, wait SECONDS, show [NAME])");
+                    Console.WriteLine($"Unknown command: {line} (commands: click NAME, drag FROM TO, set NAME VALUE, key KEY SECONDS, wait SECONDS, show [NAME])");
                     break;
             }
         }

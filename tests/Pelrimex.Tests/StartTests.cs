@@ -51,7 +51,7 @@ namespace Pelrimex.Tests
             Assert.Equal(0, run.ExitCode);
             PlayerRun.AssertLinesInOrder(run,
                 "No active object: NoSuchButton",
-                "Unknown command: jump (commands: click NAME, drag FROM TO, set NAME VALUE, wait SECONDS, show [NAME])",
+                "Unknown command: jump (commands: click NAME, drag FROM TO, set NAME VALUE, key KEY SECONDS, wait SECONDS, show [NAME])",
                 "MainMenuCanvas");
             Directory.Delete(run.Home, true);
         }
