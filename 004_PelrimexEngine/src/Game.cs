@@ -104,7 +104,6 @@ namespace Pelrimex.Engine
             }
 
             // The outcome is tracked in this local, and State stays as it was on this instance.
-            // The gargoyle loss check at 746 reads State, not this local.
             GameState state = State;
 
             anim.StartGame();
@@ -840,7 +839,7 @@ namespace Pelrimex.Engine
                 {
                     // A gargoyle that lands away from the aim becomes a wall on the aim's side,
                     // narrowing the range the aim can move in for this round and later rounds.
-                    var loss = State == GameState.Playing && gargoyle.X == aimX;
+                    var loss = state == GameState.Playing && gargoyle.X == aimX;
                     var fromLeft = gargoyle.X < aimX;
                     if (loss)
                     {

@@ -25,7 +25,7 @@ public class UiAnimateBetween : MonoBehaviour
     /// <summary>
     /// Always reactivates the target first, so a panel hidden at zero can slide back in.
     /// </summary>
-    public void SetState(bool toOne, bool instant = false)
+    public void SetState(bool toOne, bool instant = true)
     {
         _target.gameObject.SetActive(true);
         if (instant)
@@ -57,8 +57,8 @@ public class UiAnimateBetween : MonoBehaviour
 
     private void UpdatePos()
     {
-        // Move _t towards target (at normal speed until Initialize, as on a level's first load)
-        _t = Mathf.MoveTowards(_t, _targetT, Time.deltaTime * _speed * (_runtimeData?.TimeScale ?? 1));
+        // Move _t towards target
+        _t = Mathf.MoveTowards(_t, _targetT, Time.deltaTime * _speed * _runtimeData.TimeScale);
 
         // Animate!
         _target.anchoredPosition = Vector2.Lerp(_zeroPos.anchoredPosition, _onePos.anchoredPosition, _t);

@@ -112,7 +112,7 @@ public class UiLogArea : MonoBehaviour
     }
 
     /// <summary>
-    /// Top left counter is one based. Only actions with the Scale flag replace the log text.
+    /// Top left counter is one based. Only actions with the Potion flag replace the log text.
     /// </summary>
     public void Anim_OnSequenceIndex(int index, int _, int __, ActionType type)
     {

@@ -20,7 +20,7 @@ namespace Player
     /// win/loss screen, the start popup, the options menu, the tutorial dim and popups, the enemy
     /// info bar, the cards, and the (hidden) test level select.
     /// Clickable names: PlayButton, StepBackButton, StepForwardButton, RestartButton, ExitButton,
-    /// OptionsButton, ResumeButton, TestLevelSelectButton (in the options; then Content/#N),
+    /// OptionsButton, ResumeButton, TestLevelSelectButton (in the options, only when purchased; then Content/#N),
     /// NextLevelButton, TutorialOkButton, EnemyInfoButton, the slots Sequence/Slot0.. and
     /// Drawer1/Slot0.. (rows Drawer1..Drawer3 as the map's Drawer1..3 properties), the play grid's
     /// cells PlayGrid/RowY/CellX (a tap there also hits the enemy at (X, Y), as does a click on
@@ -396,11 +396,12 @@ namespace Player
         static UiTestLevelSelect BuildTestLevelSelect(RectTransform canvas, GameObject options)
         {
             var panel = Ui("TestLevelSelect", canvas, 0, 0, 1920, 1080).gameObject;
-            Button("TestLevelSelectButton", options.transform, () =>
+            var opener = Button("TestLevelSelectButton", options.transform, () =>
             {
                 options.SetActive(false);
                 panel.SetActive(true);
             }, "InGame/TestLevelSelect", 0, -300);
+            canvas.gameObject.AddComponent<PurchasedOnly>().Target = opener.gameObject;
             var window = Ui<Image>("Panel", panel.transform, 0, 0, 800, 900).transform;
             var viewport = Ui("Viewport", Ui("Scroll", window, 0, 0, 800, 900), 0, 0, 800, 900);
             var list = Ui<UiTestLevelSelect>("Content", viewport, 0, 0, 800, 900);
@@ -431,6 +432,25 @@ namespace Player
             marker.gameObject.SetActive(false);
             return marker;
         }
+    }
+
+    /// <summary>
+    /// Shows its target (the developers' level select opener, which loads any world) only while the
+    /// game is purchased, following PurchaseManager.OnPurchaseStatusChanged.
+    /// </summary>
+    public class PurchasedOnly : MonoBehaviour
+    {
+        public GameObject Target;
+
+        void Awake()
+        {
+            GlobalManager.PurchaseManager.OnPurchaseStatusChanged += Show;
+            Show();
+        }
+
+        void OnDestroy() => GlobalManager.PurchaseManager.OnPurchaseStatusChanged -= Show;
+
+        void Show() => Target.SetActive(PurchaseManager.HasPurchased);
     }
 
     /// <summary>

@@ -55,7 +55,7 @@ namespace Pelrimex.Tests
         [Fact]
         public void B_PlayFirst_LoadsWorld0Level0_FromWorld0sData()
         {
-            var run = PlayerRun.Run("show MainMenu\nclick PlayFirstButton\nwait 3\nshow TopBar\nshow Drawer1\nshow TutorialPopups\n");
+            var run = PlayerRun.Run("show MainMenu\nclick PlayFirstButton\nwait 3\nshow TopBar\nshow Drawer1\nshow TutorialPopups\nclick OptionsButton\nshow OptionsMenu\n");
 
             AssertNoErrors(run);
             PlayerRun.AssertLinesInOrder(run,
@@ -70,6 +70,10 @@ namespace Pelrimex.Tests
                 "TutorialPopups", "  TutorialPopup1");
             Assert.Equal(new[] { "Slot0" }, MarkedSlots(Blocks(run, "Drawer1")[0]));
             Assert.DoesNotContain("Loading level from file", run.Lines);
+            // Not purchased: the options hold no developers' level select, which loads any world.
+            var options = Blocks(run, "OptionsMenu")[0];
+            Assert.Contains("  ResumeButton [button]", options);
+            Assert.DoesNotContain(options, l => l.Contains("TestLevelSelectButton"));
             Directory.Delete(run.Home, true);
         }
 
@@ -179,7 +183,8 @@ namespace Pelrimex.Tests
         [Fact]
         public void F_AWonLevel_SavesItsStars_UnlocksTheNext_AndANewStartReadsThem()
         {
-            var won = PlayerRun.Run(WinFirstLevel + "click ExitButton\nwait 3\n");
+            // The input ends in the win screen: the save written at quit keeps the win.
+            var won = PlayerRun.Run(WinFirstLevel);
 
             AssertNoErrors(won);
             var world0 = Save(won)["Worlds"][0];

@@ -157,6 +157,26 @@ namespace Pelrimex.Tests
             Assert.Same(next, next.RunOnce(new AnimationEvents(), new Inventory(next.Drawer)));
         }
 
+        [Fact]
+        public void RocAndGargoyleLandingInTheAimColumn_BreakTheCartOnce()
+        {
+            // The bomb hits the gargoyle in the aim column; the roc moves into it. Both land there.
+            var (level, _) = Load("Testing/TestMap.tmx");
+            level.Enemies = level.Enemies.Append(new LevelData.Data { X = 3, Y = 1, Index = 7 }).ToArray();
+            var game = level.CreateGame(Tilesets(), -1);
+            var drops = new List<(int enemy, bool breaksCart)>();
+            var anim = new AnimationEvents();
+            anim.OnDropToGround += (enemy, breaksCart, _) => drops.Add((enemy, breaksCart));
+            var reference = new Inventory(game.Drawer);
+            Inventory.Swap(game.Drawer, game.Sequence, 2, 0);
+
+            var next = game.RunOnce(anim, reference);
+
+            Assert.Equal(GameState.Lost, next.State);
+            Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.enemy).OrderBy(i => i));
+            Assert.Single(drops, d => d.breaksCart);
+        }
+
         public static IEnumerable<object[]> ShippedLevels() => new[]
         {
             new object[] { "World0/Level0.tmx", new[] { 0 } },

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Pelrimex.Tests
@@ -11,7 +12,7 @@ namespace Pelrimex.Tests
         {
             var run = PlayerRun.Run(
                 "show\n" +
-                "click SettingsButton\nwait 1\nshow Settings\n" +
+                "click SettingsButton\nwait 1\nshow Settings\nclick UnlockAllLevelsButton\n" +
                 "click SettingsBackButton\nwait 1\nshow Settings\n" +
                 "click QuitButton\nshow\n");
 
@@ -39,7 +40,8 @@ namespace Pelrimex.Tests
             // Quit ended the Player: the last `show` never ran.
             Assert.Single(run.Lines, "MainMenuCanvas");
             Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
-            Assert.True(File.Exists(Path.Combine(run.SaveFolder, "save.json")), "the save is written at quit");
+            // The save is written at quit: it keeps every level unlocked.
+            Assert.Equal(new[] { 4, 2 }, PlayerRun.Save(run)["Worlds"].Select(w => (int)w["LevelsUnlocked"]));
             Directory.Delete(run.Home, true);
         }
 

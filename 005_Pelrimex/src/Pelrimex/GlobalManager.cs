@@ -56,6 +56,13 @@ namespace Pelrimex {
         }
 
         /// <summary>
+        /// Keeps what changed since the last scene load, as a save happens only on a load.
+        /// </summary>
+        private void OnApplicationQuit() {
+            SaveManager.MaybeSaveGame();
+        }
+
+        /// <summary>
         /// One entry of stars per unlocked level, 0 for a level not yet cleared.
         /// </summary>
         public static MenuWorldData GetMenuWorldData(int world) {
