@@ -56,8 +56,6 @@ namespace Player
 
             // The hard worlds (world 4 on): the content has none, so their carousel holds no card.
             var hardWorldsPanel = Ui("HardWorlds", LevelSelect, 0, 0, 1920, 1080);
-            Text("HardWorldsTitle", hardWorldsPanel, "LevelSelect/HardWorlds", 0, 300, 800, 100);
-            Text("HardWorldsNone", hardWorldsPanel, "Carousel/HardNone", 0, 0, 800, 100);
             var hardCarousel = Ui<CarouselVisual>("HardWorldCarousel", hardWorldsPanel, 0, -40, 1920, 700);
             Set(hardCarousel, "_cards", new CarouselCard[0]);
             var hardWorlds = hardWorldsPanel.gameObject.AddComponent<MenuLevelSelectController>();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static Pelrimex.Tests.PlayerRun;
 
 namespace Pelrimex.Tests
 {
@@ -48,7 +49,7 @@ namespace Pelrimex.Tests
             // The Roc's card is open over the page, and the back button is gone while it is.
             Assert.Equal(closed.Where(l => !l.Contains("Back")).Concat(new[] { "    RocCard(Clone)", "      Title \"Roc\"" }), pages[1].Take(17));
             Assert.Equal(closed, pages[2]);
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            AssertNoErrors(run);
             Directory.Delete(run.Home, true);
         }
 
@@ -86,7 +87,7 @@ namespace Pelrimex.Tests
                 "EnemyCodexBackButton [button]");
             // Eight places for four enemies: the last four are hidden.
             Assert.DoesNotContain(run.Lines, l => l.Contains("EnemyEntry5") || l.Contains("EnemyEntry8"));
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            AssertNoErrors(run);
             Directory.Delete(run.Home, true);
         }
 
@@ -119,7 +120,7 @@ namespace Pelrimex.Tests
             // The last page's exit closed the card and brought the codex's back button back.
             Assert.Equal(new[] { "CardHolder" }, shown[4]);
             Assert.Contains("CardCodexBackButton [button]", run.Lines);
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            AssertNoErrors(run);
             Directory.Delete(run.Home, true);
         }
 
@@ -136,26 +137,8 @@ namespace Pelrimex.Tests
         };
 
         /// <summary>A new HOME whose save (world 0 open to level 3) marks these cards seen.</summary>
-        static string SavedHome(string cardsSeen)
-        {
-            var home = Directory.CreateTempSubdirectory("pelrimex-player-").FullName;
-            var folder = Path.Combine(home, ".config", "unity3d", "Pelrimex");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "save.json"),
-                "{\"Worlds\":[{\"LevelsUnlocked\":4},{\"LevelsUnlocked\":0}],\"CardsSeen\":[" + cardsSeen + "]}");
-            return home;
-        }
-
-        /// <summary>Each `show NAME` listing of that object: its line and the indented lines after it.</summary>
-        static List<string[]> Blocks(PlayerRun.Result run, string name)
-        {
-            var blocks = new List<string[]>();
-            var lines = run.Lines;
-            for (int i = 0; i < lines.Length; i++)
-                if (lines[i] == name)
-                    blocks.Add(lines.Skip(i).Take(1).Concat(lines.Skip(i + 1).TakeWhile(l => l.StartsWith("  "))).ToArray());
-            return blocks;
-        }
+        static string SavedHome(string cardsSeen) =>
+            HomeWithSave("{\"Worlds\":[{\"LevelsUnlocked\":4},{\"LevelsUnlocked\":0}],\"CardsSeen\":[" + cardsSeen + "]}");
 
         /// <summary>Undoes `show`'s merging of identical sibling leaves ("Dot (x2)").</summary>
         static string[] Merged(string[] block) => block.SelectMany(l =>

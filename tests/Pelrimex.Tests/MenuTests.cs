@@ -182,8 +182,7 @@ namespace Pelrimex.Tests
             PlayerRun.AssertLinesInOrder(run,
                 "LevelSelect",
                 "    HardModeSwitch [slider 1]",
-                "  HardWorlds",
-                "    HardWorldsTitle \"Hard worlds\"");
+                "  HardWorlds");
             Assert.DoesNotContain("  NormalWorlds", run.Lines);
             Assert.Equal(1, (int)JObject.Parse(File.ReadAllText(Path.Combine(run.SaveFolder, "prefs.json")))["Ints"]["HardMode"]);
 

@@ -30,8 +30,7 @@ namespace Pelrimex.Tests
         public PlatformTests(WonLevelRun won)
         {
             _run = won.Run;
-            Assert.Equal(0, _run.ExitCode);
-            Assert.DoesNotContain(_run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            PlayerRun.AssertNoErrors(_run);
         }
 
         [Fact]

@@ -21,13 +21,6 @@ namespace Pelrimex.Tests
         // World0/Level0 (FirstThrow): one bomb, one target; a tutorial level.
         const string WinFirstLevel = "click PlayFirstButton\nwait 3\nclick Drawer1/Slot0\nclick PlayButton\nwait 10\n";
 
-        static readonly string[] ThreeStars =
-        {
-            "WinLossScreen", "  Win", "    WinTitle \"Level cleared\"",
-            "    Star0", "      Full", "    Star1", "      Full", "    Star2", "      Full",
-            "  NextLevelButton [button]",
-        };
-
         [Theory]
         [InlineData("Testing/TestMap.tmx")]
         [InlineData(null)]   // `--map` with no file: GameManager falls back to Testing/TestMap.tmx

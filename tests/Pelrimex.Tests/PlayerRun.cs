@@ -66,6 +66,14 @@ namespace Pelrimex.Tests
             return new Result(output.Result + errors.Result, process.ExitCode, home);
         }
 
+        /// <summary>`show WinLossScreen` after a win with three stars.</summary>
+        public static readonly string[] ThreeStars =
+        {
+            "WinLossScreen", "  Win", "    WinTitle \"Level cleared\"",
+            "    Star0", "      Full", "    Star1", "      Full", "    Star2", "      Full",
+            "  NextLevelButton [button]",
+        };
+
         /// <summary>The run ended with exit code 0 and logged no exception, error or warning.</summary>
         public static void AssertNoErrors(Result run)
         {

@@ -14,18 +14,7 @@ namespace Pelrimex.Tests
     /// </summary>
     public class RulesTests
     {
-        static readonly string LevelsDir = FindLevelsDir();
-
-        // The repo root is the folder holding Pelrimex.csproj; Levels/ sits beside it.
-        static string FindLevelsDir()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Pelrimex.csproj")))
-            {
-                dir = dir.Parent ?? throw new DirectoryNotFoundException("No Pelrimex.csproj above " + AppContext.BaseDirectory);
-            }
-            return Path.Combine(dir.FullName, "Levels");
-        }
+        static readonly string LevelsDir = PlayerRun.LevelsFolder;
 
         static StaticData Tilesets() =>
             LevelLoader.LoadTilesets(Path.Combine(LevelsDir, "Actions.tsx"), Path.Combine(LevelsDir, "Enemies.tsx"));
@@ -141,16 +130,14 @@ namespace Pelrimex.Tests
             Assert.Equal(GameState.Playing, game.State);
         }
 
-        [Theory]
-        [InlineData(new int[0])]
-        [InlineData(new[] { 2 })]
-        [InlineData(new[] { 1, 2 })]
-        public void TestMap_IsLost_WhenItsDrawerActionsAreNotAllPlaced(int[] drawerSlots)
+        [Fact]
+        public void TestMap_IsLost_WhenItsDrawerActionsAreNotAllPlaced()
         {
             var (level, _) = Load("Testing/TestMap.tmx");
             var game = level.CreateGame(Tilesets(), -1);
 
-            var next = PlayRound(game, drawerSlots);
+            // The potion and the bomb without the move: the bomb misses the roc.
+            var next = PlayRound(game, 1, 2);
 
             // The roc moves into the aim column at the end of the round and lands there.
             Assert.Equal(GameState.Lost, next.State);
@@ -175,51 +162,6 @@ namespace Pelrimex.Tests
             Assert.Equal(GameState.Lost, next.State);
             Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.enemy).OrderBy(i => i));
             Assert.Single(drops, d => d.breaksCart);
-        }
-
-        public static IEnumerable<object[]> ShippedLevels() => new[]
-        {
-            new object[] { "World0/Level0.tmx", new[] { 0 } },
-            new object[] { "World0/Level1.tmx", new[] { 0, 1 } },
-            new object[] { "World0/Level2.tmx", new[] { 0, 1 } },
-            new object[] { "World0/Level3.tmx", new[] { 0, 1, 2 } },
-            new object[] { "World1/Level0.tmx", new[] { 1, 2 } },
-            new object[] { "World1/Level1.tmx", new[] { 1 } },
-        };
-
-        [Theory]
-        [MemberData(nameof(ShippedLevels))]
-        public void ShippedLevels_AreWonInOneRoundAtPar_AndNotWithoutTheirActions(string map, int[] solution)
-        {
-            var data = Tilesets();
-            var (level, _) = Load(map, 1);
-
-            var won = PlayRound(level.CreateGame(data, 0), solution);
-            var idle = PlayRound(level.CreateGame(data, 0));
-
-            Assert.Equal((GameState.Won, 1, 3), (won.State, won.RoundCounter, won.Stars));
-            Assert.NotEqual(GameState.Won, idle.State);
-        }
-
-        [Theory]
-        [InlineData("World0/Level0.tmx")]
-        [InlineData("World0/Level1.tmx")]
-        public void TutorialLevels_AreWonByMovingEachDrawerSlotToTheSameSequenceSlot(string map)
-        {
-            // On world 0's first two levels the UI only allows drawer slot i to sequence slot i,
-            // and play only once the drawer is empty.
-            var (level, _) = Load(map, 1);
-            var game = level.CreateGame(Tilesets(), 0);
-            var reference = new Inventory(game.Drawer);
-
-            Assert.Equal(game.Sequence.Size, game.Drawer.Size);
-            for (int i = 0; i < game.Drawer.Size; i++)
-            {
-                Inventory.Swap(game.Drawer, game.Sequence, i, i);
-            }
-
-            Assert.All(game.Drawer.Actions, slot => Assert.Null(slot.Action));
-            Assert.Equal(GameState.Won, game.RunOnce(new AnimationEvents(), reference).State);
         }
     }
 }

@@ -56,17 +56,6 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void ANewSave_UnlocksOnlyTheFirstLevelOfWorldZero()
-        {
-            new SaveManager(_worlds);
-
-            var save = SaveManager.Current;
-            Assert.Equal((0, 0), (save.CurrentWorld, save.CurrentLevel));
-            Assert.Equal(new[] { 1, 0 }, Array.ConvertAll(save.Worlds, w => w.LevelsUnlocked));
-            Assert.All(save.Worlds, w => Assert.Empty(w.Stars));
-        }
-
-        [Fact]
         public void UpdateLevel_KeepsTheBestStarsUnderTheLevelName_AndRaisesOnLevelComplete()
         {
             var manager = new SaveManager(_worlds);

@@ -53,7 +53,8 @@ namespace Pelrimex.Tests
             var prefs = Json(again, "prefs.json");
             Assert.Equal(0, prefs.GetProperty("Ints").GetProperty("playerSkin").GetInt32());
             Assert.Equal(1, prefs.GetProperty("Ints").GetProperty("StopIdles").GetInt32());
-            Assert.DoesNotContain(run.Lines.Concat(again.Lines), l => l.StartsWith("Exception") || l.StartsWith("Error"));
+            PlayerRun.AssertNoErrors(run);
+            PlayerRun.AssertNoErrors(again);
             Directory.Delete(run.Home, true);
         }
 
@@ -97,7 +98,9 @@ namespace Pelrimex.Tests
             var young = PlayerRun.Run("click SettingsButton\nwait 1\nclick PrivacyPolicyButton\nwait 0.5\nshow AgeGate\nclick TooYoungButton\nwait 0.5\nclick PrivacyPolicyButton\nwait 0.5\nshow AgeGate\n");
             PlayerRun.AssertLinesInOrder(young, "AgeGate", "  TooYoungButton [button]", "No active object: AgeGate");
             Assert.DoesNotContain(young.Lines, l => l.StartsWith("OpenURL"));
-            Assert.DoesNotContain(run.Lines.Concat(young.Lines), l => l.StartsWith("Purchased") || l.StartsWith("Exception") || l.StartsWith("Error"));
+            Assert.DoesNotContain(run.Lines.Concat(young.Lines), l => l.StartsWith("Purchased"));
+            PlayerRun.AssertNoErrors(run);
+            PlayerRun.AssertNoErrors(young);
             Directory.Delete(run.Home, true);
             Directory.Delete(young.Home, true);
         }

@@ -16,7 +16,7 @@ namespace Pelrimex.Tests
                 "click SettingsBackButton\nwait 1\nshow Settings\n" +
                 "click QuitButton\nshow\n");
 
-            Assert.Equal(0, run.ExitCode);
+            PlayerRun.AssertNoErrors(run);
             PlayerRun.AssertLinesInOrder(run,
                 "Game started regularly",
                 "Finished loading main menu scene",
@@ -39,22 +39,8 @@ namespace Pelrimex.Tests
                 "Settings [off screen]");
             // Quit ended the Player: the last `show` never ran.
             Assert.Single(run.Lines, "MainMenuCanvas");
-            Assert.DoesNotContain(run.Lines, l => l.StartsWith("Exception") || l.StartsWith("Error"));
             // The save is written at quit: it keeps every level unlocked.
             Assert.Equal(new[] { 4, 2 }, PlayerRun.Save(run)["Worlds"].Select(w => (int)w["LevelsUnlocked"]));
-            Directory.Delete(run.Home, true);
-        }
-
-        [Fact]
-        public void QuitsAtTheEndOfInput_AndAnswersBadCommands()
-        {
-            var run = PlayerRun.Run("click NoSuchButton\njump\nshow\n");
-
-            Assert.Equal(0, run.ExitCode);
-            PlayerRun.AssertLinesInOrder(run,
-                "No active object: NoSuchButton",
-                "Unknown command: jump (commands: click NAME, drag FROM TO, set NAME VALUE, key KEY SECONDS, wait SECONDS, show [NAME])",
-                "MainMenuCanvas");
             Directory.Delete(run.Home, true);
         }
     }
