@@ -24,8 +24,8 @@ namespace Pelrimex.Tests
 
         // Taps the drawer slots in order, as UiInventoryManager does: each piece goes to the first
         // empty unlocked sequence slot. Then one round is played, with the reference inventory
-        // taken before the pieces were moved, as GameManager does.
-        static Game PlayRound(Game game, params int[] drawerSlots)
+        // taken before the pieces were moved, as GameManager does, telling its events to anim.
+        static Game PlayRound(Game game, AnimationEvents anim, params int[] drawerSlots)
         {
             var reference = new Inventory(game.Drawer);
             foreach (var slot in drawerSlots)
@@ -33,7 +33,7 @@ namespace Pelrimex.Tests
                 var to = game.Sequence.FirstEmptySlot(game.LockedSequences ?? new HashSet<int>());
                 Inventory.Swap(game.Drawer, game.Sequence, slot, to);
             }
-            return game.RunOnce(new AnimationEvents(), reference);
+            return game.RunOnce(anim, reference);
         }
 
         [Fact]
@@ -121,7 +121,7 @@ namespace Pelrimex.Tests
             level.Par = par;
             var game = level.CreateGame(Tilesets(), -1);
 
-            var next = PlayRound(game, 0, 1, 2);
+            var next = PlayRound(game, new AnimationEvents(), 0, 1, 2);
 
             Assert.Equal(GameState.Won, next.State);
             Assert.Equal(1, next.RoundCounter);
@@ -137,7 +137,7 @@ namespace Pelrimex.Tests
             var game = level.CreateGame(Tilesets(), -1);
 
             // The potion and the bomb without the move: the bomb misses the roc.
-            var next = PlayRound(game, 1, 2);
+            var next = PlayRound(game, new AnimationEvents(), 1, 2);
 
             // The roc moves into the aim column at the end of the round and lands there.
             Assert.Equal(GameState.Lost, next.State);
@@ -154,10 +154,8 @@ namespace Pelrimex.Tests
             var drops = new List<(int enemy, bool breaksCart)>();
             var anim = new AnimationEvents();
             anim.OnDropToGround += (enemy, breaksCart, _) => drops.Add((enemy, breaksCart));
-            var reference = new Inventory(game.Drawer);
-            Inventory.Swap(game.Drawer, game.Sequence, 2, 0);
 
-            var next = game.RunOnce(anim, reference);
+            var next = PlayRound(game, anim, 2);
 
             Assert.Equal(GameState.Lost, next.State);
             Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.enemy).OrderBy(i => i));
