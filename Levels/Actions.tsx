@@ -21,6 +21,24 @@
    <property name="ActionType" value="Bomb_Bomb"/>
   </properties>
  </tile>
+ <!-- firework: bursts in a plus -->
+ <tile id="19">
+  <properties>
+   <property name="ActionType" value="Bomb_Firework"/>
+  </properties>
+ </tile>
+ <!-- mine: laid where it lands (id 20 on the enemy layer is a mine laid from the start) -->
+ <tile id="20">
+  <properties>
+   <property name="ActionType" value="Bomb_Mine"/>
+  </properties>
+ </tile>
+ <!-- magnet: pulls the enemies in its line one square toward it -->
+ <tile id="21">
+  <properties>
+   <property name="ActionType" value="Bomb_Magnet"/>
+  </properties>
+ </tile>
  <!-- move aim 1 right -->
  <tile id="27">
   <properties>
@@ -40,6 +58,24 @@
   <properties>
    <property name="ActionType" value="Move"/>
    <property name="Move" value="2"/>
+  </properties>
+ </tile>
+ <!-- wait: the enemies take a move -->
+ <tile id="36">
+  <properties>
+   <property name="ActionType" value="Special_Wait"/>
+  </properties>
+ </tile>
+ <!-- loop: plays the sequence before it again, once -->
+ <tile id="37">
+  <properties>
+   <property name="ActionType" value="Special_Loop"/>
+  </properties>
+ </tile>
+ <!-- remote: switches the red and blue bumpers -->
+ <tile id="38">
+  <properties>
+   <property name="ActionType" value="Special_Remote"/>
   </properties>
  </tile>
 </tileset>

@@ -26,4 +26,10 @@
    <property name="MoveVx" value="1"/>
   </properties>
  </tile>
+ <!-- Balloner (TileId 10): falls when its balloon is hit -->
+ <tile id="9">
+  <properties>
+   <property name="DeathVy" value="-1"/>
+  </properties>
+ </tile>
 </tileset>

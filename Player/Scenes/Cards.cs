@@ -9,9 +9,9 @@ namespace Player
 {
     /// <summary>
     /// The cards and the enemies' info, game content as the editor's assets would hold them: one card
-    /// prefab (EnemyCardsController with its pages) per enemy that the shipped maps use, put into
+    /// prefab (EnemyCardsController with its pages) per enemy that a player meets, put into
     /// GlobalManager's CardData by the Bootstrap scene's build, and one EnemyInfoData per such enemy
-    /// (animated image, name term, its card). Card 0 is the Roc's: World0/Level3 (RocWatch, a lone Roc)
+    /// (animated image, name term, its card); an enemy's parts share its info. Card 0 is the Roc's: World0/Level3 (RocWatch, a lone Roc)
     /// shows Card 0. The other enemies' cards are the ones the enemy info bar opens for them.
     /// </summary>
     public static class Cards
@@ -23,6 +23,22 @@ namespace Player
             (2, TileId.Starfish, 2),
             (0, TileId.Roc, 3),
             (3, TileId.DeepOne, 2),
+            (4, TileId.PropellerStarfish, 2),
+            (5, TileId.Crossfish, 2),
+            (6, TileId.Wyvern, 1),
+            (7, TileId.Gargoyle, 2),
+            (8, TileId.Familiar, 1),
+            (9, TileId.Balloner, 2),
+            (10, TileId.ShieldMouse, 2),
+            (11, TileId.Rug, 1),
+            (12, TileId.Pinhead, 2),
+            (13, TileId.Frosty, 1),
+            (14, TileId.Crab1, 2),
+            (15, TileId.Crab2, 2),
+            (16, TileId.Starstrider, 1),
+            (17, TileId.DragonDrop, 2),
+            (18, TileId.Ghost, 2),
+            (19, TileId.Beholder, 2),
         };
 
         /// <summary>The card references, in codex order.</summary>

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Pelrimex;
 using Pelrimex.Data;
 using UnityEngine;
@@ -20,7 +21,14 @@ namespace Player
             var step = gameObject.AddComponent<StepGameManager>();
             var background = new GameObject("WorldBackground").transform;
             var ui = BuildUi(background, step);
-            var animation = BuildAnimation(ui);
+            // The tilesets the editor's import reads into the StaticData asset, from the working
+            // directory (the game's Levels/). Unity's serializer keeps an array field as an empty
+            // array, never null: the asset holds an empty MoveVx wherever the loader left none.
+            var folder = Directory.GetCurrentDirectory();
+            var staticData = LevelLoader.LoadTilesets(Path.Combine(folder, "Actions.tsx"), Path.Combine(folder, "Enemies.tsx"));
+            foreach (var tile in staticData.Tiles.Append(staticData.BallonerTop).Append(staticData.BeholderEye))
+                tile.MoveVx ??= new int[0];
+            var animation = BuildAnimation(ui, staticData);
 
             var info = new GameObject("InGameInfo").AddComponent<InGameInfoManager>();
             var darken = Child("Darken", info.transform);
@@ -34,10 +42,7 @@ namespace Player
             Set(step, "_gameManager", game);
             Set(game, "_uiManager", ui.Manager);
             Set(game, "_animationSequencer", animation);
-            // The tilesets the editor's import reads into the StaticData asset, from the working
-            // directory (the game's Levels/).
-            var folder = Directory.GetCurrentDirectory();
-            Set(game, "_staticData", LevelLoader.LoadTilesets(Path.Combine(folder, "Actions.tsx"), Path.Combine(folder, "Enemies.tsx")));
+            Set(game, "_staticData", staticData);
             Set(game, "_inGameInfoManager", info);
             Set(game, "_stepGameManager", step);
             Set(game, "_levelSelect", ui.TestLevelSelect);

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Pelrimex.Animations;
+using Pelrimex.Data;
 using Pelrimex.Engine;
 using UnityEngine;
 using static Player.SceneKit;
@@ -14,11 +15,11 @@ namespace Player
     /// <summary>
     /// The Game scene's world: the AnimationSequencer with its controllers (enemies, bumpers, mines,
     /// one-shot effects, particles), the player's cart with its aim, and their prefabs. One enemy
-    /// prefab per enemy type that the shipped maps use (Target, Starfish, DeepOne, Roc).
+    /// prefab per enemy type that a map or the engine puts on the field.
     /// </summary>
     public static partial class GameScene
     {
-        static AnimationSequencer BuildAnimation(GameUi ui)
+        static AnimationSequencer BuildAnimation(GameUi ui, StaticData staticData)
         {
             var root = new GameObject("AnimationSequencer");
             var sequencer = root.AddComponent<AnimationSequencer>();
@@ -43,16 +44,7 @@ namespace Player
             Set(enemies, "_oneShotController", oneShots);
             Set(enemies, "_particleEmitterController", particles);
             Set(enemies, "_bumperController", bumpers);
-            var starfish = Enemy<StarfishVisual>(TileId.Starfish, ParticleType.None);
-            Set(starfish, "_animator", starfish.gameObject.AddComponent<Animator>());
-            Set(starfish, "_dieHash", Animator.StringToHash("Starfish_Death"));
-            var deepOne = Enemy<DeepOneVisual>(TileId.DeepOne, ParticleType.None);
-            Set(deepOne, "_animator", deepOne.gameObject.AddComponent<Animator>());
-            Set(deepOne, "_fallingHash", Animator.StringToHash("DeepOne_Projectile"));
-            var roc = Enemy<RocVisual>(TileId.Roc, ParticleType.Feathers);
-            Set(roc, "_rockPrefab", SpritePrefab("Rock"));
-            Set(roc, "_dropFromLocation", Child("DropFrom", roc.transform, 0, -0.5f).transform);
-            Set(enemies, "_enemyPrefabs", new BaseEnemyVisual[] { Enemy<BaseEnemyVisual>(TileId.Target, ParticleType.Target), starfish, deepOne, roc });
+            Set(enemies, "_enemyPrefabs", EnemyPrefabs(staticData));
             Set(enemies, "_gargoyleWithLeftWing", SpritePrefab("GargoyleLeftWing"));
             Set(enemies, "_gargoyleWithRightWing", SpritePrefab("GargoyleRightWing"));
 
@@ -69,12 +61,8 @@ namespace Player
 
             Set(oneShots, "_prefabs", Enum.GetValues<OneShotType>().Where(t => t != OneShotType.None).Select(type =>
             {
-                var prefab = Engine.CreatePrefab(type.ToString());
-                prefab.AddComponent<SpriteRenderer>().sprite = Sprite(type.ToString());
-                var oneShot = prefab.AddComponent<AnimateOneShot>();
+                var oneShot = OneShot(Engine.CreatePrefab(type.ToString()));
                 SetProperty(oneShot, "AnimationType", type);
-                Set(oneShot, "_animator", prefab.AddComponent<Animator>());
-                prefab.AddComponent<OneShotClip>();
                 return oneShot;
             }).ToArray());
 
@@ -165,8 +153,117 @@ namespace Player
             return movement;
         }
 
-        /// <summary>An enemy prefab: its visual on the root, its sprite on a child, its info (with its card) for the enemy bar.</summary>
-        static T Enemy<T>(TileId id, ParticleType deathParticles) where T : BaseEnemyVisual
+        /// <summary>
+        /// The enemy prefabs, one per enemy TileId that a map or the engine puts on the field (1-23 and
+        /// the balloon top), each with the visual class that EnemyAnimationController's type checks
+        /// expect for it. The rest take BaseEnemyVisual, or UpDownEnemyVisual where the tileset gives
+        /// the enemy a MoveVy.
+        /// </summary>
+        static BaseEnemyVisual[] EnemyPrefabs(StaticData tiles)
+        {
+            var starfish = Enemy<StarfishVisual>(TileId.Starfish);
+            Set(starfish, "_animator", starfish.gameObject.AddComponent<Animator>());
+            Set(starfish, "_dieHash", Animator.StringToHash("Starfish_Death"));
+            var deepOne = Enemy<DeepOneVisual>(TileId.DeepOne);
+            Set(deepOne, "_animator", deepOne.gameObject.AddComponent<Animator>());
+            Set(deepOne, "_fallingHash", Animator.StringToHash("DeepOne_Projectile"));
+            var roc = Enemy<RocVisual>(TileId.Roc);
+            Set(roc, "_rockPrefab", SpritePrefab("Rock"));
+            Set(roc, "_dropFromLocation", Child("DropFrom", roc.transform, 0, -0.5f).transform);
+            var gargoyle = UpDown<GargoyleVisual>(TileId.Gargoyle);
+            Set(gargoyle, "_freezeHash", Animator.StringToHash("Gargoyle_Dead"));
+            Set(gargoyle, "_startFallingHash", Animator.StringToHash("Gargoyle_StartFalling"));
+            Set(gargoyle, "_endFallingHash", Animator.StringToHash("Gargoyle_EndFalling"));
+            // The wing that comes back on landing (on the side it faces).
+            foreach (var (field, wing) in new[] { ("_leftWing", "LeftWing"), ("_rightWing", "RightWing") })
+            {
+                var child = Child(wing, gargoyle.transform);
+                child.AddComponent<SpriteRenderer>().sprite = Sprite($"Gargoyle{wing}");
+                child.SetActive(false);
+                Set(gargoyle, field, child);
+            }
+            var pinhead = Enemy<PinheadVisual>(TileId.Pinhead);
+            Set(pinhead, "_animator", pinhead.gameObject.AddComponent<Animator>());
+            Set(pinhead, "_fallingHash", Animator.StringToHash("Pinhead_Projectile"));
+            var beholder = Enemy<BeholderVisual>(TileId.Beholder);
+            Set(beholder, "_animator", beholder.gameObject.AddComponent<Animator>());
+            Set(beholder, "_eye", Eye(beholder));
+            var eye = Enemy<BeholderEyeVisual>(TileId.BeholderEye);
+            Set(eye, "_animator", eye.gameObject.AddComponent<Animator>());
+            Set(eye, "_eye", Eye(eye));
+            Set(eye, "_beholderStalkIdleHash", Animator.StringToHash("BeholderStalkIdle"));
+            var tear = Enemy<BeholderTearVisual>(TileId.BeholderTear);
+            Set(tear, "_animator", tear.gameObject.AddComponent<Animator>());
+            Set(tear, "_fallSpeed", 8f);
+            Set(tear, "_fallHash", Animator.StringToHash("BeholderTearFall"));
+            Set(tear, "_hitHash", Animator.StringToHash("BeholderTearHit"));
+
+            var rock = SpritePrefab("Rock");
+            var laser = SpritePrefab("DragonLaser");
+            laser.AddComponent<Animator>();
+            var made = new BaseEnemyVisual[]
+            {
+                starfish, deepOne, roc, gargoyle, pinhead, beholder, eye, tear, Enemy<BalloonerVisual>(TileId.Balloner),
+                Crab(TileId.Crab1, -1, rock), Crab(TileId.Crab2, 1, rock), Dragon(TileId.DragonDrop, laser), Dragon(TileId.DragonLink, laser),
+            };
+            return made.Concat(Enum.GetValues<TileId>()
+                .Where(id => id is > TileId.Empty and <= TileId.BeholderTear or TileId.BallonerTop)
+                .Except(made.Select(visual => visual.TileId))
+                .Select(id => id != TileId.BallonerTop && tiles.Tiles[(int)id - 1].MoveVy.Length > 0 ? UpDown<UpDownEnemyVisual>(id) : Enemy<BaseEnemyVisual>(id)))
+                .ToArray();
+        }
+
+        /// <summary>
+        /// A crab: its eye (which a hit breaks), and the two places its rock drops from by turns
+        /// (MovementIndex even: below it, odd: the square to its side, where the engine lands it).
+        /// </summary>
+        static CrabVisual Crab(TileId id, int side, GameObject rock)
+        {
+            var crab = Enemy<CrabVisual>(id);
+            Set(crab, "_animator", crab.gameObject.AddComponent<Animator>());
+            var eye = Child("Eye", crab.transform, 0, 0.3f);
+            eye.AddComponent<SpriteRenderer>().sprite = Sprite("CrabEye");
+            Set(crab, "_eye", eye);
+            Set(crab, "_rockPrefab", rock);
+            Set(crab, "_dropFromLocations", new[] { Child("DropFrom", crab.transform, 0, -0.5f).transform, Child("DropFromSide", crab.transform, side, -0.5f).transform });
+            return crab;
+        }
+
+        /// <summary>A dragon part: the laser it breathes down, and the steam that puffs from it now and then.</summary>
+        static DragonVisual Dragon(TileId id, GameObject laser)
+        {
+            var dragon = Enemy<DragonVisual>(id);
+            Set(dragon, "_animator", dragon.gameObject.AddComponent<Animator>());
+            Set(dragon, "_laserPrefab", laser);
+            Set(dragon, "_dropFromLocation", Child("DropFrom", dragon.transform, 0, -0.5f).transform);
+            Set(dragon, "_steam", OneShot(Child("Steam", dragon.transform)));
+            Set(dragon, "_steamMaxRotation", 30f);
+            Set(dragon, "_steamMaxDelay", 2f);
+            return dragon;
+        }
+
+        static SpriteRenderer Eye(BaseEnemyVisual visual)
+        {
+            var eye = Child("Eye", visual.transform).AddComponent<SpriteRenderer>();
+            eye.sprite = Sprite($"{visual.TileId}Eye");
+            return eye;
+        }
+
+        /// <summary>An enemy that faces up or down: the Animator's states &lt;name&gt;_Up and &lt;name&gt;_Down.</summary>
+        static T UpDown<T>(TileId id) where T : UpDownEnemyVisual
+        {
+            var visual = Enemy<T>(id);
+            Set(visual, "_animator", visual.gameObject.AddComponent<Animator>());
+            Set(visual, "_moveUpHash", Animator.StringToHash($"{id}_Up"));
+            Set(visual, "_moveDownHash", Animator.StringToHash($"{id}_Down"));
+            return visual;
+        }
+
+        /// <summary>
+        /// An enemy prefab: its visual on the root, its sprite on a child, its info (with its card) for
+        /// the enemy bar, which a part shares with the enemy it belongs to, and its death particles.
+        /// </summary>
+        static T Enemy<T>(TileId id) where T : BaseEnemyVisual
         {
             var prefab = Engine.CreatePrefab(id.ToString());
             var visual = prefab.AddComponent<T>();
@@ -174,9 +271,26 @@ namespace Player
             sprite.sprite = Sprite(id.ToString());
             SetProperty(visual, "SpriteRenderer", sprite);
             SetProperty(visual, "TileId", id);
-            SetProperty(visual, "InfoData", Cards.Enemies.First(info => info.NameLoc == $"Enemies/{id}"));
-            SetProperty(visual, "DeathParticles", deathParticles);
+            var owner = id switch
+            {
+                TileId.BallonerTop => TileId.Balloner,
+                TileId.BeholderEye or TileId.BeholderTear => TileId.Beholder,
+                TileId.DragonLink => TileId.DragonDrop,
+                _ => id,
+            };
+            SetProperty(visual, "InfoData", Cards.Enemies.First(info => info.NameLoc == $"Enemies/{owner}"));
+            SetProperty(visual, "DeathParticles", id switch { TileId.Target => ParticleType.Target, TileId.Roc => ParticleType.Feathers, _ => ParticleType.None });
             return visual;
+        }
+
+        /// <summary>A one-shot effect on this object: its sprite, its Animator, and its clip.</summary>
+        static AnimateOneShot OneShot(GameObject go)
+        {
+            go.AddComponent<SpriteRenderer>().sprite = Sprite(go.name);
+            var oneShot = go.AddComponent<AnimateOneShot>();
+            Set(oneShot, "_animator", go.AddComponent<Animator>());
+            go.AddComponent<OneShotClip>();
+            return oneShot;
         }
 
         static BumperAnimator Bumper(string name)

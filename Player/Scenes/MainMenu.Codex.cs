@@ -17,13 +17,14 @@ namespace Player
         {
             var cards = Page("CardCodex", "MainMenu/Cards", out var cardBack);
             var cardCodex = cards.gameObject.AddComponent<CardCodex>();
+            // A button a card, in rows of five.
             var cardButtons = new CardCodexButton[Cards.References.Length];
             for (int i = 0; i < cardButtons.Length; i++)
             {
                 int index = i;
-                var button = Button($"CardEntry{i + 1}", cards, () => cardCodex.PressButton(index), x: -540 + 360 * i, y: 0, width: 300, height: 360);
-                var art = Ui<Image>("Art", button.transform, 0, 40, 200, 200);
-                var label = Text("Label", button.transform, Cards.Enemies[i].NameLoc, 0, -140, 300, 60);
+                var button = Button($"CardEntry{i + 1}", cards, () => cardCodex.PressButton(index), x: -720 + 360 * (i % 5), y: 330 - 240 * (i / 5), width: 300, height: 240);
+                var art = Ui<Image>("Art", button.transform, 0, 30, 160, 160);
+                var label = Text("Label", button.transform, Cards.Enemies[i].NameLoc, 0, -95, 300, 50);
                 cardButtons[i] = button.gameObject.AddComponent<CardCodexButton>();
                 Set(cardButtons[i], "_text", label.GetComponent<Localize>());
                 Set(cardButtons[i], "_images", new[] { button.GetComponent<Image>(), art });
@@ -37,16 +38,16 @@ namespace Player
             Set(cardCodex, "_autoUnlocked", 2);
             Button("OpenCardCodexButton", MainMenu, () => cards.gameObject.SetActive(true), "MainMenu/Cards", -760, -300);
 
-            // Eight places, so the buttons past the enemies' data are hidden.
+            // Four rows of six places, so the buttons past the enemies' data are hidden.
             var enemies = Page("EnemyCodex", "MainMenu/Enemies", out var enemyBack);
             var enemyCodex = enemies.gameObject.AddComponent<EnemyCodex>();
-            var enemyButtons = new EnemyCodexButton[8];
+            var enemyButtons = new EnemyCodexButton[24];
             for (int i = 0; i < enemyButtons.Length; i++)
             {
                 int index = i;
-                var button = Button($"EnemyEntry{i + 1}", enemies, () => enemyCodex.PressButton(index), x: -540 + 360 * (i % 4), y: i < 4 ? 200 : -200, width: 300, height: 300);
+                var button = Button($"EnemyEntry{i + 1}", enemies, () => enemyCodex.PressButton(index), x: -800 + 320 * (i % 6), y: 330 - 240 * (i / 6), width: 280, height: 240);
                 var image = Animate(button.GetComponent<Image>(), new Sprite[0]);
-                var label = Text("Label", button.transform, null, 0, -130, 300, 40);
+                var label = Text("Label", button.transform, null, 0, -95, 280, 50);
                 enemyButtons[i] = button.gameObject.AddComponent<EnemyCodexButton>();
                 Set(enemyButtons[i], "_text", label.GetComponent<Localize>());
                 Set(enemyButtons[i], "_image", image);

@@ -8,7 +8,8 @@ namespace Pelrimex.Tests
 {
     /// <summary>
     /// The card codex and the enemy codex in the main menu, and paging through a card. The codex
-    /// order is Target, Starfish, Roc (card 0, shown by World0's RocWatch), Deep One.
+    /// order is Target, Starfish, Roc (card 0, shown by World0's RocWatch), Deep One, then the other
+    /// enemies a player meets.
     /// </summary>
     public class CodexTests
     {
@@ -24,7 +25,7 @@ namespace Pelrimex.Tests
 
             var pages = Blocks(run, "CardCodex");
             Assert.Equal(3, pages.Count);
-            var closed = new[]
+            var first = new[]
             {
                 "CardCodex",
                 "  CardCodexTitle \"Cards\"",
@@ -42,13 +43,17 @@ namespace Pelrimex.Tests
                 "  CardEntry4 [button, not interactable]",
                 "    Art",
                 "    Label \"???\"",
-                "  CardHolder",
             };
-            Assert.Equal(closed, pages[0]);
+            // A card for each of the 20 enemies a player meets: the 16 after the first four unseen too.
+            Assert.Equal(first, pages[0].Take(first.Length));
+            Assert.Equal("  CardEntry20 [button, not interactable]", pages[0][^4]);
+            Assert.Equal(17, pages[0].Count(l => l == "    Label \"???\""));
+            Assert.Equal("  CardHolder", pages[0][^1]);
             Assert.Contains("Not interactable: CardEntry4", run.Lines);
             // The Roc's card is open over the page, and the back button is gone while it is.
-            Assert.Equal(closed.Where(l => !l.Contains("Back")).Concat(new[] { "    RocCard(Clone)", "      Title \"Roc\"" }), pages[1].Take(17));
-            Assert.Equal(closed, pages[2]);
+            Assert.Equal(new[] { "  CardHolder", "    RocCard(Clone)", "      Title \"Roc\"" }, pages[1].SkipWhile(l => l != "  CardHolder").Take(3));
+            Assert.DoesNotContain(pages[1], l => l.Contains("Back"));
+            Assert.Equal(pages[0], pages[2]);
             AssertNoErrors(run);
             Directory.Delete(run.Home, true);
         }
@@ -85,8 +90,9 @@ namespace Pelrimex.Tests
                 // Hidden while the card is open, back once it is closed.
                 "No active object: EnemyCodexBackButton",
                 "EnemyCodexBackButton [button]");
-            // Eight places for four enemies: the last four are hidden.
-            Assert.DoesNotContain(run.Lines, l => l.Contains("EnemyEntry5") || l.Contains("EnemyEntry8"));
+            // Twenty-four places for twenty enemies: the last four are hidden.
+            Assert.Contains("  EnemyEntry20 [button, not interactable]", run.Lines);
+            Assert.DoesNotContain(run.Lines, l => l.Contains("EnemyEntry21") || l.Contains("EnemyEntry24"));
             AssertNoErrors(run);
             Directory.Delete(run.Home, true);
         }

@@ -192,5 +192,39 @@ namespace Pelrimex.Tests
             Assert.DoesNotContain("  PlayFirstButton [button]", again.Lines);
             Directory.Delete(won.Home, true);
         }
+
+        [Fact]
+        public void G_AMapWithEveryEnemyAndAction_Spawns_TellsAPart_AndPlaysByTheRules()
+        {
+            // Testing/AllEnemies.tmx: the cart at (4, 2) plays firework, loop, potion, mine, remote,
+            // move right 2, magnet, wait. The firework bursts the crossfish, whose plus bursts the
+            // propeller starfish (an X); with the gargoyle and the familiar, eight go down, and the
+            // loop fires again. The potion (aim 4) and the mine lay a mine at (4, 4). The move crosses
+            // the ghost: aim 2. The magnet carries the pinhead, stops on the shield mouse, pulls crab 1
+            // along its row, and the pinhead bursts the balloon at (7, 2): the ballooner falls (#17).
+            // The wait moves the enemies and lands them: crab 2's rock falls beside it, in the aim column.
+            var run = PlayerRun.Run("wait 3.5\nshow Enemies\nshow Drawer1\nclick Enemies/#18\nwait 1\nshow EnemyInfo\nclick EnemyInfoButton\nclick ButtonExit\n" +
+                string.Concat(Enumerable.Range(0, 8).Select(i => $"click Drawer1/Slot{i}\n")) +
+                "click PlayButton\nwait 40\nshow WinLossScreen\nshow Mines\nshow Enemies\n", null, 60, "--map", "Testing/AllEnemies.tmx");
+
+            AssertNoErrors(run);
+            var spawned = new[]
+            {
+                "Beholder", "DragonLink", "DragonLink", "DragonDrop", "Frosty", "Starstrider", "PropellerStarfish", "Wyvern",
+                "Crossfish", "Rug", "Ghost", "Gargoyle", "Familiar", "ShieldMouse", "Crab1", "Crab2", "Pinhead", "Balloner",
+                "BeholderEye", "BeholderEye", "BeholderEye", "BeholderEye", "BallonerTop",
+            };
+            var pieces = new[] { "Bomb1", "Special1", "PositivePotion0", "Bomb2", "Special2", "Move2", "Bomb3", "Special0" };
+            PlayerRun.AssertLinesInOrder(run, new[] { "Enemies" }.Concat(spawned.Select((name, i) => $"  {i}: {name}"))
+                .Concat(pieces.Select(piece => $"      Action [{piece}]"))
+                // A beholder's eye tells the beholder's name and opens its card.
+                .Concat(new[] { "EnemyInfo", "  EnemyAnimation", "  EnemyName \"Beholder\"", "Opened card: BeholderCard", "Closed card!",
+                    "Enemy #17 drops rock.", "Enemy #15 drops rock and destroys cart.", "Special_Wait",
+                    "WinLossScreen", "  Loss", "Mines", "  Mine(Clone)" }).ToArray());
+            // Left: the beholder and its eyes, the dragon and the two crabs.
+            Assert.Equal(new[] { 0, 1, 2, 3, 14, 15, 18, 19, 20, 21 },
+                Blocks(run, "Enemies")[1].Where(l => !l.StartsWith("    ")).Skip(1).Select(l => int.Parse(l.Split(':')[0])));
+            Directory.Delete(run.Home, true);
+        }
     }
 }
