@@ -697,8 +697,8 @@ namespace Pelrimex.Engine
             }
 
             // Resolves enemies that reach the ground in this order: rocs, crabs, dragons, tears,
-            // spawns, then gargoyles. The first one in the aim column sets the loss. Gargoyles
-            // only land when endOfMovement is true.
+            // then spawns and gargoyles. The first one in the aim column sets the loss. Spawns
+            // join and gargoyles land only when endOfMovement is true.
             void LandEnemies(bool endOfMovement)
             {
                 anim.NewSegment();
@@ -809,6 +809,11 @@ namespace Pelrimex.Engine
                     tear.WasHit = true;
                 }
 
+                if (!endOfMovement)
+                {
+                    return;
+                }
+
                 // A spawned roc is only added on fields taller than 15. It is appended with the
                 // next array index, so indices stay equal to array positions.
                 if (BeholderSpawn && Playfield.Height > 15)
@@ -819,15 +824,11 @@ namespace Pelrimex.Engine
                 var fallingEnemies = new Enemy[beholderEyes.Count];
                 for (var i = 0; i < beholderEyes.Count; i++)
                 {
-                    // Each beholder eye drops a new tear one tile below it on every landing pass.
+                    // Each beholder eye drops a new tear one tile below it at the round's final
+                    // landing; the next round's game shows it.
                     fallingEnemies[i] = new Enemy(enemies.Length + i, new TileInfo { Id = TileId.BeholderTear, MoveVx = new int[0] }, beholderEyes[i].X, beholderEyes[i].Y - 1, false);
                 }
                 enemies = enemies.Concat(fallingEnemies).ToArray();
-
-                if (!endOfMovement)
-                {
-                    return;
-                }
 
                 if (gargoyles.Count > 0)
                 {
@@ -1284,7 +1285,7 @@ namespace Pelrimex.Engine
                         break;
                     case ActionType.Special_Wait:
                         // Wait plays a full enemy move and landing mid-sequence without gargoyle
-                        // falls, then the premove again.
+                        // falls or new spawns, then the premove again.
                         MoveEnemies(anim, enemies, false, default);
                         LandEnemies(false);
                         MoveEnemies(anim, enemies, true, null);

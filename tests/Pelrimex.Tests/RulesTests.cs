@@ -161,5 +161,38 @@ namespace Pelrimex.Tests
             Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.enemy).OrderBy(i => i));
             Assert.Single(drops, d => d.breaksCart);
         }
+
+        [Fact]
+        public void AWaitWithBeholderEyes_NamesOnlyShownEnemies_AndTheirTearsJoinAtTheRoundsEnd()
+        {
+            // A beholder on an 8x6 field with its four eyes; each round plays a wait, then a bomb.
+            var (level, _) = Load("Testing/TestMap.tmx");
+            (level.Width, level.Height) = (8, 6);
+            level.Enemies = new[] { new LevelData.Data { X = 3, Y = 3, Index = 20 } };
+            level.Actions = new[] { new LevelData.Data { X = 0, Y = 0, Index = 36 }, new LevelData.Data { X = 1, Y = 0, Index = 18 } };
+            var game = level.CreateGame(Tilesets(), -1);
+            var named = new List<int>();
+            var anim = new AnimationEvents();
+            anim.OnDropToGround += (enemy, _, _) => named.Add(enemy);
+            anim.OnDestroyEnemy += named.Add;
+            anim.OnMoveEnemy += (enemy, _, _) => named.Add(enemy);
+            anim.OnSpecialHitAnimation += named.Add;
+
+            // The scene shows the enemies a round's game holds; events name no others. The second
+            // round's wait drops the tears that the first round's end added.
+            for (var round = 0; round < 2; round++)
+            {
+                named.Clear();
+                var shown = game.Playfield.Enemies.Length;
+                game = PlayRound(game, anim, 0, 1);
+
+                Assert.Equal(GameState.Playing, game.State);
+                Assert.All(named, i => Assert.InRange(i, 0, shown - 1));
+                var enemies = game.Playfield.Enemies;
+                Assert.Equal(4, enemies.Count(e => e.Info.Id == TileId.BeholderEye));
+                Assert.Equal(4, enemies.Count(e => e.Info.Id == TileId.BeholderTear));
+            }
+            Assert.Equal(4, named.Distinct().Count());
+        }
     }
 }
