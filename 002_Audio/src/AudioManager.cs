@@ -123,6 +123,7 @@ public class AudioManager : MonoBehaviour
             sound.source.volume = sound.volume;
             sound.source.pitch = sound.pitch;
             sound.source.loop = sound.loop;
+            sound.source.outputAudioMixerGroup = sound.mixer;
             // Sources start silent; they play only through Play.
             sound.source.playOnAwake = false;
             _soundDict.Add(sound.name, sound);

@@ -1235,16 +1235,26 @@ namespace Pelrimex.Engine
                                         continue;
                                     }
 
+                                    var oldX = enemy.X;
                                     enemy.X += magnetX.CompareTo(enemy.X);
+                                    // A ghost pulled along its row moves to its new column in the
+                                    // ghosts map, so DropGhosts finds it there.
+                                    if (enemy.Info.Id == TileId.Ghost)
+                                    {
+                                        ghosts[oldX].Remove(j);
+                                        ghosts.TryAdd(enemy.X, new List<int>());
+                                        ghosts[enemy.X].Add(j);
+                                    }
                                 }
 
                                 var ghostHit = false;
                                 // A ghost pulled into the aim column at or below the aim costs 2
-                                // height, just as in DropGhosts, but it is not marked hit here.
+                                // height and is marked hit, just as in DropGhosts.
                                 if (enemy.Info.Id == TileId.Ghost && enemy.X == aimX && enemy.Y <= aimY)
                                 {
                                     aimY -= 2;
                                     ghostHit = true;
+                                    enemy.WasHit = true;
                                 }
 
                                 magnetSequence.Add((j, (enemy.X, enemy.Y), enemy.FacingLeft, ghostHit));
@@ -1452,8 +1462,8 @@ namespace Pelrimex.Engine
         /// <summary>
         /// The beetles here are crabs, dragons and beholder eyes. The result is true only when at
         /// least one exists, all of them are hit, and every other enemy is hit as well. The rocs
-        /// flag means "the last non-beetle checked was hit", so its value depends on the enemy
-        /// order.
+        /// flag means "some other enemy is still alive"; the Beholder, which is never marked hit,
+        /// falls with its eyes and does not count.
         /// </summary>
         internal static bool AllBeetlesDefeated(Enemy[] enemies)
         {
@@ -1472,10 +1482,9 @@ namespace Pelrimex.Engine
                         }
                         break;
                     default:
-                        rocs = true;
-                        if (!enemies[i].WasHit)
+                        if (!enemies[i].WasHit && enemies[i].Info.Id != TileId.Beholder)
                         {
-                            rocs = false;
+                            rocs = true;
                         }
                         break;
                 }

@@ -108,6 +108,7 @@ namespace PelriMex.Steam
             if (starCount > steamStarCount)
             {
                 starStat.Set(starCount);
+                SteamUserStats.StoreStats();
             }
 
             Steamworks.Data.Stat resetStat = new Steamworks.Data.Stat(ResetStatKey);
@@ -163,6 +164,7 @@ namespace PelriMex.Steam
             {
                 Steamworks.Data.Stat resetStat = new Steamworks.Data.Stat(ResetStatKey);
                 resetStat.Set(resets);
+                SteamUserStats.StoreStats();
             }
         }
 
@@ -180,12 +182,16 @@ namespace PelriMex.Steam
 
         private void OnApplicationQuit()
         {
+            // With no client there is no stat to read or store, and nothing to shut down.
+            if (!Initialized) return;
+
             Steamworks.Data.Stat resetStat = new Steamworks.Data.Stat(ResetStatKey);
             int steamResetCount = resetStat.GetInt();
             // As with stars, only a larger local count overwrites the stored value.
             if (resets > steamResetCount)
             {
                 resetStat.Set(resets);
+                SteamUserStats.StoreStats();
             }
 
             SteamClient.Shutdown();

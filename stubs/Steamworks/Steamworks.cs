@@ -1,6 +1,7 @@
 // Stand-in for Facepunch.Steamworks' SteamClient, SteamUserStats, Achievement and Stat (Facepunch.Steamworks for
 // Steam; not rebuilt here): no Steam client; achievements and stats are kept for the session only, and what is
-// triggered or set is printed (`Steam achievement triggered: <name>`, `Steam stat set: <name> = <value>`).
+// triggered, set or stored is printed (`Steam achievement triggered: <name>`, `Steam stat set: <name> = <value>`,
+// `Steam stats stored`).
 // SteamUserStats.Achievements lists every achievement named so far in the session, in first-use order.
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +18,12 @@ namespace Steamworks
     {
         internal static readonly Dictionary<string, bool> Achieved = new Dictionary<string, bool>();
         internal static readonly Dictionary<string, int> Stats = new Dictionary<string, int>();
+
+        public static bool StoreStats()
+        {
+            Debug.Log("Steam stats stored");
+            return true;
+        }
 
         public static IEnumerable<Data.Achievement> Achievements
         {

@@ -44,14 +44,14 @@ namespace Pelrimex.Tests
                 "Reset, currently at 1",
                 "Unlocking from level 0 at world 0",
                 "Finished loading main menu scene",
-                "Steam stat set: RESETS_COUNT = 1");
+                "Steam stat set: RESETS_COUNT = 1", "Steam stats stored");
             Assert.DoesNotContain(_run.Lines, l => l.StartsWith("Steam achievement triggered") || l.StartsWith("Steam stat set: STARS_COLLECTED"));
 
-            // A new start on that save: its 3 stars raise the stars stat; no reset this time.
+            // A new start on that save: its 3 stars raise the stars stat, which is stored; no reset this time.
             var again = PlayerRun.Run("wait 0.5\n", _run.Home);
             PlayerRun.AssertLinesInOrder(again,
                 "Initialized Steam!", "Trying to unlock from save file", "Checking world: 0", "Checking world: 1",
-                "Steam stat set: STARS_COLLECTED = 3", "Fetched resets: 0");
+                "Steam stat set: STARS_COLLECTED = 3", "Steam stats stored", "Fetched resets: 0");
             Assert.DoesNotContain(again.Lines, l => l.StartsWith("Steam stat set: RESETS_COUNT"));
         }
 

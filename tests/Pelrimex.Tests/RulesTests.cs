@@ -87,6 +87,11 @@ namespace Pelrimex.Tests
             }, level.Actions);
             Assert.Empty(level.Sequence);
             Assert.Empty(level.LockedActions);
+
+            // An action placed in a row past the drawer's one row goes to its last empty slot.
+            level.Actions[2].Y = 1;
+            var game = level.CreateGame(Tilesets(), -1);
+            Assert.Equal(ActionType.Bomb_Bomb, game.Drawer.Actions[2].Action.ActionType);
         }
 
         [Fact]
@@ -160,6 +165,44 @@ namespace Pelrimex.Tests
             Assert.Equal(GameState.Lost, next.State);
             Assert.Equal(new[] { 0, 1 }, drops.Select(d => d.enemy).OrderBy(i => i));
             Assert.Single(drops, d => d.breaksCart);
+        }
+
+        [Fact]
+        public void EveryEnemyDownWithTheLastCrab_WinsAtOnce_BeforeTheCrabsRockFalls()
+        {
+            // The bomb bursts a starfish at (2, 2); its X hits crab 1 above the aim column and a roc.
+            var (level, _) = Load("Testing/TestMap.tmx");
+            level.Enemies = new[]
+            {
+                new LevelData.Data { X = 2, Y = 2, Index = 1 }, new LevelData.Data { X = 3, Y = 3, Index = 14 },
+                new LevelData.Data { X = 1, Y = 3, Index = 6 },
+            };
+            var data = Tilesets();
+            foreach (var tile in data.Tiles) tile.MoveVx ??= new int[0];   // as the Game scene's asset holds it
+            var drops = new List<int>();
+            var anim = new AnimationEvents();
+            anim.OnDropToGround += (enemy, _, _) => drops.Add(enemy);
+
+            var next = PlayRound(level.CreateGame(data, -1), anim, 0, 1, 2);
+
+            Assert.Equal(GameState.Won, next.State);
+            Assert.Empty(drops);
+        }
+
+        [Fact]
+        public void AGhostTheMagnetPullsAlongItsRow_CostsAimInItsNewColumn()
+        {
+            // The magnet lands at the aim (3, 3) and pulls the ghost from (5, 3) to (4, 3); the aim
+            // then moves right into it.
+            var (level, _) = Load("Testing/TestMap.tmx");
+            level.AimStartPosition = new Vector2Int(3, 3);
+            level.Enemies = new[] { new LevelData.Data { X = 5, Y = 3, Index = 18 } };
+            level.Actions = new[] { new LevelData.Data { X = 0, Y = 0, Index = 21 }, new LevelData.Data { X = 1, Y = 0, Index = 27 } };
+
+            var next = PlayRound(level.CreateGame(Tilesets(), -1), new AnimationEvents(), 0, 1);
+
+            Assert.Equal((4, 1), (next.Playfield.AimX, next.Playfield.AimY));
+            Assert.Empty(next.Playfield.Enemies);
         }
 
         [Fact]

@@ -63,6 +63,7 @@ namespace Pelrimex.Animations
         {
             _playerMovement.OnAimAnimated -= _uiManager.SetAim;
             _playerMovement.OnHideAim -= _uiManager.HideAim;
+            _playerMovement.OnGhostHit -= _enemyController.OnGhostHit;
         }
 
         public void Initialize(RuntimeData runtimeData, AnimationEvents anim)

@@ -64,6 +64,7 @@ namespace Pelrimex.Animations
                                      $"and not {target} at position {position}");
                     
                     Destroy(existing.gameObject);
+                    _spawnedEnemies.Remove(enemyId);
                 }
                 else
                 {
@@ -73,7 +74,8 @@ namespace Pelrimex.Animations
                     {
                         Debug.LogWarning($"Enemy {target} #{enemyId} is at {existing.transform.position} instead of {position}");
                         existing.transform.position = position;
-                        existing.SpriteRenderer.flipX = enemy.FacingLeft;
+                        if (existing.SpriteRenderer != null)
+                            existing.SpriteRenderer.flipX = enemy.FacingLeft;
                         return existing;
                     }
             

@@ -377,7 +377,7 @@ namespace Pelrimex.Animations
 
             _animator.Play(hash, 1);
 
-            yield return Timing.WaitForSeconds(0.5f);
+            yield return Timing.WaitUntilDone(Timing.RunCoroutine(AnimationConstants.WaitForSeconds(data, 0.5f, _animator)));
 
             OnAimAnimated?.Invoke(_aim.position.x, _aim.position.y);
             AudioManager.Play(SoundType.AimStart);
@@ -540,6 +540,7 @@ namespace Pelrimex.Animations
             _redOverlay.gameObject.SetActive(false);
             _verticalTop.gameObject.SetActive(false);
             _verticalBottom.gameObject.SetActive(false);
+            _greenRect.gameObject.SetActive(false);
 
             OnAimAnimated?.Invoke(_aim.position.x, _aim.position.y);
         }

@@ -222,6 +222,7 @@ namespace Pelrimex.Audio
 				_currentTrack = (MusicType)newIndex;
 			}
             _musicMap[_currentTrack].Play();
+            _musicMap[_currentTrack].volume = SettingsManager.MusicVolume;
             StateChange?.Invoke();
         }
 

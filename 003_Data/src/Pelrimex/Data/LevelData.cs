@@ -182,8 +182,9 @@ namespace Pelrimex.Data
                     }
                 }
 
-                // Slot is outside this drawer, so fill the first empty slot
-                if (index >= game.Drawer.Size || index < 0 || index >= drawerIndices[data.Y + 1])
+                // Slot is outside this drawer, so fill the first empty slot. A row past the last
+                // drawer ends at the total size, as above.
+                if (index >= game.Drawer.Size || index < 0 || index >= (data.Y + 1 < drawerIndices.Count ? drawerIndices[data.Y + 1] : drawerIndices[drawerIndices.Count - 1]))
                 {
                     Debug.LogError(string.Format("Action at {0},{1} is in an illegal slot (x: {2} y: {3} -> {4})", data.X, data.Y, data.X + 1, data.Y + 1, index));
                     index = game.Drawer.FirstEmptySlot(lockedActions);
