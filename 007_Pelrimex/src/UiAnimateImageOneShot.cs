@@ -44,9 +44,10 @@ public class UiAnimateImageOneShot : MonoBehaviour
         _image.enabled = true;
 
         float speed = data.TimeScale * _framerate;
-        // Keeps speed in step with time scale changes mid-play; the handler is never removed, so
-        // it stays on the event after playback.
-        data.TimeScaleChanged += (timeScale) => speed = timeScale * _framerate;
+        // Keeps speed in step with time scale changes mid-play; the handler is removed after
+        // playback.
+        System.Action<float> onTimeScale = (timeScale) => speed = timeScale * _framerate;
+        data.TimeScaleChanged += onTimeScale;
         int prevFrame = -1;
         // t counts frames; at 12 fps and time scale 2 it advances 24 per second.
         for (float t = 0; t < _sprites.Length;)
@@ -65,5 +66,6 @@ public class UiAnimateImageOneShot : MonoBehaviour
 
         _image.sprite = _sprites[_sprites.Length - 1];
         _image.enabled = false;
+        data.TimeScaleChanged -= onTimeScale;
     }
 }

@@ -7,6 +7,7 @@ public class CardCodexButton : MonoBehaviour
     [SerializeField] private Localize _text;
     [SerializeField] private Image[] _images;
     [SerializeField] private Button _button;
+    private string _term;
 
     /// <summary>
     /// Unseen entries show as black silhouettes, cannot be pressed, and hide their name.
@@ -22,8 +23,13 @@ public class CardCodexButton : MonoBehaviour
 
         if (!seen)
         {
-            // Only hides the name; a later seen call does not restore the term.
+            // Hides the name; a later seen call restores the term.
+            _term ??= _text.Term;
             _text.SetTerm("???");
+        }
+        else if (_term != null)
+        {
+            _text.SetTerm(_term);
         }
     }
 }

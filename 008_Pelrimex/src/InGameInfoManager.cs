@@ -40,11 +40,11 @@ public class InGameInfoManager : MonoBehaviour
 
     private void Update()
     {
-        // Skips input until the button reads held, so the tap that opened the info does not also
+        // Skips input until the button is released, so the tap that opened the info does not also
         // close it.
         if (waitUntilNoTouch)
         {
-            if (Input.GetMouseButton(0))
+            if (!Input.GetMouseButton(0))
             {
                 waitUntilNoTouch = false;
             }
@@ -117,8 +117,12 @@ public class InGameInfoManager : MonoBehaviour
         _darken.SetActive(true);
         _uiManager.ShowEnemyBar(enemyVis.InfoData);
 
-        // Reached with a null enemy only if enemyVis is set; the code relies on callers passing
-        // both.
+        // A visual without an enemy gets the bar and darken but no ghost.
+        if (enemy == null)
+        {
+            return;
+        }
+
         var info = enemy.Info;
 
         var vxs = info.MoveVx;
@@ -220,7 +224,7 @@ public class InGameInfoManager : MonoBehaviour
             renderers[i].flipX = lastPos.facingLeft;
         }
 
-        if (faceUpAtEnd && _currentGhost is UpDownEnemyVisual { } genericEnemyVisual)
+        if (_currentGhost is UpDownEnemyVisual { } genericEnemyVisual)
         {
             genericEnemyVisual.FaceUpDown(faceUpAtEnd);
         }

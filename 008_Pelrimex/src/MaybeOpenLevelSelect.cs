@@ -102,6 +102,9 @@ public class MaybeOpenLevelSelect : MonoBehaviour
                     {
                         _nudger.NudgeWorld(_toNudge, _worldObjects[i]);    
                     }
+
+                    // The world's group is opened or nudged once.
+                    return;
                 }
             }
         }

@@ -121,8 +121,9 @@ public class StoryLevel : MonoBehaviour
 		_nameFade.DoFade();
 		
 		var time = 0f;
-		// The portrait fades in while the text rolls out, for at most one second.
-		while (!_textFade.Done && time < 1.0f)
+		// The portrait fades in over one second while the text rolls out; the next step waits for
+		// both.
+		while (!_textFade.Done || time < 1.0f)
 		{
 			if (time < 1.0f)
 			{

@@ -138,6 +138,7 @@ namespace Pelrimex.Tests
                 "  WorldTitle \"World 1\"",
                 "  WorldStats \"4 / 4\\n9 / 12\"");
             Assert.Single(run.Lines, "WorldCarousel");
+            Assert.Single(run.Lines, "WORLDS 0 LEVEL 2");
             Assert.True((bool)Save(run)["Worlds"][1]["Nudged"]);
             Directory.Delete(run.Home, true);
         }
@@ -147,7 +148,7 @@ namespace Pelrimex.Tests
         {
             var run = PlayerRun.Run(
                 "click PlayButton\nwait 1\nclick World0Card\nwait 0.2\nclick LevelGrid/#2\n" +
-                "click LevelGrid/#1\nwait 4\nshow Story\n" +
+                "click LevelGrid/#1\nwait 4\nshow StoryNextButton\nwait 4\nshow Story\n" +
                 "click StoryNextButton\nwait 0.5\nshow Story\n" +
                 "click StoryExitButton\nwait 2\nshow Story\nshow LevelGrid\n",
                 HomeWithSave("{\"Worlds\":[{\"Stars\":{\"FirstThrow\":3},\"LevelsUnlocked\":2},{}]}"));
@@ -156,6 +157,8 @@ namespace Pelrimex.Tests
             PlayerRun.AssertLinesInOrder(run,
                 // Level 02 waits for the story before it.
                 "Not interactable: LevelGrid/#2",
+                // Next waits for the line to roll out, not only for the portrait's second.
+                "StoryNextButton [button, not interactable]",
                 "Story",
                 "    StoryName \"Captain\"",
                 "    StoryText \"The cart is loaded. Up the road, the grid is full of them.\"",

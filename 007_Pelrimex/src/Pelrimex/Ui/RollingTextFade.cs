@@ -62,29 +62,34 @@ namespace Pelrimex.Ui
 				// revealed one. A character starting at alpha 0 becomes opaque on its 26th step.
 				for (int i = startingCharacterRange; i < currentCharacter + 1; i++)
 				{
-					if (!textInfo.characterInfo[i].isVisible)
+					// An invisible character has nothing to fade: it counts as opaque once it starts
+					// the window, so trailing spaces and an empty text still finish.
+					byte alpha = 255;
+					if (textInfo.characterInfo[i].isVisible)
+					{
+						int materialIndex = textInfo.characterInfo[i].materialReferenceIndex;
+
+						Color32[] newVertexColors = textInfo.meshInfo[materialIndex].colors32;
+
+						int vertexIndex = textInfo.characterInfo[i].vertexIndex;
+
+						// Clamp as an int before the byte cast, so 250 + 10 gives 255 and does not
+						// wrap to 4.
+						alpha = (byte)Mathf.Clamp(newVertexColors[vertexIndex + 0].a + fadeSteps, 0, 255);
+
+						newVertexColors[vertexIndex + 0].a = alpha;
+						newVertexColors[vertexIndex + 1].a = alpha;
+						newVertexColors[vertexIndex + 2].a = alpha;
+						newVertexColors[vertexIndex + 3].a = alpha;
+					}
+					else if (i != startingCharacterRange)
 						continue;
-
-					int materialIndex = textInfo.characterInfo[i].materialReferenceIndex;
-
-					Color32[] newVertexColors = textInfo.meshInfo[materialIndex].colors32;
-
-					int vertexIndex = textInfo.characterInfo[i].vertexIndex;
-
-					// Clamp as an int before the byte cast, so 250 + 10 gives 255 and does not
-					// wrap to 4.
-					byte alpha = (byte)Mathf.Clamp(newVertexColors[vertexIndex + 0].a + fadeSteps, 0, 255);
-
-					newVertexColors[vertexIndex + 0].a = alpha;
-					newVertexColors[vertexIndex + 1].a = alpha;
-					newVertexColors[vertexIndex + 2].a = alpha;
-					newVertexColors[vertexIndex + 3].a = alpha;
 
 					if (alpha == 255)
 					{
 						startingCharacterRange += 1;
 
-						if (startingCharacterRange == characterCount)
+						if (startingCharacterRange >= characterCount)
 						{
 							_text.UpdateVertexData(TMP_VertexDataUpdateFlags.Colors32);
 							// Once the last character is done, hold for one second before Done

@@ -4,7 +4,8 @@ using UnityEngine;
 namespace Pelrimex.Ui
 {
     /// <summary>
-    /// When enabled, pushes a fixed spotlight override once the dim instance exists.
+    /// When enabled, pushes a fixed spotlight override once the dim instance exists; when disabled,
+    /// hands the dim back to the other triggers.
     /// </summary>
     public class UITutorialOverrideTrigger : MonoBehaviour
     {
@@ -20,6 +21,7 @@ namespace Pelrimex.Ui
         {
             StopAllCoroutines();
             if (UITutorialDim.Instance == null) return;
+            UITutorialDim.Instance.ResetOverride();
         }
 
         private IEnumerator WaitForInstance()

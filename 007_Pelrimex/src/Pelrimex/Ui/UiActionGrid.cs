@@ -95,11 +95,12 @@ namespace Pelrimex.Ui
 				_rect, mousePosition, GlobalManager.Camera, out Vector2 mousePosRel);
 
 			// Normalize to first box, using Y-values of first column for Y-position
-			mousePosRel -= firstPosRel + _spacing / 2;
+			mousePosRel -= firstPosRel - _spacing / 2;
 			if (mousePosRel.y < 0) return -1;
 
-			// Rows count up from the bottom edge of the first slot. With a size of 100 and spacing
-			// of 10, a y of 230 gives 230/110, which is row 2.
+			// Rows count up from half a spacing below the first slot, so each slot owns the half
+			// spacing around it. With a size of 100 and spacing of 10, a y of 230 gives 230/110,
+			// which is row 2.
 			int row = (int)(mousePosRel / (_spacing + _slotSize)).y;
 
 			if (row >= _firstRects.Length || row >= _columns.Length) return -1;
@@ -113,7 +114,7 @@ namespace Pelrimex.Ui
 			RectTransformUtility.ScreenPointToLocalPointInRectangle(
 				_rect, mousePosition, GlobalManager.Camera, out mousePosRel);
 
-			mousePosRel -= firstPosRel + _spacing / 2;
+			mousePosRel -= firstPosRel - _spacing / 2;
 			if (mousePosRel.x < 0) return -1;
 
 

@@ -35,12 +35,13 @@ namespace Pelrimex.Ui
           Debug.LogError($"Failed to deactivate item with key {_activeKey}");
           Debug.LogException(e);
         }
+        // Cleared even if the deactivation threw, as in DeactivateAll.
+        _activeKey = null;
       }
       try
       {
         _setActive(key);
-        // Recorded only when activation succeeds; on failure the old key stays recorded even
-        // though its deactivation has already run.
+        // Recorded only when activation succeeds; on failure no key is recorded.
         _activeKey = key;
       }
       catch (Exception e)

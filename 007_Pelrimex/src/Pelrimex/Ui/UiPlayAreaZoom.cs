@@ -159,7 +159,8 @@ namespace Pelrimex.Ui
 
             // for some reason Input.GetTouch(0) bugs out a lot so just doing mouse input for 
             // testing in editor since we are going android only anyway
-            if (Input.GetMouseButton(0))
+            // Touches also read as the mouse button, so two fingers are told apart by the count.
+            if (Input.touchCount < 2 && Input.GetMouseButton(0))
             {
                 _holdingTwoFingers = false;
                 OneFingerLogic();

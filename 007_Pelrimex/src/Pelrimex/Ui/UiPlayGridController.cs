@@ -24,7 +24,7 @@ namespace Pelrimex.Ui
             _rows = GetComponentsInChildren<UiPlayRowController>(true);
             // Reverses the rows while leaving index 0 in place. This only runs from the editor
             // Reset.
-            for (int i = 1; i < _rows.Length / 2; i++)
+            for (int i = 1; i < (_rows.Length + 1) / 2; i++)
             {
                 int j = (_rows.Length - i);
                 (_rows[i], _rows[j]) = (_rows[j], _rows[i]);
