@@ -174,7 +174,7 @@ public class InGameInfoManager : MonoBehaviour
             var nextResult = _playfield.MoveOne(x, facingLeft);
 
             x = nextResult.NewX;
-            facingLeft = nextResult.NewDirection;
+            facingLeft = nextResult.NewFacingLeft;
 
             // Vertical movement is spread evenly over the horizontal steps, e.g. vy 2 over vx 4
             // rises 0.5 per step.
@@ -224,9 +224,9 @@ public class InGameInfoManager : MonoBehaviour
             renderers[i].flipX = lastPos.facingLeft;
         }
 
-        if (_currentGhost is UpDownEnemyVisual { } genericEnemyVisual)
+        if (_currentGhost is UpDownEnemyVisual { } upDownVisual)
         {
-            genericEnemyVisual.FaceUpDown(faceUpAtEnd);
+            upDownVisual.FaceUpDown(faceUpAtEnd);
         }
     }
 }

@@ -19,10 +19,10 @@ namespace Pelrimex.Engine
     public event Action<int, int, float, Dictionary<int, List<int>>> OnMoveTo;
     public event Action<float, int> OnRoundAim;
     /// <summary>
-    /// Hit ghosts are passed as (from, to) pairs; the final float is a y value separate from the
+    /// Hit ghosts are passed as (enemy index, ghost y) pairs; the final float is a y value separate from the
     /// current y.
     /// </summary>
-    public event Action<float, float, float, List<(int from, int to)>, float> OnAimTo;
+    public event Action<float, float, float, List<(int enemyIndex, int y)>, float> OnAimTo;
     public event Action<ActionType> OnFire;
     public event Action<Explosion> OnExplosion;
     /// <summary>
@@ -43,7 +43,7 @@ namespace Pelrimex.Engine
     public event Action<float, float, int> OnBombPoof;
     public event Action OnEndBombTravel;
     /// <summary>
-    /// One entry per pulled enemy: index, new cell, whether it was hit, and facing.
+    /// One entry per pulled enemy: index, new cell, facing, and whether it hit a ghost.
     /// </summary>
     public event Action<List<(int, (int, int), bool, bool)>> OnMagnetEnemies;
     public event Action<(int, int)> OnPlaceMine;
@@ -138,10 +138,7 @@ namespace Pelrimex.Engine
       this.OnWinGame?.Invoke();
     }
 
-    /// <summary>
-    /// Raises OnStartRound even though the method is named StartGame.
-    /// </summary>
-    public void StartGame()
+    public void StartRound()
     {
       this.OnStartRound?.Invoke();
     }
@@ -191,7 +188,7 @@ namespace Pelrimex.Engine
       this.OnSignalEnd?.Invoke();
     }
 
-    public void MagnetEnemies(List<(int index, (int x, int y) pos, bool hit, bool facingLeft)> magnetedEnemies)
+    public void MagnetEnemies(List<(int index, (int x, int y) pos, bool facingLeft, bool ghostHit)> magnetedEnemies)
     {
       this.OnMagnetEnemies?.Invoke(magnetedEnemies);
     }

@@ -48,16 +48,16 @@ namespace Pelrimex.Engine
         public Game(
             int world,
             int level,
-            int sequence,
-            int drawer,
+            int sequenceSize,
+            int drawerSize,
             HashSet<int> walls,
             HashSet<int> lockedActions)
         {
             World = world;
             Level = level;
 
-            Sequence = new Inventory(sequence);
-            Drawer = new Inventory(drawer);
+            Sequence = new Inventory(sequenceSize);
+            Drawer = new Inventory(drawerSize);
             Walls = walls;
             LockedActions = lockedActions;
 
@@ -106,7 +106,7 @@ namespace Pelrimex.Engine
             // The outcome is tracked in this local, and State stays as it was on this instance.
             GameState state = State;
 
-            anim.StartGame();
+            anim.StartRound();
             anim.NewSegment();
 
             anim.PausePoint(-2);
@@ -328,8 +328,8 @@ namespace Pelrimex.Engine
                 int dragonY = dragon.Y;
 
                 // MovementIndex mod 4 selects the direction: 0 is +x, 1 is -y, 2 is -x and 3 is
-                // +y. The formulas give (1,0), (0,-1), (-1,0) and (0,1), and 333–347 turn a
-                // direction back into this index.
+                // +y. The formulas give (1,0), (0,-1), (-1,0) and (0,1), and the checks after
+                // the deflection below turn a direction back into this index.
                 int movementConfig = dragon.MovementIndex % 4;
                 int dirX = (movementConfig + 1) % 2 * (1 - movementConfig);
                 int dirY = (movementConfig + 2) % 2 * (movementConfig - 2);
@@ -349,11 +349,9 @@ namespace Pelrimex.Engine
                     var b = bumpers[i];
                     if (b.Id == BumperId.Dragon)
                     {
-                        var bumperX = b.X;
-                        var bumperY = b.Y;
-                        var baseX = bumperX;
-                        var baseY = bumperY;
-                        foreach (var (x, y, tile) in BumperCourners)
+                        var baseX = b.X;
+                        var baseY = b.Y;
+                        foreach (var (x, y, tile) in BumperCorners)
                         {
                             TrySetPosition(baseX + x, baseY + y, tile, i, false);
                         }
@@ -447,7 +445,7 @@ namespace Pelrimex.Engine
             }
             
             // The beholder and all its eyes step one tile diagonally toward the aim together. If
-            // any eye exists without a Beholder, index stays -1 and the lookup at 422 throws.
+            // any eye exists without a Beholder, index stays -1 and the enemies[index] lookup below throws.
             void MoveBeholder()
             {
                 BeholderSpawn = false;
@@ -477,11 +475,11 @@ namespace Pelrimex.Engine
                 var startX = enemies[index].X + 0.5f;
                 var startY = enemies[index].Y - 0.5f;
                 
-                // aimX here is the local declared at 932. It is already assigned, because this
+                // aimX here is the RunOnce local declared before these local functions. It is already assigned, because this
                 // function only runs after that point.
                 var vx = Sign(aimX - startX);
                 var vy = Sign(aimY - startY);
-                var xSequence = new List<MovementSequence>();
+                var beholderMoves = new List<MovementSequence>();
                 foreach (var i in indices)
                 {
                     var newX = enemies[i].X + vx;
@@ -497,7 +495,7 @@ namespace Pelrimex.Engine
                         SpeedMultiplier = 1f,
                         ExtraDelay = 0f,
                     };
-                    xSequence.Add(args);
+                    beholderMoves.Add(args);
                 }
 
                 // The spawn column alternates by round between 1 and Playfield.Width, for even and
@@ -515,7 +513,7 @@ namespace Pelrimex.Engine
                     }
                 }
                 
-                anim.MoveEnemiesInOrder(xSequence);
+                anim.MoveEnemiesInOrder(beholderMoves);
                 anim.NewSegment();
             }
 
@@ -554,13 +552,11 @@ namespace Pelrimex.Engine
 
                     if (b.Id is not BumperId.Dragon)
                     {
-                        var bumperX = b.X;
-                        var bumperY = b.Y;
-                        var baseX = bumperX;
-                        var baseY = bumperY;
+                        var baseX = b.X;
+                        var baseY = b.Y;
                         // Each bumper covers a 2×2 block whose four tiles each hold one diagonal,
                         // so a bomb entering the block is turned by the tile it lands on.
-                        foreach (var (cornerX, cornerY, tile) in BumperCourners)
+                        foreach (var (cornerX, cornerY, tile) in BumperCorners)
                         {
                             TrySetPosition(baseX + cornerX, baseY + cornerY, tile, i, false);
                         }
@@ -589,7 +585,7 @@ namespace Pelrimex.Engine
                         anim.BombPoof(x - (vx / 2f), y - (vy / 2f), newIndex);
                         isNotStuck = false;
                         MovePinheads(ref hitPinheads);
-                        // The extra decrement counts the poof step, so the loop at 608 only moves
+                        // The extra decrement counts the poof step, so the while loop after the travel only moves
                         // pinheads for the distance that is really left.
                         remaining--;
                         break;
@@ -1084,7 +1080,7 @@ namespace Pelrimex.Engine
             MoveEnemies(anim, enemies, true, -1);
 
             // Execute command sequence
-            var par = 0;
+            var playedCount = 0;
             var loopedBefore = new HashSet<int>();
             for (int i = 0; i < seq.Size; i++)
             {
@@ -1100,7 +1096,7 @@ namespace Pelrimex.Engine
                     continue;
                 }
 
-                par++;
+                playedCount++;
 
                 anim.NewSegment();
 
@@ -1108,7 +1104,7 @@ namespace Pelrimex.Engine
 
                 anim.NewSegment();
 
-                anim.SequenceIndex(i, par, seq.Size, action.Item2.ActionType);
+                anim.SequenceIndex(i, playedCount, seq.Size, action.Item2.ActionType);
 
                 anim.NewSegment();
 
@@ -1122,8 +1118,8 @@ namespace Pelrimex.Engine
                     aimY = Max(1, aimY);
                     var newY = aimY;
                     var dropped = DropGhosts(aimX, RoundAim(aimY));
-                    aimY -= (dropped.Count * 2);
-                    var droppedItems = new List<(int i, int y)>(dropped.Count);
+                    aimY -= (dropped.Count * AimLostPerGhost);
+                    var droppedItems = new List<(int enemyIndex, int y)>(dropped.Count);
                     for (int d = 0; d < dropped.Count; d++)
                     {
                         var ghost = enemies[dropped[d]];
@@ -1138,9 +1134,9 @@ namespace Pelrimex.Engine
                     var lastX = aimX;
 
                     var sign = action.Item2.Move > 0 ? 1 : -1;
-                    var of = action.Item2.Move * sign;
-                    var moveSequence = new Dictionary<int, List<int>>();
-                    for (int x = 0; x < of; x++)
+                    var steps = action.Item2.Move * sign;
+                    var ghostsHit = new Dictionary<int, List<int>>();
+                    for (int x = 0; x < steps; x++)
                     {
                         aimX += sign;
                         // The aim stops one tile inside a gargoyle wall, and the rest of the move
@@ -1160,12 +1156,12 @@ namespace Pelrimex.Engine
                         var dropped = DropGhosts(aimX, RoundAim(aimY));
                         if (dropped.Count > 0)
                         {
-                            moveSequence.Add(aimX, dropped);
-                            aimY -= (2 * dropped.Count);
+                            ghostsHit.Add(aimX, dropped);
+                            aimY -= (AimLostPerGhost * dropped.Count);
                         }
                     }
 
-                    anim.MoveTo(lastX, aimX, aimY, moveSequence);
+                    anim.MoveTo(lastX, aimX, aimY, ghostsHit);
                 }
 
                 anim.NewSegment();
@@ -1207,7 +1203,7 @@ namespace Pelrimex.Engine
                         if (didMagnetHit)
                         {
                             explosions.Add(new Explosion{ExplosionType = ExplosionType.Tiny, X = magnetX, Y = magnetY});
-                            var magnetSequence = new List<(int enemyIndex, (int enemyX, int enemyY) destination, bool shouldBeFlipped, bool ghostHit)>();
+                            var magnetSequence = new List<(int enemyIndex, (int enemyX, int enemyY) destination, bool facingLeft, bool ghostHit)>();
                             for (int j = 0; j < enemies.Length; j++)
                             {
                                 var enemy = enemies[j];
@@ -1252,7 +1248,7 @@ namespace Pelrimex.Engine
                                 // height and is marked hit, just as in DropGhosts.
                                 if (enemy.Info.Id == TileId.Ghost && enemy.X == aimX && enemy.Y <= aimY)
                                 {
-                                    aimY -= 2;
+                                    aimY -= AimLostPerGhost;
                                     ghostHit = true;
                                     enemy.WasHit = true;
                                 }
@@ -1366,7 +1362,7 @@ namespace Pelrimex.Engine
                 }
             }
 
-            var playFieldChanged = false;
+            var familiarOnField = false;
 
             // Crabs, dragons and the beholder parts survive even when marked hit, because for them
             // WasHit is not a death; every other hit enemy is dropped here before the indices are
@@ -1382,7 +1378,7 @@ namespace Pelrimex.Engine
                 enemies[i].IndexInEnemyArray = i;
                 // The next round keeps LockedActions only when a Familiar is still on the field;
                 // otherwise it passes null.
-                playFieldChanged |= enemies[i].Info.Id == TileId.Familiar;
+                familiarOnField |= enemies[i].Info.Id == TileId.Familiar;
             }
 
             // Connected enemies must have indices reassigned
@@ -1447,7 +1443,7 @@ namespace Pelrimex.Engine
             anim.RemapEnemies(indexRemapping, enemies.Length);
             anim.NewSegment();
 
-            var newRun = new Game(state, World, Level, seq, drw, new Playfield(Playfield.Width, Playfield.Height, enemies, bumpers, mines, aimX, roundedY) { LeftWall = leftWall, RightWall = rightWall, FallenGargoyles = fallenGargoyles.ToArray()}, Walls, playFieldChanged ? LockedActions : null, RoundCounter + 1);
+            var newRun = new Game(state, World, Level, seq, drw, new Playfield(Playfield.Width, Playfield.Height, enemies, bumpers, mines, aimX, roundedY) { LeftWall = leftWall, RightWall = rightWall, FallenGargoyles = fallenGargoyles.ToArray()}, Walls, familiarOnField ? LockedActions : null, RoundCounter + 1);
             newRun.Par = Par;
             newRun.LockedSequences = LockedSequences;
             newRun.DrawerWidths = DrawerWidths;
@@ -1457,19 +1453,18 @@ namespace Pelrimex.Engine
         /// <summary>
         /// The tile offsets within a 2×2 bumper, each with the diagonal it holds.
         /// </summary>
-        static readonly (int, int, BumperTile)[] BumperCourners = { (0, 0, BumperTile.DownLeft), (1, 0, BumperTile.RightDown), (0, 1, BumperTile.LeftUp), (1, 1, BumperTile.UpRight) };
+        static readonly (int, int, BumperTile)[] BumperCorners = { (0, 0, BumperTile.DownLeft), (1, 0, BumperTile.RightDown), (0, 1, BumperTile.LeftUp), (1, 1, BumperTile.UpRight) };
 
         /// <summary>
         /// The beetles here are crabs, dragons and beholder eyes. The result is true only when at
-        /// least one exists, all of them are hit, and every other enemy is hit as well. The rocs
-        /// flag means "some other enemy is still alive"; the Beholder, which is never marked hit,
+        /// least one exists, all of them are hit, and every other enemy is hit as well; the Beholder, which is never marked hit,
         /// falls with its eyes and does not count.
         /// </summary>
         internal static bool AllBeetlesDefeated(Enemy[] enemies)
         {
             var hasBeetle = false;
             var beetlesDead = true;
-            var rocs = false;
+            var otherEnemyAlive = false;
             for (int i = 0; i < enemies.Length; i++)
             {
                 switch (enemies[i].Info.Id)
@@ -1484,13 +1479,13 @@ namespace Pelrimex.Engine
                     default:
                         if (!enemies[i].WasHit && enemies[i].Info.Id != TileId.Beholder)
                         {
-                            rocs = true;
+                            otherEnemyAlive = true;
                         }
                         break;
                 }
             }
 
-            return hasBeetle && beetlesDead && !rocs;
+            return hasBeetle && beetlesDead && !otherEnemyAlive;
         }
         
         /// <summary>

@@ -51,7 +51,7 @@ public class Playfield
         FallenGargoyles = new int[0];
     }
 
-    public (int NewX, bool NewDirection) MoveOne(int x, bool facingLeft)
+    public (int NewX, bool NewFacingLeft) MoveOne(int x, bool facingLeft)
     {
         // Turning before the step keeps a mover at an edge from leaving the field.
         if (x == 1)
