@@ -21,7 +21,7 @@ public class StarfishVisual : BaseEnemyVisual {
         _animator.Play(_dieHash, 0);
 
         // Waits one second of game-scaled time before hiding the object.
-        yield return Timing.WaitUntilDone(Timing.RunCoroutine(AnimationConstants.WaitForSeconds(runtime, 1f, _animator)));
+        yield return Timing.WaitUntilDone(Timing.RunCoroutine(AnimationConstants.WaitForSeconds(runtime, AnimationConstants.StarfishDeathTime, _animator)));
 
         gameObject.SetActive(false);
     }

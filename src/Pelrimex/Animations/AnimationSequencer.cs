@@ -255,7 +255,7 @@ namespace Pelrimex.Animations
             });
         }
 
-        private void AimTo(float from, float percent, float to, List<(int points, int index)> ghostsHit, float finalY)
+        private void AimTo(float from, float percent, float to, List<(int enemyIndex, int y)> ghostsHit, float finalY)
         {
             RegisterCoroutine(() =>
             {
@@ -317,7 +317,7 @@ namespace Pelrimex.Animations
             });
         }
 
-        private void DoMagBomb(List<(int moveType, (int x, int y) pos, bool isFast, bool isDouble)> movedEnemies)
+        private void DoMagBomb(List<(int index, (int x, int y) pos, bool facingLeft, bool ghostHit)> movedEnemies)
         {
             // Both are registered in the same segment, so the magnet bomb and the pulled enemies
             // animate together.
@@ -329,10 +329,10 @@ namespace Pelrimex.Animations
             );
         }
 
-        private void BombPoof(float x, float y, int hitBumper)
+        private void BombPoof(float x, float y, int hitWall)
         {
             ScheduleSound(SoundType.absorb);
-            RegisterCoroutine(() => _playerMovement.BombPoof(_runtimeData, x, y, hitBumper));
+            RegisterCoroutine(() => _playerMovement.BombPoof(_runtimeData, x, y, hitWall));
         }
 
         /// <summary>

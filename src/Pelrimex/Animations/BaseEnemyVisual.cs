@@ -109,7 +109,7 @@ namespace Pelrimex.Animations
                 yield return float.NegativeInfinity;
                 // A full sequence lasts 0.25 s divided by the speed multiplier and time scale; a
                 // multiplier of 0 is treated as 1.
-                timer += (speedMultiplier * Time.deltaTime * runtimeData.TimeScale) / 0.25f;
+                timer += (speedMultiplier * Time.deltaTime * runtimeData.TimeScale) / AnimationConstants.TileMovementTime;
             }
 
             // Ends exactly on the last point, since the loop can stop short of timer 1.
@@ -135,8 +135,8 @@ namespace Pelrimex.Animations
             yield return Timing.WaitUntilDone(Timing.RunCoroutine(AnimationConstants.IterateT(runtimeData, 0.4f, 2,t =>
             {
                 // Ease-out cubic: at t = 0.5 the drop is 0.875 of its 2 units.
-                var power = 1 - Mathf.Pow(1 - t, 3);
-                transform.position = Vector3.Lerp(startPosition, endPosition, power);
+                var eased = 1 - Mathf.Pow(1 - t, 3);
+                transform.position = Vector3.Lerp(startPosition, endPosition, eased);
                 for (int i = 0; i < sprites.Length; i++)
                 {
                     sprites[i].color = Color.Lerp(Color.white, new Color(0, 0, 0, 0), t);
@@ -145,7 +145,7 @@ namespace Pelrimex.Animations
                 // At most one burst per frame while the eased progress gets ahead of the count. Up
                 // to 12 bursts, placed at random within ±0.8 units, each run on its own and not
                 // waited on.
-                if (power * explosionsAmount > explosionsCurrent)
+                if (eased * explosionsAmount > explosionsCurrent)
                 {
                     explosionsCurrent++;
                     Timing.RunCoroutine(animateOneShotController.PlayOneShot(AnimateOneShotController.AnimationType.Explosion_Bomb, transform.position + new Vector3(UnityEngine.Random.Range(-0.8f, 0.8f), UnityEngine.Random.Range(-0.8f, 0.8f))));

@@ -20,19 +20,19 @@ namespace Pelrimex.Animations {
 			if (_playerMovement == null)
 				return;
 
-			Vector2 position = _playerMovement.Aim;
+			Vector2 aimPosition = _playerMovement.Aim;
 			// The strict comparisons leave the state unchanged when the heights are equal, and the
 			// flag keeps SetBool to one call per change.
-			if (this.transform.position.y < position.y && !_isUp) {
+			if (this.transform.position.y < aimPosition.y && !_isUp) {
 				_isUp = true;
 				_animator.SetBool("IsUp", _isUp);
 			}
-			else if (this.transform.position.y > position.y && _isUp) {
+			else if (this.transform.position.y > aimPosition.y && _isUp) {
 				_isUp = false;
 				_animator.SetBool("IsUp", _isUp);
 			}
 			// Flip face to face left or right
-			_eye.flipX = this.transform.position.x < position.x;
+			_eye.flipX = this.transform.position.x < aimPosition.x;
 		}
 	}
 }

@@ -47,7 +47,7 @@ namespace Pelrimex.Animations {
 			// A multiplier of zero would stop the loop from advancing, so it falls back to 1.
 			float currentMultiplier = movement.SpeedMultiplier == 0 ? 1 : movement.SpeedMultiplier;
 			// At multiplier 1 and game speed 1, the whole path takes 0.25 seconds.
-			for (time = 0; time < 1; time += currentMultiplier * Time.deltaTime * runtimeData.TimeScale / 0.25f) {
+			for (time = 0; time < 1; time += currentMultiplier * Time.deltaTime * runtimeData.TimeScale / AnimationConstants.TileMovementTime) {
 				// Time is split evenly among segments; with count 4, time 0.6 gives segment 2 at
 				// 0.4 of the way through.
 				int index = Mathf.FloorToInt(time * count);
@@ -55,8 +55,8 @@ namespace Pelrimex.Animations {
 				if (index == count)
 					break;
 				
-				float timePerUnit = time * count - index;
-				float x = Mathf.Lerp(points[index], points[index + 1], timePerUnit);
+				float segmentProgress = time * count - index;
+				float x = Mathf.Lerp(points[index], points[index + 1], segmentProgress);
 				float y = Mathf.Lerp(yStart, movement.Y, time);
 
 				transform.position = new Vector3(x, y);
@@ -65,8 +65,8 @@ namespace Pelrimex.Animations {
 				var currentRotation = (Vector2)transform.right;
 				// The dragon turns toward its heading for the first three quarters of a segment,
 				// then snaps to it once.
-				if (timePerUnit < 0.75f) {
-					transform.right = Vector2.Lerp(currentRotation, desiredRotation, timePerUnit * 1.5f);
+				if (segmentProgress < 0.75f) {
+					transform.right = Vector2.Lerp(currentRotation, desiredRotation, segmentProgress * 1.5f);
 				}
 				else if (!hasSetRotation) {
 					transform.right = desiredRotation;
@@ -92,7 +92,7 @@ namespace Pelrimex.Animations {
 
 			yield return Timing.WaitUntilDone(
 				Timing.RunCoroutine(
-					AnimationConstants.WaitForSeconds(runtime, 1f, laser.GetComponent<Animator>())));
+					AnimationConstants.WaitForSeconds(runtime, AnimationConstants.LaserTime, laser.GetComponent<Animator>())));
 			Destroy(laser.gameObject);
 		}
 

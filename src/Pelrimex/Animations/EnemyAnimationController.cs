@@ -81,8 +81,8 @@ namespace Pelrimex.Animations
             
                     if (existing.SpriteRenderer != null && existing.SpriteRenderer.flipX != enemy.FacingLeft)
                     {
-                        var right = enemy.FacingLeft ? "facing left" : "facing right";
-                        Debug.LogWarning($"Enemy {target} #{enemyId} is not {right}");
+                        var facing = enemy.FacingLeft ? "facing left" : "facing right";
+                        Debug.LogWarning($"Enemy {target} #{enemyId} is not {facing}");
                         existing.SpriteRenderer.flipX = enemy.FacingLeft;
                         return existing;
                     }
@@ -118,19 +118,19 @@ namespace Pelrimex.Animations
         {
             Debug.Log(enemyIndex);
             
-            var thing = _spawnedEnemies[enemyIndex];
+            var visual = _spawnedEnemies[enemyIndex];
 
-            if (thing is DeepOneVisual one)
+            if (visual is DeepOneVisual deepOne)
             {
                 // Returning null makes the step a synchronous action at this point in the
                 // sequence, with nothing to wait on.
                 _sequencer.RegisterCoroutine(() =>
                 {
-                    one.StartFalling();
+                    deepOne.StartFalling();
                     return null;
                 });
             }
-            else if (thing is GargoyleVisual gargoyle)
+            else if (visual is GargoyleVisual gargoyle)
             {
                 _sequencer.RegisterCoroutine(() =>
                 {
@@ -138,7 +138,7 @@ namespace Pelrimex.Animations
                     return null;
                 });
             }
-            else if (thing is PinheadVisual pinhead)
+            else if (visual is PinheadVisual pinhead)
             {
                 _sequencer.RegisterCoroutine(() =>
                 {
@@ -146,7 +146,7 @@ namespace Pelrimex.Animations
                     return null;
                 });
             }
-            else if (thing is CrabVisual crab)
+            else if (visual is CrabVisual crab)
             {
                 _sequencer.RegisterCoroutine(() =>
                 {
@@ -154,7 +154,7 @@ namespace Pelrimex.Animations
                     return null;
                 });
             }
-            else if (thing is BeholderEyeVisual eye)
+            else if (visual is BeholderEyeVisual eye)
             {
                 _sequencer.RegisterCoroutine(() =>
                 {
@@ -162,7 +162,7 @@ namespace Pelrimex.Animations
                     return null;
                 });
             }
-            else if (thing is DragonVisual dragon)
+            else if (visual is DragonVisual dragon)
             {
                 _sequencer.RegisterCoroutine(() =>
                 {
@@ -225,7 +225,7 @@ namespace Pelrimex.Animations
                 _spawnedEnemies.Clear();
                 _fallenGargoyles.Clear();
             }
-            var draggies = new List<Enemy>();
+            var dragonLinks = new List<Enemy>();
             var eyes = new List<Enemy>();
             int beholderIndex = -1;
             
@@ -237,7 +237,7 @@ namespace Pelrimex.Animations
                 // the visuals that already hold those links.
                 if (reset && enemy.Info.Id == TileId.DragonLink)
                 {
-                    draggies.Add(enemy);
+                    dragonLinks.Add(enemy);
                 }
                 else if (reset && enemy.Info.Id == TileId.Beholder)
                 {
@@ -252,15 +252,15 @@ namespace Pelrimex.Animations
                 visual.OnClick = onClick;
                 visual.Enemy = enemy;
 
-                if (visual is UpDownEnemyVisual ud)
+                if (visual is UpDownEnemyVisual upDown)
                 {
-                    int i = visual.Enemy.MovementIndex;
-                    var m = visual.Enemy.Info.MoveVy;
+                    int movementIndex = visual.Enemy.MovementIndex;
+                    var moveVy = visual.Enemy.Info.MoveVy;
                     // The facing follows the vertical step for the current MovementIndex, wrapping
                     // with the modulo. A zero or positive step faces up, and so does an empty
                     // MoveVy array.
-                    bool faceUp = m.Length == 0 || m[i % m.Length] >= 0;
-                    ud.FaceUpDown(faceUp);
+                    bool faceUp = moveVy.Length == 0 || moveVy[movementIndex % moveVy.Length] >= 0;
+                    upDown.FaceUpDown(faceUp);
                 }
             }
             
@@ -278,20 +278,20 @@ namespace Pelrimex.Animations
                 }
                 else
                 {
-                    // A new prop faces away from the aim: it looks left only when the aim is to
+                    // A new prop faces the aim: it looks left only when the aim is to
                     // its left.
-                    bool left = game.Playfield.AimX >= x;
-                    SpawnGargoyle(!left, x);
+                    bool leftOfAim = game.Playfield.AimX >= x;
+                    SpawnGargoyle(!leftOfAim, x);
                 }
             }
             
             // The segments are sorted by X ascending, so the leftmost segment gets part 2, the
             // next part 1, and so on.
-            draggies.Sort((a, b) => a.X.CompareTo(b.X));
+            dragonLinks.Sort((a, b) => a.X.CompareTo(b.X));
 
-            for (int i = 0; i < draggies.Count; i++)
+            for (int i = 0; i < dragonLinks.Count; i++)
             {
-                ((DragonVisual)_spawnedEnemies[draggies[i].IndexInEnemyArray]).SetDragonPart(2 - i);
+                ((DragonVisual)_spawnedEnemies[dragonLinks[i].IndexInEnemyArray]).SetDragonPart(2 - i);
             }
 
             BeholderVisual beholder = null;
@@ -547,12 +547,12 @@ namespace Pelrimex.Animations
             }
         }
         
-        public IEnumerator<float> MagnetEnemies(List<(int, (int x, int y), bool, bool)> movedEnemies)
+        public IEnumerator<float> MagnetEnemies(List<(int index, (int x, int y) pos, bool faceLeft, bool ghostHit)> movedEnemies)
         {
             // Timeline: wait 1 s, start every move without waiting on it, wait 0.125 s, apply
             // ghost hits, then wait 0.125 s more.
             yield return Timing.WaitUntilDone(Timing.RunCoroutine(
-                AnimationConstants.WaitForSeconds(_runtimeData, 1f)));
+                AnimationConstants.WaitForSeconds(_runtimeData, AnimationConstants.MagnetWindUpTime)));
 
             foreach (var (index, (x, y), faceLeft, _) in movedEnemies)
             {
@@ -565,11 +565,11 @@ namespace Pelrimex.Animations
             
             for (int i = 0; i < movedEnemies.Count; i++)
             {
-                if (movedEnemies[i].Item4)
+                if (movedEnemies[i].ghostHit)
                 {
-                    OnGhostHit(movedEnemies[i].Item1);
+                    OnGhostHit(movedEnemies[i].index);
                     // Each ghost touched by the magnet pulls the aim back by 2.
-                    _playerMovement.AddAimInstant(-2f);
+                    _playerMovement.AddAimInstant(-Game.AimLostPerGhost);
                 }
             }
 
@@ -602,7 +602,7 @@ namespace Pelrimex.Animations
             float endY = destroyCart ? _playerMovement.CauldronHeight : _playerMovement.GroundHeight;
             // The gargoyle's pivot sits above its feet. Lifting the end height by this offset puts
             // the feet on the ground or the cauldron.
-            endY += 0.5951158f;
+            endY += GargoyleVisual.GargoyleBottomOffset;
             
             Vector3 endPos = gargoyle.transform.position;
             endPos.y = endY;
@@ -637,7 +637,7 @@ namespace Pelrimex.Animations
             // This uses the same vertical offset that GargoyleFall adds to its landing height,
             // measured from the player's Y, so the prop matches the landed pose.
             newGargoyle.transform.position = new Vector3(gargoyleXPos, 
-                _playerMovement.transform.position.y + 0.5951158f, 0);
+                _playerMovement.transform.position.y + GargoyleVisual.GargoyleBottomOffset, 0);
             
             _fallenGargoyles.Add(newGargoyle);
         }

@@ -43,15 +43,15 @@ namespace Pelrimex.Animations
 				ParticleEmitter prefab = _prefabs[i];
 
 				// Create empty object with members of same type as parent
-				Transform transfrom = new GameObject(prefab.name + "Parent").transform;
-				transfrom.parent = this.transform;
+				Transform parent = new GameObject(prefab.name + "Parent").transform;
+				parent.parent = this.transform;
 
 				// Create pool
 				ObjectPool<ParticleEmitter> pool = null;
 				pool = new ObjectPool<ParticleEmitter>(() =>
 				{
 					// Create function
-					ParticleEmitter instance = Instantiate(prefab, transfrom);
+					ParticleEmitter instance = Instantiate(prefab, parent);
 					instance.AfterCreate(pool);
 					instance.gameObject.SetActive(false);
 					return instance;

@@ -195,17 +195,17 @@ namespace Pelrimex.Animations
 
                         var aimPos = _aim.position;
 
-                        var i = Mathf.RoundToInt(aimPos.x);
-                        if (lastX != i && ghostsHit.TryGetValue(i, out var list))
+                        var column = Mathf.RoundToInt(aimPos.x);
+                        if (lastX != column && ghostsHit.TryGetValue(column, out var list))
                         {
-                            aimPos.y -= list.Count * 2;
+                            aimPos.y -= list.Count * Game.AimLostPerGhost;
                             foreach (var item in list)
                             {
                                 OnGhostHit?.Invoke(item);
                             }
                         }
 
-                        lastX = i;
+                        lastX = column;
                         _aim.position = aimPos;
                         _aimLine.SetPosition(0, _aim.localPosition);
 
@@ -256,19 +256,19 @@ namespace Pelrimex.Animations
                     {
                         _aim.position = Vector3.Lerp(fromPos, toPos, t) + Vector3.down * aimLostFromGhosts;
 
-                        var i = Game.RoundAim(_aim.position.y);
-                        if (i != prevY)
+                        var aimY = Game.RoundAim(_aim.position.y);
+                        if (aimY != prevY)
                         {
-                            prevY = i;
+                            prevY = aimY;
                             // Walking backwards lets RemoveAt run without skipping the next entry;
                             // removing hits also stops a ghost from being counted twice, and the
                             // caller's list is left emptied of every ghost that fired.
                             for (int j = ghostsHit.Count - 1; j >= 0; j--)
                             {
                                 var (idx, at) = ghostsHit[j];
-                                if (at <= i)
+                                if (at <= aimY)
                                 {
-                                    aimLostFromGhosts += 2;
+                                    aimLostFromGhosts += Game.AimLostPerGhost;
                                     ghostsHit.RemoveAt(j);
 
                                     OnGhostHit?.Invoke(idx);
@@ -394,16 +394,16 @@ namespace Pelrimex.Animations
                         {
                             _aim.position = Vector3.Lerp(fromPos, toPos, t) + Vector3.down * aimLostFromGhosts;
 
-                            var i = Game.RoundAim(_aim.position.y);
-                            if (i != prevY)
+                            var aimY = Game.RoundAim(_aim.position.y);
+                            if (aimY != prevY)
                             {
-                                prevY = i;
+                                prevY = aimY;
                                 for (int j = ghostsHit.Count - 1; j >= 0; j--)
                                 {
                                     var (idx, at) = ghostsHit[j];
-                                    if (at <= i)
+                                    if (at <= aimY)
                                     {
-                                        aimLostFromGhosts += 2;
+                                        aimLostFromGhosts += Game.AimLostPerGhost;
                                         ghostsHit.RemoveAt(j);
 
                                         OnGhostHit?.Invoke(idx);
@@ -451,16 +451,16 @@ namespace Pelrimex.Animations
                         {
                             _aim.position = Vector3.Lerp(fromPos, toPos, t) + Vector3.down * aimLostFromGhosts;
 
-                            var i = Game.RoundAim(_aim.position.y);
-                            if (i != prevY)
+                            var aimY = Game.RoundAim(_aim.position.y);
+                            if (aimY != prevY)
                             {
-                                prevY = i;
+                                prevY = aimY;
                                 for (int j = ghostsHit.Count - 1; j >= 0; j--)
                                 {
                                     var (idx, at) = ghostsHit[j];
-                                    if (at <= i)
+                                    if (at <= aimY)
                                     {
-                                        aimLostFromGhosts += 2;
+                                        aimLostFromGhosts += Game.AimLostPerGhost;
                                         ghostsHit.RemoveAt(j);
 
                                         OnGhostHit?.Invoke(idx);
@@ -649,9 +649,9 @@ namespace Pelrimex.Animations
         /// <summary>
         /// Moves the aim at once with no ghost checks and no OnAimAnimated event.
         /// </summary>
-        public void AddAimInstant(float i)
+        public void AddAimInstant(float amount)
         {
-            _aim.position += Vector3.up * i;
+            _aim.position += Vector3.up * amount;
             _aimLine.SetPosition(0, _aim.localPosition);
         }
     }
