@@ -18,7 +18,7 @@ namespace Pelrimex.Ui
         public static RectTransform CanvasRect;
 
         private Material _dimMaterial;
-        private float _time;
+        private float _delay;
         private float _transitionTime;
         private float _targetScale;
         /// <summary>
@@ -51,11 +51,11 @@ namespace Pelrimex.Ui
             if (_targetScale == 0) return;
             if (!_stop)
             {
-                // _time counts down a delay before the spotlight fades in. If one is showing
+                // _delay counts down before the spotlight fades in. If one is showing
                 // during the delay, it fades out first.
-                if (_time > 0f)
+                if (_delay > 0f)
                 {
-                    _time -= Time.unscaledDeltaTime;
+                    _delay -= Time.unscaledDeltaTime;
                     if (_active)
                     {
                         _active = false;
@@ -139,26 +139,26 @@ namespace Pelrimex.Ui
 
             _active = false;
             // Waits 1.5 s (unscaled) before the fade-in.
-            _time = 1.5f;
+            _delay = 1.5f;
             _stop = false;
         }
 
-        public void SetOverride(Vector2 values, float scale)
+        public void SetOverride(Vector2 screenPos, float scale)
         {
             Override = true;
-            LastScreenPos = values;
+            LastScreenPos = screenPos;
 
             // Vector2.zero means no previous point has been set.
             if (_lastTargetPos == Vector2.zero)
             {
-                _lastTargetPos = values;
+                _lastTargetPos = screenPos;
             }
             else
             {
                 _lastTargetPos = _dimMaterial.GetVector("_Point");
             }
 
-            _targetPos = values;
+            _targetPos = screenPos;
             if (_lastTargetScale < 0)
             {
                 _lastTargetScale = scale;
@@ -183,7 +183,7 @@ namespace Pelrimex.Ui
             }
 
             Override = false;
-            _time = 1.5f;
+            _delay = 1.5f;
             _stop = false;
         }
 

@@ -44,7 +44,7 @@ namespace Pelrimex.Ui
             // Converts screen pixels to canvas units and shifts by half the size difference
             // between DimRect and the canvas. The result is then normalized to 0..1 within DimRect
             // for _Point.
-            Vector2 positon = GlobalManager.Camera.WorldToScreenPoint(transform.position);
+            Vector2 screenPos = GlobalManager.Camera.WorldToScreenPoint(transform.position);
 
             //fixing loss in dim cast
             Vector2 sizeRatio = new Vector2(UITutorialDim.CanvasRect.rect.width / Screen.width,
@@ -54,7 +54,7 @@ namespace Pelrimex.Ui
                 new Vector2(UITutorialDim.DimRect.rect.width - UITutorialDim.CanvasRect.rect.width,
                     UITutorialDim.DimRect.rect.height - UITutorialDim.CanvasRect.rect.height) * .5f;
 
-            _cachePos = Rect.PointToNormalized(UITutorialDim.DimRect.rect, positon * sizeRatio + correctness +
+            _cachePos = Rect.PointToNormalized(UITutorialDim.DimRect.rect, screenPos * sizeRatio + correctness +
                                                                            UITutorialDim.DimRect.rect.min);
             UITutorialDim.Instance.SetPositionAndScale(_cachePos, 1);
         }

@@ -139,9 +139,9 @@ namespace Pelrimex.Ui
     /// <summary>
     /// Shifts the pivot opposite to the offset; (0.1, 0) gives pivot (0.4, 0.5).
     /// </summary>
-    public void SetItemPosition(Vector2 vector2)
+    public void SetItemPosition(Vector2 offset)
     {
-      ((RectTransform)_itemImage.transform).pivot = new Vector2(0.5f, 0.5f) - vector2;
+      ((RectTransform)_itemImage.transform).pivot = new Vector2(0.5f, 0.5f) - offset;
     }
 
 

@@ -29,23 +29,21 @@ namespace Pelrimex.Ui
     public IEnumerator<float> SetPositionEnd(RuntimeData runtimeData, bool rightside)
     {
       // The int becomes the target fill: 0 at the right end, 1 at the left start.
-      int otherPosition = rightside ? 0 : 1;
-      var position = rightside ? _end.anchoredPosition : _start.anchoredPosition;
-      var pos = AnimatePosition(runtimeData, otherPosition, position);
-      return pos;
+      int toFill = rightside ? 0 : 1;
+      var toPos = rightside ? _end.anchoredPosition : _start.anchoredPosition;
+      return AnimatePosition(runtimeData, toFill, toPos);
     }
     public IEnumerator<float> SetPosition(RuntimeData runtimeData, int index, int count)
     {
       // Position lists are chosen by the parity of count and centred: with 7 entries and count 3,
       // index 0 maps to entry 2.
-      var arrays = count % 2 == 0 ? Evens : Odds;
+      var positions = count % 2 == 0 ? Evens : Odds;
 
-      index += (arrays.Count - count) / 2;
+      index += (positions.Count - count) / 2;
 
-      float toFill = arrays[index].FillAmount;
-      Vector2 toPos = arrays[index].Position.anchoredPosition;
-      var pos = AnimatePosition(runtimeData, toFill, toPos);
-      return pos;
+      float toFill = positions[index].FillAmount;
+      Vector2 toPos = positions[index].Position.anchoredPosition;
+      return AnimatePosition(runtimeData, toFill, toPos);
     }
 
     IEnumerator<float> AnimatePosition(RuntimeData runtimeData, float toFill, Vector2 toPos)

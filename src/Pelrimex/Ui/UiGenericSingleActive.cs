@@ -12,10 +12,10 @@ namespace Pelrimex.Ui
     Action<T> _setActive;
     Action<T> _setUnactive;
 
-    public UiGenericSingleActive(Action<T> register, Action<T> unregister)
+    public UiGenericSingleActive(Action<T> setActive, Action<T> setUnactive)
     {
-      _setActive = register;
-      _setUnactive = unregister;
+      _setActive = setActive;
+      _setUnactive = setUnactive;
     }
 
     public void SetActive(T key)

@@ -56,7 +56,7 @@ namespace Pelrimex.Ui
         /// Offset from the pointer to the held slot's origin, taken at drag start, so the floating
         /// piece does not jump to sit under the finger.
         /// </summary>
-        private Vector2 _heldPosition;
+        private Vector2 _heldOffset;
         private bool _dragging;
         private bool _inTutorial;
 
@@ -323,12 +323,12 @@ namespace Pelrimex.Ui
                 _heldSlot.gameObject.SetActive(true);
                 SetSlot(actionInfo.Item1, actionInfo.Item2, _heldSlot);
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(_heldParent, ped.position,
-                    ped.pressEventCamera, out _heldPosition);
+                    ped.pressEventCamera, out _heldOffset);
                 // The pointer's local point is subtracted from the slot's local position. For
                 // example, a slot at (100,50) with the pointer at (110,40) gives an offset of
                 // (-10,10).
-                _heldPosition = (Vector2)_heldParent.InverseTransformPoint(actionSlot.transform.position) -
-                                _heldPosition;
+                _heldOffset = (Vector2)_heldParent.InverseTransformPoint(actionSlot.transform.position) -
+                                _heldOffset;
             };
             drag.OnDragEvent += OnDrag;
             drag.OnEndDragEvent += OnEndDrag;
@@ -343,7 +343,7 @@ namespace Pelrimex.Ui
             var rt = (RectTransform) _heldSlot.transform;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(_heldParent, ped.position,
                 ped.pressEventCamera, out var localPointerPosition);
-            rt.anchoredPosition = localPointerPosition + _heldPosition;
+            rt.anchoredPosition = localPointerPosition + _heldOffset;
         }
 
         private void OnDiscardDrag(PointerEventData ped)
@@ -372,14 +372,14 @@ namespace Pelrimex.Ui
             var screenPos =
                 RectTransformUtility.WorldToScreenPoint(ped.pressEventCamera, _heldSlot.transform.position);
 
-            var seqIndex = _activeActions.GetIndexAtPos(screenPos);
+            var targetIndex = _activeActions.GetIndexAtPos(screenPos);
             var swapToDrawer = false;
 
             var oldGrid = _heldPiece.Item1 ? _drawerActions : _activeActions;
             var actionSlot = oldGrid[_heldPiece.Item2];
             actionSlot.SetHighlight(false);
 
-            if (seqIndex < 0)
+            if (targetIndex < 0)
             {
                 // A drawer piece dropped outside the sequence is left where it was, because
                 // drawer-to-drawer moves are not supported.
@@ -389,17 +389,17 @@ namespace Pelrimex.Ui
                 }
 
                 var originalPiece = _activeInventory.Actions[_heldPiece.Item2];
-                seqIndex = _drawerActions.GetIndexAtPos(screenPos);
+                targetIndex = _drawerActions.GetIndexAtPos(screenPos);
                 // A sequence piece can only go back into an empty drawer slot whose reference
                 // entry matches it exactly in both item flag and action. Any other drop falls back
                 // to the first such slot.
-                if (seqIndex == -1 || _drawerInventory.Actions[seqIndex].Item2 != null ||
-                    _referenceInventory.Actions[seqIndex].Item2 != originalPiece.Item2 ||
-                    _referenceInventory.Actions[seqIndex].Item1 !=
+                if (targetIndex == -1 || _drawerInventory.Actions[targetIndex].Item2 != null ||
+                    _referenceInventory.Actions[targetIndex].Item2 != originalPiece.Item2 ||
+                    _referenceInventory.Actions[targetIndex].Item1 !=
                     originalPiece.Item1)
                 {
-                    seqIndex = _drawerInventory.FirstMatchingEmptySlot(_referenceInventory, originalPiece);
-                    if (seqIndex == -1)
+                    targetIndex = _drawerInventory.FirstMatchingEmptySlot(_referenceInventory, originalPiece);
+                    if (targetIndex == -1)
                     {
                         return;
                     }
@@ -409,18 +409,18 @@ namespace Pelrimex.Ui
             }
 
             var newGrid = swapToDrawer ? _drawerActions : _activeActions;
-            var otherSlot = newGrid[seqIndex];
+            var otherSlot = newGrid[targetIndex];
             var targetLockedSet = swapToDrawer ? _drawerLocked : _activeLocked;
             // Only sequence targets are checked against the lock set. Drawer targets were already
             // limited to matching empty slots.
-            if (!swapToDrawer && targetLockedSet.Contains(seqIndex))
+            if (!swapToDrawer && targetLockedSet.Contains(targetIndex))
             {
                 return;
             }
 
             var oldInventory = _heldPiece.Item1 ? _drawerInventory : _activeInventory;
             var newInventory = swapToDrawer ? _drawerInventory : _activeInventory;
-            Swap(_heldPiece.Item2, seqIndex, actionSlot, otherSlot, oldInventory, newInventory);
+            Swap(_heldPiece.Item2, targetIndex, actionSlot, otherSlot, oldInventory, newInventory);
         }
 
         private void Swap(int oldIndex, int newIndex, UiActionSlot oldSlot, UiActionSlot newSlot,
@@ -448,17 +448,17 @@ namespace Pelrimex.Ui
         /// <summary>
         /// Puts the tutorial mark on the first filled drawer slot only. The tutorial button and
         /// CanPressPlay are turned on only when no slot gets marked, which happens when disableAll
-        /// is true or the drawer is empty.
+        /// is false and the drawer is empty.
         /// </summary>
         private void MarkFirstInInventory(bool disableAll = false)
         {
-            var enabled = !disableAll;
+            var canMark = !disableAll;
             for (var i = 0; i < _drawerInventory.Size; i++)
             {
-                if (enabled && _drawerInventory.Actions[i].Item2 != null)
+                if (canMark && _drawerInventory.Actions[i].Item2 != null)
                 {
                     _drawerActions[i].SetTutorial(true);
-                    enabled = false;
+                    canMark = false;
                 }
                 else
                 {
@@ -466,8 +466,8 @@ namespace Pelrimex.Ui
                 }
             }
 
-            _buttonTutorial.SetActive(enabled);
-            CanPressPlay = enabled;
+            _buttonTutorial.SetActive(canMark);
+            CanPressPlay = canMark;
         }
     }
 }

@@ -244,8 +244,7 @@ namespace Pelrimex.Ui
                 if (game.State == GameState.Won)
                 {
                     _winLossScreen.gameObject.SetActive(true);
-                    var stars = game.Stars;
-                    Timing.RunCoroutine(_winLossScreen.ShowWin(stars)
+                    Timing.RunCoroutine(_winLossScreen.ShowWin(game.Stars)
                         .CancelWith(_winLossScreen.gameObject));
                 }
                 else

@@ -200,21 +200,21 @@ namespace Pelrimex.Ui
             // Screen.dpi is 0 when it is unknown, so 160 is used in its place. Distances are in
             // inches, which makes pinch speed the same at any density.
             float dpi = Screen.dpi == 0 ? 160f : Screen.dpi;
-            float p1p2 = (touch1.position - touch2.position).magnitude / dpi;
+            float fingerDistance = (touch1.position - touch2.position).magnitude / dpi;
 
             if (!_holdingTwoFingers)
             {
                 _holdingTwoFingers = true;
-                _prevFingerDistance = p1p2;
+                _prevFingerDistance = fingerDistance;
             }
             else
             {
-                if (_prevFingerDistance != p1p2)
+                if (_prevFingerDistance != fingerDistance)
                 {
                     // Spreading the fingers one inch wider lowers the zoom level by 1, which
                     // enlarges the grid.
-                    SetZoom(_zoomLevel + (_prevFingerDistance - p1p2));
-                    _prevFingerDistance = p1p2;
+                    SetZoom(_zoomLevel + (_prevFingerDistance - fingerDistance));
+                    _prevFingerDistance = fingerDistance;
                 }
             }
         }

@@ -75,21 +75,21 @@ namespace Pelrimex.Ui
 
             // so camera always shows all columns from 0-width) +1 for extra on the right side
             const float xStart = 1;
-            float display = (float)Screen.width / Screen.height;
+            float aspectRatio = (float)Screen.width / Screen.height;
 
             RectTransform objectRect = (RectTransform)transform;
             // One row's height sets the units per world unit, so the camera is sized in rows.
-            float usableSpace = ((RectTransform)_rows[1].transform).rect.height;
+            float rowHeight = ((RectTransform)_rows[1].transform).rect.height;
             Vector2 screenCenter = new Vector2(Screen.width, Screen.height) / 2;
 
             RectTransformUtility.ScreenPointToLocalPointInRectangle(objectRect, screenCenter,
-                cam, out var midWidth);
+                cam, out var screenCenterLocal);
             RectTransformUtility.ScreenPointToLocalPointInRectangle(objectRect, new Vector2(0f, 0f), cam,
-                out var secPos);
+                out var screenCornerLocal);
             // The half-screen extent, converted to rows. The larger of the width fit and the
             // height fit is used, so the whole grid stays in view.
-            Vector2 camHeightSO = (midWidth - secPos) / usableSpace;
-            float camHeight = Mathf.Max(camHeightSO.x / display, camHeightSO.y);
+            Vector2 halfScreenInRows = (screenCenterLocal - screenCornerLocal) / rowHeight;
+            float camHeight = Mathf.Max(halfScreenInRows.x / aspectRatio, halfScreenInRows.y);
             cam.orthographicSize = camHeight;
 
             if (updateBgScale)
@@ -102,8 +102,8 @@ namespace Pelrimex.Ui
             }
 
             // -0.5f so it's centered
-            cam.transform.position = new Vector3(midWidth.x / usableSpace + _cachedSize.x / 2f - 0.5f + xStart,
-                midWidth.y / usableSpace - 0.5f - SpaceBeneath + 1, -10);
+            cam.transform.position = new Vector3(screenCenterLocal.x / rowHeight + _cachedSize.x / 2f - 0.5f + xStart,
+                screenCenterLocal.y / rowHeight - 0.5f - SpaceBeneath + 1, -10);
             // + 1 because this divides by 2 to get the middle
             _worldBackground.position = new Vector3(_cachedSize.x / 2f - 0.5f + xStart, -0.67f);
         }
