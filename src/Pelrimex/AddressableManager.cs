@@ -62,16 +62,16 @@ namespace Pelrimex {
         /// quickboot with nothing loaded, world 0 is loaded first so the callback still receives
         /// data; otherwise it may receive null.
         /// </summary>
-        public void GetWorldDataA(Action<WorldDataA> get) {
+        public void GetWorldDataA(Action<WorldDataA> callback) {
             if (Loading) {
-                _timing.RunCoroutineOnInstance(GetWorldDataAAfterLoading(get));
+                _timing.RunCoroutineOnInstance(GetWorldDataAAfterLoading(callback));
             } else {
                 if (_worldDataA != null || !GlobalInitializer.QuickBoot) {
-                    get?.Invoke(_worldDataA);
+                    callback?.Invoke(_worldDataA);
                 } else {
                     Loading = true;
                     _timing.RunCoroutineOnInstance(DoLoadWorldOnly(0));
-                    _timing.RunCoroutineOnInstance(GetWorldDataAAfterLoading(get));
+                    _timing.RunCoroutineOnInstance(GetWorldDataAAfterLoading(callback));
                     return;
                 }
             }
@@ -81,11 +81,11 @@ namespace Pelrimex {
         /// Polls every frame until Loading clears; the callback is invoked without a null check,
         /// unlike the immediate path.
         /// </summary>
-        private IEnumerator<float> GetWorldDataAAfterLoading(Action<WorldDataA> get) {
+        private IEnumerator<float> GetWorldDataAAfterLoading(Action<WorldDataA> callback) {
             while (Loading) {
                 yield return float.NegativeInfinity;
             }
-            get(_worldDataA);
+            callback(_worldDataA);
         }
 
         private IEnumerator<float> DoLoadMainMenu() {

@@ -111,14 +111,14 @@ namespace Pelrimex
 			{
 				// Read before UpdateLevel below, which records the completion and would change
 				// this answer.
-				var firstCompletion = GlobalManager.SaveManager.HasCompletedLevel(_game.World, _game.Level);
+				var alreadyCompleted = GlobalManager.SaveManager.HasCompletedLevel(_game.World, _game.Level);
 				GlobalManager.SaveManager.UpdateLevel(_game.World, _game.Level, _game.Stars);
 
 				AnalyticsManager.LevelCompleted.Invoke(
 					_game.Level,
 					_game.World,
 					_game.Stars,
-					firstCompletion,
+					alreadyCompleted,
 					_restarts,
 					_game.RoundCounter,
 					_timeInGame
@@ -332,8 +332,7 @@ namespace Pelrimex
 				: fileName;
 
 			LevelLoader.LoadTilesets(actionTilesetPath, enemyTilesetPath);
-			var levels = LevelLoader.LoadLevel(mapPath);
-			return levels.Item1;
+			return LevelLoader.LoadLevel(mapPath).Item1;
 		}
 
 		public void TimeSliderChanged(float timeScale)

@@ -163,12 +163,12 @@ namespace Pelrimex.Audio
 
             // The same one-second Lerp applies here: the new track rises toward
             // SettingsManager.MusicVolume while every other playing track falls to 0.
-            for (float i = 0; i < TrackBlendTime; i += Time.unscaledDeltaTime)
+            for (float t = 0; t < TrackBlendTime; t += Time.unscaledDeltaTime)
             {
-                _musicMap[song].volume = Mathf.Lerp(0, SettingsManager.MusicVolume, i);
+                _musicMap[song].volume = Mathf.Lerp(0, SettingsManager.MusicVolume, t);
                 foreach (var otherTrack in toFadeStart.Keys)
                 {
-					_musicMap[otherTrack].volume = Mathf.Lerp(toFadeStart[otherTrack], 0, i);
+					_musicMap[otherTrack].volume = Mathf.Lerp(toFadeStart[otherTrack], 0, t);
 				}
                 yield return float.NegativeInfinity;
             }

@@ -201,9 +201,9 @@ namespace Pelrimex.Data
             // becomes locked.
             for (int i = 0; i < Sequence.Length && i < game.Sequence.Actions.Length; i++)
             {
-                var action = Sequence[i].Index;
+                var actionIndex = Sequence[i].Index;
                 var alt = Sequence[i].Alt;
-                game.Sequence.Actions[i] = (alt, staticData.Actions[action]);
+                game.Sequence.Actions[i] = (alt, staticData.Actions[actionIndex]);
 
                 game.LockedSequences ??= new HashSet<int>();
                 game.LockedSequences.Add(i);

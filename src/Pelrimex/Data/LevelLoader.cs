@@ -50,7 +50,7 @@ namespace Pelrimex.Data
             ids.Add((actionFirstGid, Tileset.Action));
             ids.Add((itemFirstGid, Tileset.Item));
 
-            (int, Tileset) GetTilset(int id)
+            (int, Tileset) GetTileset(int id)
             {
                 // Walks backwards through the list sorted by first gid, so a tile belongs to the
                 // tileset with the largest first gid not above it. For example, with first gids 1
@@ -77,7 +77,7 @@ namespace Pelrimex.Data
                 int wallFirstGid = int.Parse(wallNode.Attributes["firstgid"].Value);
                 ids.Add((wallFirstGid, Tileset.Wall));
             }
-            // Sorting must happen after the optional tilesets are appended, because GetTilset
+            // Sorting must happen after the optional tilesets are appended, because GetTileset
             // relies on ascending order. Tuples compare by first gid first.
             ids.Sort();
 
@@ -105,16 +105,16 @@ namespace Pelrimex.Data
                 {
                     (Tileset, LevelData.Data) Create(uint[,] array)
                     {
-                        uint flippedHorisontal = array[x, y] & FlippedMask;
+                        uint flippedHorizontal = array[x, y] & FlippedMask;
                         // The top bit is masked off so a flipped tile still resolves to its plain
                         // id.
                         int id = (int)(array[x, y] & IdMask);
-                        var (firstGid, type) = GetTilset(id);
+                        var (firstGid, type) = GetTileset(id);
                         // Alt marks flipped enemies, and is always set for items so they can be
                         // told apart from actions that share the same index range.
                         bool alt = type switch
                         {
-                            Tileset.Enemy => flippedHorisontal != 0,
+                            Tileset.Enemy => flippedHorizontal != 0,
                             Tileset.Item => true,
                             _ => false,
                         };
@@ -235,7 +235,7 @@ namespace Pelrimex.Data
             int aimY = int.Parse(propertiesNode.SelectSingleNode("property[@name='AimY']").Attributes["value"].Value);
             string name = propertiesNode.SelectSingleNode("property[@name='LevelName']").Attributes["value"].Value;
             int par = int.Parse(propertiesNode.SelectSingleNode("property[@name='Par']").Attributes["value"].Value);
-            int sequence = int.Parse(propertiesNode.SelectSingleNode("property[@name='Sequence']").Attributes["value"].Value);
+            int sequenceSlots = int.Parse(propertiesNode.SelectSingleNode("property[@name='Sequence']").Attributes["value"].Value);
 
             List<int> drawers = new List<int>();
 
@@ -259,7 +259,7 @@ namespace Pelrimex.Data
             // attribute, this line still throws.
             var card = propertiesNode.SelectSingleNode("property[@name='Card']")?.Attributes?["value"].Value;
 
-            return (aimX, aimY, name, par, sequence, drawers.ToArray(), card);
+            return (aimX, aimY, name, par, sequenceSlots, drawers.ToArray(), card);
         }
 
         enum Tileset
@@ -271,21 +271,21 @@ namespace Pelrimex.Data
             Wall
         }
 
-        public static StaticData LoadTilesets(string actionsPath, string enemiesTileset)
+        public static StaticData LoadTilesets(string actionsPath, string enemiesPath)
         {
             StaticData result = ScriptableObject.CreateInstance<StaticData>();
             result.Actions = LoadActionTileset(actionsPath);
-            result.Tiles = LoadEnemyTileset(enemiesTileset);
+            result.Tiles = LoadEnemyTileset(enemiesPath);
             // Fixed tile definitions that do not come from the enemy tileset. The balloon top uses
             // id 1001 with an upward death velocity of 1.
             result.BallonerTop = new TileInfo
             {
-                Id = (TileId)(1000 + 1),
+                Id = TileId.BallonerTop,
                 DeathVy = 1,
             };
             result.BeholderEye = new TileInfo
             {
-                Id = (TileId)(22),
+                Id = TileId.BeholderEye,
             };
 
             return result;
@@ -438,10 +438,9 @@ namespace Pelrimex.Data
             uint[,] array = new uint[width, height];
             // A missing layer gives an all-zero grid, which reads as an empty layer.
             if (layerNode == null) return array; // No content in array
-            string inner = layerNode.InnerText;
             // Values are row-major, width per row. A data block with fewer than width × height
             // values throws. Extra values are ignored.
-            var split = inner.Split(',');
+            var split = layerNode.InnerText.Split(',');
 
             int index = 0;
 

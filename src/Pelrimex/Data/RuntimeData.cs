@@ -18,7 +18,7 @@ namespace Pelrimex.Data
             {
                 if (InstantTime)
                 {
-                    return MINIMAL_TIMESCALE;
+                    return INSTANT_TIMESCALE;
                 }
                 return _timeScale;
             }
@@ -53,15 +53,15 @@ namespace Pelrimex.Data
                 return;
             }
             InstantTime = active;
-            void Active()
+            void NotifyTimeScaleChanged()
             {
                 // Reports the effective scale, so listeners get 1000 on enable and the stored
                 // scale on disable.
                 TimeScaleChanged?.Invoke(TimeScale);
             }
-            Active();
+            NotifyTimeScaleChanged();
         }
 
-        const float MINIMAL_TIMESCALE = 1000f;
+        const float INSTANT_TIMESCALE = 1000f;
     }
 }
