@@ -28,7 +28,7 @@ public class CardCodex : MonoBehaviour
 
     public void PressButton(int i)
     {
-        // The card reference enum value indexes the prefab array directly.
+        // The card reference converts to its CardIndex, which indexes the prefab array directly.
         var prefab = GlobalManager.CardData.CardPrefabs[(int)_cardReferences[i]];
 
         var card = Instantiate(prefab, _cardParent);

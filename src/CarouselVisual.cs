@@ -199,13 +199,13 @@ public class CarouselVisual : MonoBehaviour
     /// Sets the level offset and returns the sprite of the card
     /// showing the given world, or null if no card shows it.
     /// </summary>
-    public Sprite GetMainSprite(int worldRaw, int offset)
+    public Sprite GetMainSprite(int world, int offset)
     {
         Debug.Log($"Carousel sprite level offset: {offset}");
         _levelOffset = offset;
 
         // Returns null when the world is before or after the cards shown.
-        var i = worldRaw - _levelOffset;
+        var i = world - _levelOffset;
 
         if (i < 0 || i >= _cards.Length)
         {

@@ -11,17 +11,17 @@ public class FirstOpenButton : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        var openAfterEndScreen = SaveManager.Current.Worlds.Length == 0
-                                 || SaveManager.Current.Worlds[0].Stars.Count == 0;
+        var isFirstPlay = SaveManager.Current.Worlds.Length == 0
+                          || SaveManager.Current.Worlds[0].Stars.Count == 0;
 
         foreach (var o in _onFirst)
         {
-            o.SetActive(openAfterEndScreen);
+            o.SetActive(isFirstPlay);
         }
 
         foreach (var o in _onElse)
         {
-            o.SetActive(!openAfterEndScreen);
+            o.SetActive(!isFirstPlay);
         }
     }
 

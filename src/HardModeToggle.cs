@@ -24,8 +24,7 @@ public class HardModeToggle : MonoBehaviour
         _slider.value = 0;
         _velocity = 0;
 
-        var hard = PlayerPrefs.GetInt("HardMode") == 1;
-        SetHard(hard);
+        SetHard(PlayerPrefs.GetInt("HardMode") == 1);
     }
 
     private void Update()

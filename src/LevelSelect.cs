@@ -57,7 +57,7 @@ public class LevelSelect : MonoBehaviour
         }
 
         // Counts story entries placed so far, to gate the levels that follow them.
-        int exhibitionIndex = 0;
+        int storiesPlaced = 0;
         for (int i = 0; i < data.TotalLevels; i++)
         {
             for (var j = 0; j < _storyLevels.Length; j++)
@@ -79,13 +79,13 @@ public class LevelSelect : MonoBehaviour
                         Instantiate(_storyLockedPrefab, _grid);
                     }
 
-                    exhibitionIndex++;
+                    storiesPlaced++;
                 }
             }
 
             // A level is playable only if it is unlocked and every story placed before it has been
             // seen. Otherwise it gets a locked button.
-            if (i < data.UnlockedLevelsStars.Count && exhibitionIndex <= data.StoryLevelsSeen.Count)
+            if (i < data.UnlockedLevelsStars.Count && storiesPlaced <= data.StoryLevelsSeen.Count)
             {
                 // Any stars at all count as completed.
                 var button = Instantiate(data.UnlockedLevelsStars[i] > 0 ? _completedPrefab : _unlockedPrefab, _grid);
@@ -149,17 +149,17 @@ public class LevelSelect : MonoBehaviour
     /// Children are laid out before their parent so a fitter sizes to final child sizes. Inactive
     /// branches are skipped.
     /// </summary>
-    private void RefreshContentFitter(RectTransform transform)
+    private void RefreshContentFitter(RectTransform rect)
     {
-        if (transform == null || transform.gameObject.activeSelf == false) return;
+        if (rect == null || rect.gameObject.activeSelf == false) return;
         
-        foreach (RectTransform t in transform)
+        foreach (RectTransform t in rect)
         {
             this.RefreshContentFitter(t);
         }
         
-        var layoutGroup = transform.GetComponent<LayoutGroup>();
-        var contentSizeFitter = transform.GetComponent<ContentSizeFitter>();
+        var layoutGroup = rect.GetComponent<LayoutGroup>();
+        var contentSizeFitter = rect.GetComponent<ContentSizeFitter>();
         
         if (layoutGroup != null)
         {
@@ -169,7 +169,7 @@ public class LevelSelect : MonoBehaviour
 
         if (contentSizeFitter != null)
         {
-            LayoutRebuilder.ForceRebuildLayoutImmediate(transform);
+            LayoutRebuilder.ForceRebuildLayoutImmediate(rect);
         }
     }
 

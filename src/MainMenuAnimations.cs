@@ -83,7 +83,7 @@ public class MainMenuAnimations : MonoBehaviour
         _levelSelect.transform.position = _levelSelectTo.position;
         SetLogoPivot(-0.25f, 1);
         _logo.localScale =  LogoHideScaleLevel * Vector3.one;
-        _dim.alpha = 0.5f;
+        _dim.alpha = Dim;
         _bg.transform.position = _bgFrom.transform.position;
         _mainMenu.position = _mainMenuFrom.position;
         _bg.localScale = _bgFrom.localScale;

@@ -44,7 +44,7 @@ public class MaybeOpenLevelSelect : MonoBehaviour
         for (int i = 0; i < SaveManager.Current.Worlds.Length; i++)
         {
             // Picks the first world after index 0 that is not yet nudged and has an unlocked
-            // level. World 4 also needs level 24 of world 3 in its star record.
+            // level. World 4 also needs level index 24 of world 3 in its star record.
             if (SaveManager.Current.Worlds[i].Nudged == false
                 && (i > 0 
                     && (i != 4 || SaveManager.Current.Worlds[3].Stars.ContainsKey(GlobalManager.WorldList.Worlds[3].LevelNames[24]))

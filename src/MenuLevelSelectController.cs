@@ -28,11 +28,11 @@ public class MenuLevelSelectController : MonoBehaviour
     }
     
     /// <summary>
-    /// worldRaw is relative to the carousel, so offset 3 with worldRaw 1 opens world 4.
+    /// cardIndex is relative to the carousel, so offset 3 with cardIndex 1 opens world 4.
     /// </summary>
-    public void OpenWorld(int worldRaw)
+    public void OpenWorld(int cardIndex)
     {
-        var world = worldRaw + _offset;
+        var world = cardIndex + _offset;
         var mainSprite = _carouselVisual.GetMainSprite(world, _offset);
         
         _levelSelect.SetData(GlobalManager.GetMenuWorldData(world), mainSprite);

@@ -19,10 +19,10 @@ public class ScrollRectEnsureVisible : MonoBehaviour
     {
         yield return new WaitForEndOfFrame();
         // GetChild throws if index is not below the child count.
-        var pos = (RectTransform)_grid.GetChild(index);
+        var child = (RectTransform)_grid.GetChild(index);
         // Maps the child's downward offset to a normalized position where 1 is the top. A child at
         // y -600 in content 1700 high gives 600 / 1200 = 0.5, and the result is clamped to 0..1.
-        var scrollAmount = 1 - Mathf.Clamp01(pos.anchoredPosition.y * -1 / (_scrollRect.content.rect.height - 500));
+        var scrollAmount = 1 - Mathf.Clamp01(child.anchoredPosition.y * -1 / (_scrollRect.content.rect.height - 500));
         _scrollRect.normalizedPosition = new Vector2(0, scrollAmount);
     }
     

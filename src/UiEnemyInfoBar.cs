@@ -14,7 +14,7 @@ public class UiEnemyInfoBar : MonoBehaviour
 
     [SerializeField] private Transform _enemyInfoParent;
     [SerializeField] private GameObject _blocker;
-    private int _cards;
+    private int _openCards;
     /// <summary>
     /// Replaces any earlier click handler so one press opens only one card for the current enemy.
     /// </summary>
@@ -40,8 +40,8 @@ public class UiEnemyInfoBar : MonoBehaviour
     /// </summary>
     public void ShowCard(CardReference card, System.Action onExit = null)
     {
-        _cards++;
-        // The enum value is the index into the prefab list.
+        _openCards++;
+        // The card converts to its CardIndex, the index into the prefab list.
         GameObject prefab = GlobalManager.CardData.CardPrefabs[(int)card];
         GameObject instance = Instantiate(prefab, _enemyInfoParent);
 
@@ -56,8 +56,8 @@ public class UiEnemyInfoBar : MonoBehaviour
         {
             Debug.Log("Closed card!");
             Destroy(instance);
-            _cards--;
-            if (_cards <= 0)
+            _openCards--;
+            if (_openCards <= 0)
             {
                 _blocker?.SetActive(false);
                 onExit?.Invoke();
@@ -67,8 +67,8 @@ public class UiEnemyInfoBar : MonoBehaviour
         {
             Debug.Log("Closed card!");
             Destroy(instance);
-            _cards--;
-            if (_cards <= 0)
+            _openCards--;
+            if (_openCards <= 0)
             {
                 _blocker?.SetActive(false);
                 onExit?.Invoke();

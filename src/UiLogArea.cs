@@ -58,8 +58,8 @@ public class UiLogArea : MonoBehaviour
     private string GetRoundText(float from, int to)
     {
         // Equal values read as "Down".
-        string half = from < to ? "Up" : "Down";
-        var term = LocalizationManager.GetTermTranslation($"InGame/BottomBar/Log_Round{half}");
+        string direction = from < to ? "Up" : "Down";
+        var term = LocalizationManager.GetTermTranslation($"InGame/BottomBar/Log_Round{direction}");
         return $"<size=53>{term}</size>\r\n{from:0.##} ≈ {to}\r\nNew range = {to}";
     }
 

@@ -13,13 +13,13 @@ public class UiOptionsMenu : MonoBehaviour
         _par.SetParameterValue("ParNumber", $"{game.Par}");
         // Worlds above 3 share titles with the first ones, so world 5 uses World_2.
         string worldKey = $"LevelSelect/World_{(game.World > 3 ? game.World - 3 : game.World)}_Title";
-        foreach (var bg in _realmParams)
+        foreach (var realmParams in _realmParams)
         {
-            if (bg)
+            if (realmParams)
             {
                 // Level index is zero based; players see it plus one.
-                bg.SetParameterValue("LEVEL", $"{game.Level+1}");
-                bg.SetParameterValue("REALM", LocalizationManager.GetTermTranslation(worldKey));
+                realmParams.SetParameterValue("LEVEL", $"{game.Level+1}");
+                realmParams.SetParameterValue("REALM", LocalizationManager.GetTermTranslation(worldKey));
             }
         }
 
@@ -27,11 +27,11 @@ public class UiOptionsMenu : MonoBehaviour
         // hold both indices.
         string levelKey = game.World < 0 ? "LevelSelect/Level_Test_title" : $"Levels/{Pelrimex.GlobalManager.WorldList.Worlds[game.World].LevelNames[game.Level]}";
 
-        foreach (var bg in _levelName)
+        foreach (var levelName in _levelName)
         {
-            if (bg)
+            if (levelName)
             {
-                bg.SetTerm(levelKey);
+                levelName.SetTerm(levelKey);
             }
         }
     }

@@ -21,7 +21,7 @@ public class UiStartPopup : MonoBehaviour
     private bool _quitEarly;
 
     /// <summary>
-    /// Shows the banner for the given seconds of unscaled game time or until QuitEarly, then hides
+    /// Shows the banner for the given seconds of scaled game time or until QuitEarly, then hides
     /// the whole object.
     /// </summary>
     private IEnumerator<float> ShowPopup(float seconds)
