@@ -159,7 +159,7 @@ namespace Player
         /// expect for it. The rest take BaseEnemyVisual, or UpDownEnemyVisual where the tileset gives
         /// the enemy a MoveVy.
         /// </summary>
-        static BaseEnemyVisual[] EnemyPrefabs(StaticData tiles)
+        static BaseEnemyVisual[] EnemyPrefabs(StaticData staticData)
         {
             var starfish = Enemy<StarfishVisual>(TileId.Starfish);
             Set(starfish, "_animator", starfish.gameObject.AddComponent<Animator>());
@@ -209,7 +209,7 @@ namespace Player
             return made.Concat(Enum.GetValues<TileId>()
                 .Where(id => id is > TileId.Empty and <= TileId.BeholderTear or TileId.BallonerTop)
                 .Except(made.Select(visual => visual.TileId))
-                .Select(id => id != TileId.BallonerTop && tiles.Tiles[(int)id - 1].MoveVy.Length > 0 ? UpDown<UpDownEnemyVisual>(id) : Enemy<BaseEnemyVisual>(id)))
+                .Select(id => id != TileId.BallonerTop && staticData.Tiles[(int)id - 1].MoveVy.Length > 0 ? UpDown<UpDownEnemyVisual>(id) : Enemy<BaseEnemyVisual>(id)))
                 .ToArray();
         }
 

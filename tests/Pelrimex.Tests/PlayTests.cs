@@ -24,7 +24,7 @@ namespace Pelrimex.Tests
         [Theory]
         [InlineData("Testing/TestMap.tmx")]
         [InlineData(null)]   // `--map` with no file: GameManager falls back to Testing/TestMap.tmx
-        public void A_MapFromAFile_IsReadFromTheFiles_Played_AndNothingSaved(string map)
+        public void MapFromAFile_IsReadFromTheFiles_Played_AndNothingSaved(string map)
         {
             var args = map == null ? new[] { "--map" } : new[] { "--map", map };
             var run = PlayerRun.Run("wait 3.5\nshow TopBar\nshow Drawer1\n" + WinTestMap + "show WinLossScreen\nshow LogArea\n", null, 60, args);
@@ -46,7 +46,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void B_PlayFirst_LoadsWorld0Level0_FromWorld0sData()
+        public void PlayFirst_LoadsWorld0Level0_FromWorld0sData()
         {
             var run = PlayerRun.Run("show MainMenu\nclick PlayFirstButton\nwait 3\nshow TopBar\nshow Drawer1\nshow TutorialPopups\nclick OptionsButton\nshow OptionsMenu\n");
 
@@ -71,7 +71,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void C_ArrangingPieces_TapsAndDrags_RefusesLockedSlots_AndInTheTutorialOnlySlotIToSlotI()
+        public void ArrangingPieces_TapsAndDrags_RefusesLockedSlots_AndInTheTutorialOnlySlotIToSlotI()
         {
             // World 0 level 1 (HigherAim, a tutorial level): the drawer holds a potion (slot 0) and a
             // bomb (slot 1); the tutorial marks the first filled drawer slot, and the play button once
@@ -113,7 +113,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void D_ARound_PlaysThroughTheSequencerAndUi_ToTheNextRound_ALoss_OrAWinWithStars()
+        public void ARound_PlaysThroughTheSequencerAndUi_ToTheNextRound_ALoss_OrAWinWithStars()
         {
             var run = PlayerRun.Run("wait 3.5\n" +
                 // Only move left: the cart steps left, throws nothing, the roc flies on: round 2.
@@ -145,7 +145,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void E_RestartNextLevelAndExit()
+        public void RestartNextLevelAndExit()
         {
             var run = PlayerRun.Run(WinFirstLevel +
                 "click NextLevelButton\nwait 3\nshow TopBar\n" +
@@ -174,7 +174,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void F_AWonLevel_SavesItsStars_UnlocksTheNext_AndANewStartReadsThem()
+        public void AWonLevel_SavesItsStars_UnlocksTheNext_AndANewStartReadsThem()
         {
             // The input ends in the win screen: the save written at quit keeps the win.
             var won = PlayerRun.Run(WinFirstLevel);
@@ -194,7 +194,7 @@ namespace Pelrimex.Tests
         }
 
         [Fact]
-        public void G_AMapWithEveryEnemyAndAction_Spawns_TellsAPart_AndPlaysByTheRules()
+        public void AMapWithEveryEnemyAndAction_Spawns_TellsAPart_AndPlaysByTheRules()
         {
             // Testing/AllEnemies.tmx: the cart at (4, 2) plays firework, loop, potion, mine, remote,
             // move right 2, magnet, wait. The firework bursts the crossfish, whose plus bursts the
