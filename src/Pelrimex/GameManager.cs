@@ -227,7 +227,7 @@ namespace Pelrimex
 				levelData = worldData.Levels[level];
 				// Spreads the backgrounds evenly over the levels, for example level 7 of 10 with 3
 				// backgrounds gives floor(0.7 * 3) = 2.
-				var bgIndex = Mathf.FloorToInt((float)level / (float)worldData.Levels.Count * worldData.Backgrounds.Length);
+				var bgIndex = Mathf.FloorToInt((float)level / worldData.Levels.Count * worldData.Backgrounds.Length);
 				// Pulls an out-of-range index back down in steps of 3 until it is a valid
 				// background index.
 				while (bgIndex >= worldData.Backgrounds.Length)

@@ -308,7 +308,7 @@ namespace Pelrimex.Engine
                 }
 
                 int charge;
-                for (charge = (int)(aimY + 0.5f); charge > 0; charge--)
+                for (charge = RoundAim(aimY); charge > 0; charge--)
                 {
                     var moveArgs = new List<MovementSequence>();
                     for (int i = 0; i < dragonIndices.Count; i++)
@@ -563,7 +563,7 @@ namespace Pelrimex.Engine
                     }
                 }
 
-                for (remaining = (int)(targetY + 0.5f); remaining > 0; remaining--)
+                for (remaining = RoundAim(targetY); remaining > 0; remaining--)
                 {
                     var originalIndex = Playfield.PosToIndex(x, y);
                     var wasWall = Walls.Contains(originalIndex);
