@@ -19,8 +19,8 @@ namespace Pelrimex.Engine
     public event Action<int, int, float, Dictionary<int, List<int>>> OnMoveTo;
     public event Action<float, int> OnRoundAim;
     /// <summary>
-    /// Hit ghosts are passed as (enemy index, ghost y) pairs; the final float is a y value separate from the
-    /// current y.
+    /// Hit ghosts are passed as (enemy index, ghost y) pairs; the final float is a y value
+    /// separate from the current y.
     /// </summary>
     public event Action<float, float, float, List<(int enemyIndex, int y)>, float> OnAimTo;
     public event Action<ActionType> OnFire;

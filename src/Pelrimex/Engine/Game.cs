@@ -445,7 +445,8 @@ namespace Pelrimex.Engine
             }
             
             // The beholder and all its eyes step one tile diagonally toward the aim together. If
-            // any eye exists without a Beholder, index stays -1 and the enemies[index] lookup below throws.
+            // any eye exists without a Beholder, index stays -1 and the enemies[index] lookup
+            // below throws.
             void MoveBeholder()
             {
                 BeholderSpawn = false;
@@ -475,8 +476,8 @@ namespace Pelrimex.Engine
                 var startX = enemies[index].X + 0.5f;
                 var startY = enemies[index].Y - 0.5f;
                 
-                // aimX here is the RunOnce local declared before these local functions. It is already assigned, because this
-                // function only runs after that point.
+                // aimX here is the RunOnce local declared before these local functions. It is
+                // already assigned, because this function only runs after that point.
                 var vx = Sign(aimX - startX);
                 var vy = Sign(aimY - startY);
                 var beholderMoves = new List<MovementSequence>();
@@ -585,8 +586,8 @@ namespace Pelrimex.Engine
                         anim.BombPoof(x - (vx / 2f), y - (vy / 2f), newIndex);
                         isNotStuck = false;
                         MovePinheads(ref hitPinheads);
-                        // The extra decrement counts the poof step, so the while loop after the travel only moves
-                        // pinheads for the distance that is really left.
+                        // The extra decrement counts the poof step, so the while loop after the
+                        // travel only moves pinheads for the distance that is really left.
                         remaining--;
                         break;
                     }
@@ -1457,8 +1458,8 @@ namespace Pelrimex.Engine
 
         /// <summary>
         /// The beetles here are crabs, dragons and beholder eyes. The result is true only when at
-        /// least one exists, all of them are hit, and every other enemy is hit as well; the Beholder, which is never marked hit,
-        /// falls with its eyes and does not count.
+        /// least one exists, all of them are hit, and every other enemy is hit as well; the
+        /// Beholder, which is never marked hit, falls with its eyes and does not count.
         /// </summary>
         internal static bool AllBeetlesDefeated(Enemy[] enemies)
         {

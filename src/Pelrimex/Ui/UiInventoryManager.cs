@@ -328,7 +328,7 @@ namespace Pelrimex.Ui
                 // example, a slot at (100,50) with the pointer at (110,40) gives an offset of
                 // (-10,10).
                 _heldOffset = (Vector2)_heldParent.InverseTransformPoint(actionSlot.transform.position) -
-                                _heldOffset;
+                              _heldOffset;
             };
             drag.OnDragEvent += OnDrag;
             drag.OnEndDragEvent += OnEndDrag;
